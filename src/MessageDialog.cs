@@ -1,0 +1,137 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+public sealed partial class MessageDialog : Window
+{
+    public MessageDialog(Window owner, string internetUrl, string message, Action requestInternetActionCallback, Func<string, string> localizeInternetErrorMessage)
+    {
+        StackPanel stackPanel;
+        DialogControls controls;
+        DialogContext context = new DialogContext();
+        context.Text = internetUrl;
+        context.OnConfirm = requestInternetActionCallback;
+        context.Transform = localizeInternetErrorMessage;
+        context.Dialog = this;
+        controls = new DialogControls();
+        controls.Context = context;
+        Owner = owner;
+        base.Title = Localizer.Translate(StringResources.Lookup(2038762685));
+        base.Width = 560.0;
+        base.SizeToContent = SizeToContent.Height;
+        base.ResizeMode = ResizeMode.NoResize;
+        base.WindowStartupLocation = ((owner == null) ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner);
+        base.ShowInTaskbar = false;
+        SetResourceReference(BackgroundProperty, StringResources.Lookup(2038762656));
+        SetResourceReference(ForegroundProperty, StringResources.Lookup(2038907557));
+        stackPanel = new StackPanel
+        {
+            Margin = new Thickness(20.0)
+        };
+        stackPanel.Children.Add(new TextBlock
+        {
+            Text = Localizer.Translate(StringResources.Lookup(2038762702)),
+            TextWrapping = TextWrapping.Wrap,
+            Margin = new Thickness(0.0, 0.0, 0.0, 14.0)
+        });
+        stackPanel.Children.Add(Header(Localizer.Translate(StringResources.Lookup(2038762741))));
+        controls.InputBox = new TextBox
+        {
+            Text = controls.Context.Text,
+            IsReadOnly = true,
+            TextWrapping = TextWrapping.Wrap,
+            MaxHeight = 90.0,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            Margin = new Thickness(0.0, 4.0, 0.0, 6.0)
+        };
+        stackPanel.Children.Add(controls.InputBox);
+        Button button4;
+        Button button = Button(Localizer.Translate(StringResources.Lookup(2038762776)), isPrimary: false);
+        button.Click += controls.OnOpenLinkClick;
+        stackPanel.Children.Add(button);
+        stackPanel.Children.Add(Header(Localizer.Translate(StringResources.Lookup(2038762814))));
+        stackPanel.Children.Add(new TextBlock
+        {
+            Text = message,
+            Foreground = (Brush)(TryFindResource(StringResources.Lookup(2038929005)) ?? Brushes.Gray),
+            Margin = new Thickness(0.0, 4.0, 0.0, 6.0),
+            TextWrapping = TextWrapping.Wrap
+        });
+        Button button2 = Button(Localizer.Translate(StringResources.Lookup(2038762789)), isPrimary: false);
+        button2.Click += controls.Context.OnInfoClick;
+        stackPanel.Children.Add(button2);
+        stackPanel.Children.Add(Header(Localizer.Translate(StringResources.Lookup(2038762823))));
+        controls.StatusText = new TextBlock
+        {
+            TextWrapping = TextWrapping.Wrap,
+            Margin = new Thickness(0.0, 10.0, 0.0, 0.0),
+            Visibility = Visibility.Collapsed
+        };
+        Button button3 = Button(Localizer.Translate(StringResources.Lookup(2038762617)), isPrimary: true);
+        button3.Click += controls.OnRetryClick;
+        stackPanel.Children.Add(button3);
+        stackPanel.Children.Add(controls.StatusText);
+        button4 = Button(Localizer.Translate(StringResources.Lookup(2038763343)), isPrimary: false);
+        button4.HorizontalAlignment = HorizontalAlignment.Right;
+        button4.Margin = new Thickness(0.0, 14.0, 0.0, 0.0);
+        button4.Click += controls.Context.OnCloseClick;
+        stackPanel.Children.Add(button4);
+        base.Content = stackPanel;
+    }
+
+    private static TextBlock Header(string text)
+    {
+        return new TextBlock
+        {
+            Text = text,
+            FontWeight = FontWeights.SemiBold,
+            TextWrapping = TextWrapping.Wrap,
+            Margin = new Thickness(0.0, 12.0, 0.0, 0.0)
+        };
+    }
+
+    private Button Button(string text, bool isPrimary)
+    {
+        Button button = new Button
+        {
+            Content = text,
+            MinWidth = 120.0,
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Margin = new Thickness(0.0, 2.0, 0.0, 0.0)
+        };
+        if (isPrimary && TryFindResource(StringResources.Lookup(2038762578)) is Style style)
+        {
+            button.Style = style;
+        }
+        return button;
+    }
+
+    private sealed partial class DialogContext
+    {
+        public string Text;
+
+        public Action OnConfirm;
+
+        public MessageDialog Dialog;
+
+        public Func<string, string> Transform;
+
+        public DialogContext()
+        {
+        }
+    }
+
+    private sealed partial class DialogControls
+    {
+        public TextBox InputBox;
+
+        public TextBlock StatusText;
+
+        public DialogContext Context;
+
+        public DialogControls()
+        {
+        }
+    }
+}

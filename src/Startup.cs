@@ -1,0 +1,73 @@
+/*
+ * Entry point that picks a mode from the command line: register or remove the Explorer context
+ * menu, run the command-line converter, or open the conversion window. In window mode only one
+ * process owns the window. A later launch forwards its request through ConvertRequestChannel and
+ * exits once the primary accepts it.
+ */
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Windows.Threading;
+using App.Attachments;
+using ObroTra.ShellIntegration;
+using log4net.Config;
+
+internal static partial class Startup
+{
+    [STAThread]
+    private static void Main(string[] args)
+    {
+        var context = new StartupContext();
+        // The saved language is applied before any mode runs.
+        Localizer.SetLanguage(Localizer.GetSavedLanguage());
+        ConversionOptions options;
+        if (args.Length == 1 && ConversionOptions.IsSwitchMatch(args[0], StringResources.Lookup(2038937555)))
+        {
+            var settings = ExplorerMenuSettings.Load();
+            // Registration happens only when the saved settings enable it. The preset prompt is
+            // requested only if AskPreset is on and at least one saved preset name exists.
+            if (settings.Enabled) ExplorerContextMenu.Register(Application.ExecutablePath, settings, settings.AskPreset && new ObroTra.Conversions.ConversionSettingsStore(null).GetNames().Count > 0);
+            return;
+        }
+        if (args.Length == 1 && ConversionOptions.IsSwitchMatch(args[0], StringResources.Lookup(2038937596))) { ExplorerContextMenu.Unregister(); return; }
+        // Every argument after the switch goes to the command-line runner, and its return value
+        // becomes the process exit code.
+        if (args.Length >= 1 && ConversionOptions.IsSwitchMatch(args[0], StringResources.Lookup(2038937575))) { Environment.ExitCode = Program.RunCli(args.Skip(1).ToArray()); return; }
+        ObroTra.Diagnostics.BugReports.CatchUnhandledErrors();
+        options = ConversionOptions.FromArguments(args);
+        bool claimed = ObroTra.ShellIntegration.ConvertRequestChannel.ClaimPrimary();
+        // Secondary conversion launches hand their already-expanded items to the primary
+        // session.  Only if no primary answers does this process become the window owner.
+        if (!claimed && ObroTra.ShellIntegration.ConvertRequestChannel.TrySend(options != null ? options.ToArguments() : new[] { StringResources.Lookup(2038935324) })) return;
+        // Visual styles and the text rendering default must be set before any Windows Forms
+        // control is created.
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        IconFactory.cfu();
+        ObroTra.Diagnostics.BugReports.CatchWindowErrors(System.Windows.Application.Current);
+        // The window is told whether this process holds the primary claim and whether it was
+        // started with a request.
+        context.Window = new MainWindow(claimed, options != null);
+        if (options != null) context.Window.EnqueueRequest(options);
+        context.Window.ShowMainWindow();
+        // Queued at ApplicationIdle, so it runs only once Run has started the loop and the
+        // dispatcher has no other pending work.
+        context.Window.Dispatcher.BeginInvoke(new Action(context.buy), DispatcherPriority.ApplicationIdle);
+        System.Windows.Application.Current.Run();
+    }
+
+    /// <summary>
+    /// log4net is configured only when the named file sits beside the executable; otherwise logging
+    /// stays unconfigured.
+    /// </summary>
+    public static void ConfigureLogging()
+    {
+        var file = new System.IO.FileInfo(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), StringResources.Lookup(2038936602)));
+        if (file.Exists) XmlConfigurator.Configure(file);
+    }
+
+    private sealed partial class StartupContext
+    {
+        public MainWindow Window;
+    }
+}

@@ -27,7 +27,7 @@ public static class CommandLineParser
     };
 
     /// <summary>
-    /// Returns options whose source is Help, Version, Convert, Batch or Preset; any invalid
+    /// Returns options whose source is Help, Version, Convert, ListModes or License; any invalid
     /// argument throws instead of returning partly filled options.
     /// </summary>
     public static ConversionOptions2 ParseArguments(string[] args)
@@ -379,7 +379,7 @@ public static class CommandLineParser
         }
         else if (commandName == StringResources.Lookup(2038900983))
         {
-            options.SetSource(CommandKind.Batch);
+            options.SetSource(CommandKind.ListModes);
             // Batch takes at most one argument, which is passed to SetMarker through
             // FirstElements.FirstOrDefault.
             if (remaining.Count > 1)
@@ -391,7 +391,7 @@ public static class CommandLineParser
         }
         else if (commandName == StringResources.Lookup(2038900969))
         {
-            options.SetSource(CommandKind.Preset);
+            options.SetSource(CommandKind.License);
             if (remaining.Count > 0)
             {
                 throw new CliException(StringResources.Lookup(2038902283));

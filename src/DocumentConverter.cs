@@ -10,7 +10,7 @@ using System.Linq;
 
 internal static partial class DocumentConverter
 {
-    internal static IEnumerable<KeyValuePair<int, Bitmap>> RenderBitmaps(string filePath, string password, int dpi, int maxPages, PageSelection pageSelection)
+    internal static IEnumerable<KeyValuePair<int, Bitmap>> RenderIndexedBitmaps(string filePath, string password, int dpi, int maxPages, PageRange pageSelection)
     {
         // OpenDocReader receives dpi / 72 as a scale, so 144 dpi gives 2.0. The reader stays open
         // until enumeration ends or the enumerator is disposed.

@@ -7,7 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using Brotli;
+using BrotliSharpLib;
 
 public static class HttpResponseReader
 {

@@ -11,7 +11,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 
-internal static class ImageFrameReader
+internal static partial class ImageFrameReader
 {
     private static readonly string[] supportedFormats = new[]
     {

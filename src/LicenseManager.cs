@@ -77,7 +77,7 @@ internal sealed class LicenseManager
         // When the key begins with the lookup prefix, the text from index 4 up to the next
         // underscore becomes subRef and the rest becomes key; the first eight characters of what
         // remains become pDateStr.
-        string key = payload.btn ?? string.Empty;
+        string key = payload.Creator ?? string.Empty;
         if (key.StartsWith(StringResources.Lookup(2038767561)))
         {
             // The search starts at index 4, so the prefix is treated as four characters; if the
@@ -98,14 +98,14 @@ internal sealed class LicenseManager
             pDateStr = key.Substring(0, 8);
         }
 
-        // m_licenseKey keeps the unsplit payload.btn; a missing Completed claim becomes
+        // m_licenseKey keeps the unsplit payload.Creator; a missing Completed claim becomes
         // DateTime.MinValue, otherwise it is converted to local time.
         return new LicenseData
         {
             m_emailID = payload.Subject,
             m_companyName = payload.Keywords,
             m_licenseType = payload.Author,
-            m_licenseKey = payload.btn,
+            m_licenseKey = payload.Creator,
             m_subRef = subRef,
             m_pDateStr = pDateStr,
             m_machineId = machineId,

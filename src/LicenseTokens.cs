@@ -172,7 +172,7 @@ public static class LicenseTokens
                 PageCount = (int)payload[StringResources.Lookup(2038770348)],
                 Subject = (string)payload[StringResources.Lookup(2038907450)],
                 Keywords = (string)payload[StringResources.Lookup(2038768089)],
-                btn = (string)payload[StringResources.Lookup(2038768065)],
+                Creator = (string)payload[StringResources.Lookup(2038768065)],
                 Producer = (string)payload[StringResources.Lookup(2038768114)],
                 Created = Epoch.AddSeconds((long)payload[StringResources.Lookup(2038770336)]),
                 Modified = Epoch.AddSeconds((long)payload[StringResources.Lookup(2038770390)]),

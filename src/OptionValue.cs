@@ -112,7 +112,7 @@ public sealed class OptionValue
     {
         OptionValue option = new OptionValue();
         option.SetName(name);
-        option.SetKind(ArgumentKind.List);
+        option.SetKind(ArgumentKind.OK);
         // Copies items into a new list, so later changes to the caller's sequence do not reach the
         // option. A null sequence throws.
         option.SetValues(new List<string>(items));
@@ -123,7 +123,7 @@ public sealed class OptionValue
     {
         OptionValue option = new OptionValue();
         option.SetName(name);
-        option.SetKind(ArgumentKind.Flag);
+        option.SetKind(ArgumentKind.Failed);
         // A flag's bool is stored in isRequired and read back through GetIsRequired.
         option.SetIsRequired(value);
         return option;
@@ -133,7 +133,7 @@ public sealed class OptionValue
     {
         OptionValue option = new OptionValue();
         option.SetName(name);
-        option.SetKind(ArgumentKind.Text);
+        option.SetKind(ArgumentKind.Skipped);
         option.SetText(value);
         return option;
     }

@@ -697,7 +697,7 @@ namespace ObroTra.Cli
             /// Exposes the runner's token so a running conversion can notice cancellation between
             /// files.
             /// </summary>
-            CancellationToken ConversionEntry.IConversionProgress.Cancel { get => cancel; }
+            CancellationToken ConversionEntry.IConversionProgress.Token { get => cancel; }
         }
     }
 }

@@ -197,7 +197,7 @@ namespace ObroTra.Conversions
             });
 
             // Wire Cancel before starting the thread, so an early cancel is not missed.
-            progress?.Cancelled.Register(cts.Cancel);
+            progress?.Token.Register(cts.Cancel);
             t.Start();
         }
 
@@ -394,11 +394,11 @@ namespace ObroTra.Conversions
         }
 
         /// <summary>
-        /// Cancelled is the token on which TriggerConversionAsync registers its cancel.
+        /// Token is the token on which TriggerConversionAsync registers its cancel.
         /// </summary>
         public interface IConversionProgress
         {
-            System.Threading.CancellationToken Cancelled { get; }
+            System.Threading.CancellationToken Token { get; }
 
             void ReportProgress(IList<string> files);
 

@@ -4,10 +4,6 @@
  * a new instance. GetTiffImageCompression turns the ImageCompression string into an enum value of
  * the caller's choosing and falls back to a default when that fails.
  */
-using ObroTra.Common;
-using ObroTra.Common.License;
-using ObroTra.Common.Security;
-using ObroTra.Common.Transfer;
 using ObroTra.Diagnostics;
 using log4net;
 using System;

@@ -120,6 +120,16 @@ public sealed partial class MessageDialog : Window
         public DialogContext()
         {
         }
+
+        internal void OnInfoClick(object sender, RoutedEventArgs e)
+        {
+            Clipboard.SetText(Text ?? string.Empty);
+        }
+
+        internal void OnCloseClick(object sender, RoutedEventArgs e)
+        {
+            Dialog.Close();
+        }
     }
 
     private sealed partial class DialogControls
@@ -132,6 +142,41 @@ public sealed partial class MessageDialog : Window
 
         public DialogControls()
         {
+        }
+
+        internal void OnOpenLinkClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(Context.Text);
+            }
+            catch (Exception ex)
+            {
+                ShowStatus(Context.Transform(ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// Runs the internet action again; the dialog closes when it succeeds and shows the
+        /// translated error when it does not.
+        /// </summary>
+        internal void OnRetryClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Context.OnConfirm();
+                Context.Dialog.DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                ShowStatus(Context.Transform(ex.Message));
+            }
+        }
+
+        private void ShowStatus(string text)
+        {
+            StatusText.Text = text;
+            StatusText.Visibility = Visibility.Visible;
         }
     }
 }

@@ -28,5 +28,10 @@ public static partial class NameLookup
     private sealed partial class LookupState
     {
         public string query;
+
+        internal bool Matches(string name)
+        {
+            return string.Equals(name, query.Trim(), StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

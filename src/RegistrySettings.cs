@@ -102,6 +102,36 @@ public sealed partial class RegistrySettings
         return ReadStringRaw(baseFolder, src, true);
     }
 
+    /// <summary>
+    /// Writes one string value under HKCU\baseFolder, in the 32-bit view when asked; in merge
+    /// mode a value that is already there is kept.
+    /// </summary>
+    private static void SendSettingsRaw(String baseFolder, String src, String dest, bool is32On64Under64, bool useMergeMode)
+    {
+        using (RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, is32On64Under64 ? RegistryView.Registry32 : RegistryView.Default))
+        using (RegistryKey key = root.CreateSubKey(baseFolder))
+        {
+            if (useMergeMode && key.GetValue(src) != null)
+                return;
+            key.SetValue(src, dest ?? String.Empty);
+        }
+    }
+
+    /// <summary>
+    /// Reads one string value under HKCU\baseFolder, or null; in merge mode a value missing there
+    /// is looked up in the primary store.
+    /// </summary>
+    private static String ReadStringRaw(String baseFolder, String src, bool useMergeMode)
+    {
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(baseFolder))
+        {
+            String value = key?.GetValue(src) as String;
+            if (value != null || !useMergeMode || baseFolder == primaryStore.GetString())
+                return value;
+        }
+        return ReadStringRaw(primaryStore.GetString(), src, false);
+    }
+
     public static void DeleteSetting(String key)
     {
         try

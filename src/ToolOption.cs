@@ -27,6 +27,8 @@ public sealed class ToolOption
 		return key;
 	}
 
+	public string Code => key;
+
 	public string Name => name;
 	public override string ToString()
 	{

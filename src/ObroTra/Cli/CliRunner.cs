@@ -648,6 +648,15 @@ namespace ObroTra.Cli
         }
 
         /// <summary>
+        /// The free engine's failure on one file goes to stderr whatever the output mode, with
+        /// the error and whether another engine is tried next.
+        /// </summary>
+        void freeEngineFailed(Descriptor d, ConversionOptions2 args)
+        {
+            stderr.WriteLine(d.GetRuleName() + ": " + d.GetTargetColumn() + (d.IsRequired() ? " (trying the other engine)" : string.Empty));
+        }
+
+        /// <summary>
         /// One batch for RunOnce: source paths that share a deeply equal detail, the same output
         /// folder and the same keep flag.
         /// </summary>

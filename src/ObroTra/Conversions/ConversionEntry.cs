@@ -201,6 +201,39 @@ namespace ObroTra.Conversions
             t.Start();
         }
 
+        /// <summary>
+        /// Converts every file of the source once, on a thread of its own, and returns one result
+        /// per file handled. A cancel stops the run between files; a file still converting after
+        /// CancelGrace is aborted.
+        /// </summary>
+        public IEnumerable<OptionValue> RunOnce(IConversionProgress progress)
+        {
+            CancellationToken token = progress?.Token ?? CancellationToken.None;
+            List<string> files = ConversionSource.GetAllDirectoriesOrFiles();
+            progress?.ReportProgress(files);
+            var results = new List<OptionValue>();
+            var worker = new Thread(() =>
+            {
+                foreach (string file in files)
+                {
+                    if (token.IsCancellationRequested)
+                        break;
+                    OptionValue result = TriggerConversion(file, token);
+                    // A null result is a file stopped by the cancel: nothing to report.
+                    if (result == null)
+                        continue;
+                    results.Add(result);
+                    progress?.ReportProgress(result);
+                }
+            });
+            runningOnce = true;
+            worker.Start();
+            using (token.Register(() => StopConverting(worker)))
+                worker.Join();
+            runningOnce = false;
+            return results;
+        }
+
         internal static TimeSpan CancelGrace = TimeSpan.FromMilliseconds(500);
 
         // Gives a cancelled conversion the grace period to finish on its own, then aborts it.

@@ -154,7 +154,7 @@ namespace ObroTra.Utils
 			DirectoryInfo[] dirs = dir.GetDirectories();
 
 			// If the destination directory doesn't exist, create it. 
-			DirectoryUtils.CreateDirectoryForPath(destDirName);
+			DirectoryUtils.CreateDirectoryForPath(destDirName, string.Empty);
 
 			// Get the files in the directory and copy them to the new location.
 			foreach (FileInfo file in dir.GetFiles())

@@ -91,6 +91,14 @@ namespace ObroTra.BaseTools.Rules.Actions
             };
         }
 
+        /// <summary>
+        /// Every setting equal, security included, as their JSON forms compare.
+        /// </summary>
+        public bool isDeeplyEqualTo(ConversionDetail other)
+        {
+            return other != null && Newtonsoft.Json.JsonConvert.SerializeObject(this) == Newtonsoft.Json.JsonConvert.SerializeObject(other);
+        }
+
         public T GetTiffImageCompression<T>(T defaultResult)
         {
             return GetTiffImageCompression(defaultResult, string.Empty);

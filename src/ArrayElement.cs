@@ -35,13 +35,13 @@ internal sealed class ArrayElement : TypedValue {
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	public override int IsEmpty() {
-		return 11;
+	public override int KindCode {
+		get { return 11; }
 	}
 
 	public override ValueBase Assign(ValueBase other) {
 		SetElementType(other.GetElementType());
-		int kind = other.IsEmpty();
+		int kind = other.KindCode;
 		if (kind == 11) {
 			ArrayElement element = (ArrayElement)other;
 			SetArray(element.GetArray());

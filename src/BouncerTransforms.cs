@@ -1,3 +1,5 @@
+using System;
+
 /// <summary>
 /// Internal contracts for block and buffer transforms and for byte transformers keyed by
 /// CipherParameters, plus iteration and flush helpers. Transforms that declare Initialize take the
@@ -7,6 +9,8 @@ internal interface IStreamTransform
 {
     void Initialize(bool forEncryption, CipherParameters parameters);
 
+    int GetBlockSize();
+
     int ProcessBlock(byte[] input, int inputOffset, byte[] output, int outputOffset);
 }
 
@@ -15,15 +19,19 @@ internal interface IBufferTransform
     int ProcessBytes(byte[] output, int outputOffset);
 
     int ProcessBytes(byte[] output);
+
+    void Reset();
 }
 
 /// <summary>
 /// Process and Compute overloads come in matching shapes: length only, whole array, array slice,
 /// and variants that write into a caller's output array at an offset.
 /// </summary>
-internal interface IByteTransformer
+internal interface IByteTransformer : IDisposable
 {
     void Initialize(bool forEncryption, CipherParameters parameters);
+
+    int BlockSize { get; }
 
     int Process(int length);
 
@@ -68,4 +76,11 @@ internal interface IIterationState
 internal interface IResettable
 {
     void Flush();
+}
+
+/// <summary>
+/// Marker for whatever a transform's Initialize takes: keys, and wrappers such as SegmentedSource.
+/// </summary>
+internal interface CipherParameters
+{
 }

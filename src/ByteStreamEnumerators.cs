@@ -24,12 +24,6 @@ public static partial class ByteStreamEnumerators {
 		return stringBuilder.ToString();
 	}
 
-	public static IEnumerable<byte> ReadBytes(BinaryReader reader) {
-		return new ByteStreamEnumerators.ChunkedByteEnumerator(-2) {
-			reader = reader
-		};
-	}
-
 	public static void TransformStream(BinaryReader reader, BinaryWriter writer, IEnumerable<Tuple<byte[], byte[]>> replacements) {
 		foreach (byte value in ApplyTransforms(ReadBytes(reader), replacements)) {
 			writer.Write(value);
@@ -41,14 +35,6 @@ public static partial class ByteStreamEnumerators {
 			bytes = ApplyKeyedTransform(bytes, item.Item1, item.Item2);
 		}
 		return bytes;
-	}
-
-	public static IEnumerable<byte> ApplyKeyedTransform(IEnumerable<byte> source, IEnumerable<byte> pattern, IEnumerable<byte> replacement) {
-		return new ByteStreamEnumerators.ByteSequenceMatcher(-2) {
-			input = source,
-			pattern = pattern,
-			replacement = replacement
-		};
 	}
 
 	private static bool BytesEqual(List<byte> window, byte[] pattern) {

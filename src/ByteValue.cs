@@ -26,7 +26,7 @@ internal sealed class ByteValue : ValueBase
         return copy;
     }
 
-    public override object BoxedValue => GetByte();
+    public override object GetBoxedValue() => GetByte();
 
     public override int KindCode => 7;
 

@@ -1,6 +1,6 @@
 /*
  * Holds a single char under kind number 23 and converts other ValueBase values into it. Assign
- * reads the source's Kind, casts the source to the matching class and converts its payload to
+ * reads the source's KindCode, casts the source to the matching class and converts its payload to
  * char, copying the element type as well. Clone makes a separate object with the same value and
  * element type.
  */
@@ -24,22 +24,19 @@ internal sealed class CharValue : ValueBase
         charValue = value;
     }
 
-    public override object Value
+    public override object GetBoxedValue()
     {
-        get
-        {
-            return GetValue();
-        }
-
-        set
-        {
-            // Convert.ToChar accepts integer values from 0 to 65535 and one-character strings;
-            // other inputs throw.
-            SetValue(Convert.ToChar(value));
-        }
+        return GetValue();
     }
 
-    public override int Kind
+    public override void SetValue(object value)
+    {
+        // Convert.ToChar accepts integer values from 0 to 65535 and one-character strings;
+        // other inputs throw.
+        SetValue(Convert.ToChar(value));
+    }
+
+    public override int KindCode
     {
         get
         {
@@ -55,7 +52,7 @@ internal sealed class CharValue : ValueBase
         // Integer sources use plain casts, which in an unchecked context keep only the low 16
         // bits, so 65601 becomes 65 ('A'). The Convert.ToChar cases check the range and throw
         // instead.
-        switch (other.Kind)
+        switch (other.KindCode)
         {
             case 3:
                 {

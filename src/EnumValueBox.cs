@@ -1,5 +1,5 @@
 /*
- * Holds a non-null enum value in the ValueBase hierarchy and reports code 12 from IsEmpty. Assign
+ * Holds a non-null enum value in the ValueBase hierarchy and reports code 12 from KindCode. Assign
  * switches on the other box's code, casts that box to the paired class and converts its number
  * into the current enum type. SetValue and Assign keep the enum type fixed at construction; only
  * SetEnumValue can change it.
@@ -46,15 +46,15 @@ internal sealed class EnumValueBox : ValueBase
         SetEnumValue((Enum)Enum.Parse(GetEnumValue().GetType(), newValue.ToString()));
     }
 
-    public override int IsEmpty()
+    public override int KindCode
     {
-        return 12;
+        get { return 12; }
     }
 
     public override ValueBase Assign(ValueBase other)
     {
         SetElementType(other.GetElementType());
-        int kind = other.IsEmpty();
+        int kind = other.KindCode;
         switch (kind)
         {
             case 12:

@@ -5,7 +5,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 
-internal sealed class FieldValueProvider
+internal sealed partial class FieldValueProvider
 {
     public IEnumerable<Counter> GetFieldValues()
     {

@@ -1,7 +1,7 @@
 /*
  * Holds 213 readonly Counter slots, each created once in the constructor from two int arguments,
  * along with an on/off flag and a lazily built sorted array of the slots. AllIcons hands out a
- * fresh FieldValueEnumerator bound to this provider. SortedIcons drains one such enumeration into
+ * fresh GetFieldValues enumeration of this provider. SortedIcons drains one such enumeration into
  * a list, sorts it with the shared comparison kept in ComparerHolder, and caches the result. The
  * cache is built under a lock on the provider, and every later call returns that same array. The
  * enabled flag is separate from the slots and from the cache, and it is read and written only
@@ -684,16 +684,12 @@ sealed partial class FieldValueProvider
     }
 
     /// <summary>
-    /// Returns a new FieldValueEnumerator on each call, so two callers never share an enumeration
-    /// position. The object initializer sets owner only after the enumerator's constructor has run,
-    /// and that binds the enumeration to this provider.
+    /// Returns a new GetFieldValues enumeration on each call, so two callers never share an
+    /// enumeration position.
     /// </summary>
     public System.Collections.Generic.IEnumerable<Counter> AllIcons()
     {
-        return new FieldValueEnumerator(-2)
-        {
-            owner = this
-        };
+        return GetFieldValues();
     }
 
     /// <summary>
@@ -772,5 +768,13 @@ sealed partial class FieldValueProvider
         /// method supplies the ordering that SortedIcons uses.
         /// </summary>
         public static readonly ComparerHolder Instance = new ComparerHolder();
+
+        /// <summary>
+        /// Orders counters by id.
+        /// </summary>
+        public int Compare(Counter a, Counter b)
+        {
+            return a.GetId().CompareTo(b.GetId());
+        }
     }
 }

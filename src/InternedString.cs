@@ -60,17 +60,17 @@ public struct InternedString
                 return value;
             }
 
-            ai context = links.Context;
+            ContextData context = links.Context;
             byte[] data;
             bool flag;
-            // When xc is already set, xa must be present or the call throws. Otherwise the parent
-            // string must still be alive, and it is copied. Setting xc afterward makes later
+            // When IsEncoded is already set, Data must be present or the call throws. Otherwise the parent
+            // string must still be alive, and it is copied. Setting IsEncoded afterward makes later
             // recoveries take the data path.
-            lock (context.wz)
+            lock (context.SyncRoot)
             {
-                data = context.xa;
-                flag = context.xb;
-                if (context.xc)
+                data = context.Data;
+                flag = context.IsCompressed;
+                if (context.IsEncoded)
                 {
                     if (data == null)
                     {
@@ -89,7 +89,7 @@ public struct InternedString
                     TextCodec.ZeroString(parent);
                 }
 
-                context.xc = true;
+                context.IsEncoded = true;
             }
 
             // The value is decoded from the captured data only when the parent path did not supply
@@ -123,7 +123,7 @@ public struct InternedString
                 // created with trackResurrection set to true.
                 var created = new WeakLinks
                 {
-                    Context = new ai(),
+                    Context = new ContextData(),
                     OwnerRef = new WeakReference(value),
                     ParentRef = new WeakReference(value, true)
                 };

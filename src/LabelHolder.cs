@@ -23,7 +23,7 @@ sealed class LabelHolder : StateBase
     }
 
     [SpecialName]
-    public override byte __n63136a631ca8a93c5c9c35d1()
+    public override byte GetPriority()
     {
         return 3;
     }

@@ -1,6 +1,6 @@
 /*
- * Holds a long under kind number 6 and converts other ValueBase values into it. The Value setter
- * and Assign each choose a conversion from the incoming type or Kind, and Clone copies the value
+ * Holds a long under kind number 6 and converts other ValueBase values into it. SetValue(object)
+ * and Assign each choose a conversion from the incoming type or KindCode, and Clone copies the value
  * and the element type.
  */
 using System;
@@ -23,41 +23,38 @@ internal sealed class LongValue : ValueBase
         longValue = value;
     }
 
-    public override object Value
+    public override object GetBoxedValue()
     {
-        get
+        return GetValue();
+    }
+
+    // Unsigned and floating-point inputs are cast rather than passed to Convert.ToInt64, which
+    // would round to even and throw on overflow. In an unchecked context ulong wraps, so
+    // ulong.MaxValue becomes -1, and floats truncate toward zero, so 3.5 gives 3 where
+    // Convert.ToInt64 gives 4.
+    public override void SetValue(object value)
+    {
+        if (value is ulong)
         {
-            return GetValue();
+            SetValue((long)((ulong)value));
+            return;
         }
 
-        // Unsigned and floating-point inputs are cast rather than passed to Convert.ToInt64, which
-        // would round to even and throw on overflow. In an unchecked context ulong wraps, so
-        // ulong.MaxValue becomes -1, and floats truncate toward zero, so 3.5 gives 3 where
-        // Convert.ToInt64 gives 4.
-        set
+        if (value is float)
         {
-            if (value is ulong)
-            {
-                SetValue((long)((ulong)value));
-                return;
-            }
-
-            if (value is float)
-            {
-                SetValue((long)((float)value));
-                return;
-            }
-
-            if (value is double)
-            {
-                SetValue((long)((double)value));
-                return;
-            }
-
-            // Everything else goes through Convert.ToInt64, which parses numeric strings and
-            // throws on values it cannot represent.
-            SetValue(Convert.ToInt64(value));
+            SetValue((long)((float)value));
+            return;
         }
+
+        if (value is double)
+        {
+            SetValue((long)((double)value));
+            return;
+        }
+
+        // Everything else goes through Convert.ToInt64, which parses numeric strings and
+        // throws on values it cannot represent.
+        SetValue(Convert.ToInt64(value));
     }
 
     public override ValueBase Clone()
@@ -68,7 +65,7 @@ internal sealed class LongValue : ValueBase
         return copy;
     }
 
-    public override int Kind
+    public override int KindCode
     {
         get
         {
@@ -81,7 +78,7 @@ internal sealed class LongValue : ValueBase
         // The element type is copied before the kind is checked, so an unsupported kind throws
         // after it has changed.
         SetElementType(other.GetElementType());
-        switch (other.Kind)
+        switch (other.KindCode)
         {
             case 3:
                 {

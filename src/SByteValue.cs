@@ -1,5 +1,5 @@
 /*
- * Holds a signed byte in the ValueBase hierarchy and reports code 17 from IsEmpty.
+ * Holds a signed byte in the ValueBase hierarchy and reports code 17 from KindCode.
  * SetValue(object) narrows a boxed number according to its runtime type. Assign switches on the
  * other box's code, casts that box to the paired class and narrows its number to sbyte.
  */
@@ -88,15 +88,15 @@ internal sealed class SByteValue : ValueBase
         return copy;
     }
 
-    public override int IsEmpty()
+    public override int KindCode
     {
-        return 17;
+        get { return 17; }
     }
 
     public override ValueBase Assign(ValueBase source)
     {
         SetElementType(source.GetElementType());
-        switch (source.IsEmpty())
+        switch (source.KindCode)
         {
             case 3:
                 SetValue(Convert.ToSByte(((BoolValue)source).Value()));

@@ -30,13 +30,13 @@ internal sealed class SingleValue : ValueBase {
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	public override int IsEmpty() {
-		return 8;
+	public override int KindCode {
+		get { return 8; }
 	}
 
 	public override ValueBase Assign(ValueBase other) {
 		SetElementType(other.GetElementType());
-		switch (other.IsEmpty()) {
+		switch (other.KindCode) {
 		case 8:
 			SetValue(((SingleValue)other).GetValue());
 			break;

@@ -12,7 +12,7 @@ internal sealed class StreamAdapter : BlockTransform2
 		_transformer.Dispose();
 	}
 
-	public override int BlockSize => _transformer.BlockSize;
+	public override int GetBlockSize() => _transformer.BlockSize;
 
 	public override int TransformBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset)
 	{

@@ -46,13 +46,13 @@ internal sealed class UInt32Value : ValueBase {
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	public override int IsEmpty() {
-		return 22;
+	public override int KindCode {
+		get { return 22; }
 	}
 
 	public override ValueBase Assign(ValueBase other) {
 		SetElementType(other.GetElementType());
-		switch (other.IsEmpty()) {
+		switch (other.KindCode) {
 		case 19:
 			SetValue((uint)(int)((NativeIntValue)other).Value());
 			break;

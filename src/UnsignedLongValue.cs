@@ -69,9 +69,9 @@ internal sealed class UnsignedLongValue : ValueBase
         return copy;
     }
 
-    public override int GetKind()
+    public override int KindCode
     {
-        return 5;
+        get { return 5; }
     }
 
     public override ValueBase Assign(ValueBase source)
@@ -79,7 +79,7 @@ internal sealed class UnsignedLongValue : ValueBase
         // The element type is taken before the switch, so an unsupported source kind still changes
         // it before the exception is thrown.
         SetElementType(source.GetElementType());
-        switch (source.GetKind())
+        switch (source.KindCode)
         {
             case 3:
                 // Kind 3 maps the boolean through Convert.ToByte, giving 0 or 1.
@@ -120,7 +120,7 @@ internal sealed class UnsignedLongValue : ValueBase
                 SetValue((ulong)(long)((NativeIntValue)source).Value());
                 break;
             case 4:
-                SetValue((ulong)((UIntPtrValue)source).bnc());
+                SetValue((ulong)((UIntPtrValue)source).GetValue());
                 break;
             case 8:
                 SetValue((ulong)((SingleValue)source).GetValue());

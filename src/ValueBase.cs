@@ -10,7 +10,7 @@ internal abstract class ValueBase
 
     public abstract ValueBase Clone();
 
-    public abstract object BoxedValue { get; }
+    public abstract object GetBoxedValue();
 
     public abstract int KindCode { get; }
 

@@ -31,19 +31,19 @@ internal sealed class ValueField : UnsupportedValue
         fieldInfo = field;
     }
 
-    public override int IsEmpty()
+    public override int KindCode
     {
-        return 14;
+        get { return 14; }
     }
 
     /// <summary>
-    /// The element type is copied before the check. A source whose IsEmpty is not 14 therefore
+    /// The element type is copied before the check. A source whose KindCode is not 14 therefore
     /// throws ArgumentOutOfRangeException, yet this instance keeps the new element type.
     /// </summary>
     public override ValueBase Assign(ValueBase other)
     {
         SetElementType(other.GetElementType());
-        var num = other.IsEmpty();
+        var num = other.KindCode;
         if (num == 14)
         {
             SetValue4(((ValueField) other).GetValue());

@@ -8,7 +8,7 @@ sealed class WeakLinks
 {
 	public WeakReference OwnerRef;
 	public WeakReference ParentRef;
-	public ai Context;
+	public ContextData Context;
 	public WeakLinks()
 	{
 	}

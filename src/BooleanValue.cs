@@ -1,0 +1,47 @@
+/*
+ * Holds a ushort under kind number 18; AdapterFactory gives it UInt16 values.
+ */
+using System;
+
+internal sealed class BooleanValue : ValueBase
+{
+    private ushort value;
+
+    public ushort GetUnsigned()
+    {
+        return value;
+    }
+
+    public override object GetBoxedValue()
+    {
+        return value;
+    }
+
+    public override void SetValue(object newValue)
+    {
+        value = Convert.ToUInt16(newValue);
+    }
+
+    public override int KindCode
+    {
+        get { return 18; }
+    }
+
+    /// <summary>
+    /// Takes the other box's value through SetValue(object), so the same conversions apply.
+    /// </summary>
+    public override ValueBase Assign(ValueBase other)
+    {
+        SetElementType(other.GetElementType());
+        SetValue(other.GetBoxedValue());
+        return this;
+    }
+
+    public override ValueBase Clone()
+    {
+        BooleanValue copy = new BooleanValue();
+        copy.value = value;
+        copy.SetElementType(GetElementType());
+        return copy;
+    }
+}

@@ -1,0 +1,47 @@
+/*
+ * Holds any object under kind number 16; AdapterFactory gives it null values, generic lists and
+ * the types that no other box takes.
+ */
+
+internal sealed class CharValue2 : ValueBase
+{
+    private object value;
+
+    public object GetContent()
+    {
+        return value;
+    }
+
+    public override object GetBoxedValue()
+    {
+        return value;
+    }
+
+    public override void SetValue(object newValue)
+    {
+        value = newValue;
+    }
+
+    public override int KindCode
+    {
+        get { return 16; }
+    }
+
+    /// <summary>
+    /// Takes the other box's value through SetValue(object), so the same conversions apply.
+    /// </summary>
+    public override ValueBase Assign(ValueBase other)
+    {
+        SetElementType(other.GetElementType());
+        SetValue(other.GetBoxedValue());
+        return this;
+    }
+
+    public override ValueBase Clone()
+    {
+        CharValue2 copy = new CharValue2();
+        copy.value = value;
+        copy.SetElementType(GetElementType());
+        return copy;
+    }
+}

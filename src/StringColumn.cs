@@ -1,0 +1,41 @@
+/*
+ * Holds a string under kind number 10.
+ */
+
+internal sealed class StringColumn : ValueBase
+{
+    private string value;
+
+    public override object GetBoxedValue()
+    {
+        return value;
+    }
+
+    public override void SetValue(object newValue)
+    {
+        value = (string)newValue;
+    }
+
+    public override int KindCode
+    {
+        get { return 10; }
+    }
+
+    /// <summary>
+    /// Takes the other box's value through SetValue(object), so the same conversions apply.
+    /// </summary>
+    public override ValueBase Assign(ValueBase other)
+    {
+        SetElementType(other.GetElementType());
+        SetValue(other.GetBoxedValue());
+        return this;
+    }
+
+    public override ValueBase Clone()
+    {
+        StringColumn copy = new StringColumn();
+        copy.value = value;
+        copy.SetElementType(GetElementType());
+        return copy;
+    }
+}

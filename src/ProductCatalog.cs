@@ -64,6 +64,14 @@ public static partial class ProductCatalog
         public static Func<ComboKey, bool> KeyFilter;
         public static Func<ProductInfo, bool> ProductFilter;
         public static readonly FilterCache Instance = new FilterCache();
+
+        /// <summary>
+        /// A product is listed when its location exists on this machine.
+        /// </summary>
+        internal bool art(ProductInfo product)
+        {
+            return File.Exists(product.GetPath()) || Directory.Exists(product.GetPath());
+        }
     }
 
     public sealed class ProductInfo
@@ -85,12 +93,22 @@ public static partial class ProductCatalog
         }
 
         /// <summary>
-        /// Only the name is exposed; category, location and keys are stored but not readable
-        /// through this class.
+        /// Name, location and category are exposed; keys are stored but not readable through this
+        /// class.
         /// </summary>
         public string Name
         {
             get { return name; }
+        }
+
+        public string GetPath()
+        {
+            return location;
+        }
+
+        public string GetDescription()
+        {
+            return category;
         }
     }
 }

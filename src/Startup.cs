@@ -7,8 +7,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using System.Windows.Threading;
-using App.Attachments;
 using ObroTra.ShellIntegration;
 using log4net.Config;
 
@@ -17,10 +15,8 @@ internal static partial class Startup
     [STAThread]
     private static void Main(string[] args)
     {
-        var context = new StartupContext();
         // The saved language is applied before any mode runs.
         Localizer.SetLanguage(Localizer.GetSavedLanguage());
-        ConversionOptions options;
         if (args.Length == 1 && ConversionOptions.IsSwitchMatch(args[0], StringResources.Lookup(2038937555)))
         {
             var settings = ExplorerMenuSettings.Load();
@@ -33,28 +29,13 @@ internal static partial class Startup
         // Every argument after the switch goes to the command-line runner, and its return value
         // becomes the process exit code.
         if (args.Length >= 1 && ConversionOptions.IsSwitchMatch(args[0], StringResources.Lookup(2038937575))) { Environment.ExitCode = Program.RunCli(args.Skip(1).ToArray()); return; }
-        ObroTra.Diagnostics.BugReports.CatchUnhandledErrors();
-        options = ConversionOptions.FromArguments(args);
-        bool claimed = ObroTra.ShellIntegration.ConvertRequestChannel.ClaimPrimary();
-        // Secondary conversion launches hand their already-expanded items to the primary
-        // session.  Only if no primary answers does this process become the window owner.
-        if (!claimed && ObroTra.ShellIntegration.ConvertRequestChannel.TrySend(options != null ? options.ToArguments() : new[] { StringResources.Lookup(2038935324) })) return;
-        // Visual styles and the text rendering default must be set before any Windows Forms
-        // control is created.
-        Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(false);
-        IconFactory.cfu();
-        ObroTra.Diagnostics.BugReports.CatchWindowErrors(System.Windows.Application.Current);
-        // The window is told whether this process holds the primary claim and whether it was
-        // started with a request.
-        context.Window = new MainWindow(claimed, options != null);
-        if (options != null) context.Window.EnqueueRequest(options);
-        context.Window.ShowMainWindow();
-        // Queued at ApplicationIdle, so it runs only once Run has started the loop and the
-        // dispatcher has no other pending work.
-        context.Window.Dispatcher.BeginInvoke(new Action(context.buy), DispatcherPriority.ApplicationIdle);
-        System.Windows.Application.Current.Run();
+        RunWindow(args);
     }
+
+    /// <summary>
+    /// Window mode, in Startup.Window.cs: Mono, which has no WPF, runs the other modes without it.
+    /// </summary>
+    static partial void RunWindow(string[] args);
 
     /// <summary>
     /// log4net is configured only when the named file sits beside the executable; otherwise logging
@@ -64,10 +45,5 @@ internal static partial class Startup
     {
         var file = new System.IO.FileInfo(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), StringResources.Lookup(2038936602)));
         if (file.Exists) XmlConfigurator.Configure(file);
-    }
-
-    private sealed partial class StartupContext
-    {
-        public MainWindow Window;
     }
 }

@@ -195,15 +195,15 @@ internal sealed partial class ConversionService
 
 		switch (kind)
 		{
-			case ComboKey.Document:
+			case ComboKey.Words:
 				return convertDocument(inputFile, outputFile, convertTypeLower, conversionDetail, conversions);
-			case ComboKey.Spreadsheet:
+			case ComboKey.Cells:
 				return convertSpreadsheet(inputFile, outputFile, convertTypeLower, conversionDetail, conversions);
-			case ComboKey.Presentation:
+			case ComboKey.Slides:
 				return convertPresentation(inputFile, outputFile, convertTypeLower, conversionDetail, conversions);
 			case ComboKey.Pdf:
 				return convertPdf(inputFile, outputFile, convertTypeLower, conversionDetail, conversions);
-			case ComboKey.Image:
+			case ComboKey.Imaging:
 				return convertImage(inputFile, outputFile, convertTypeLower, conversionDetail);
 			case ComboKey.Email:
 				return convertEmail(inputFile, outputFile, convertTypeLower, conversionDetail, conversions);
@@ -217,7 +217,7 @@ internal sealed partial class ConversionService
 	private bool convertDocument(string inputFile, string outputFile, string convertTypeLower, ConversionDetail conversionDetail, List<String> conversions)
 	{
 		// Already in the target format: the file goes to ReplaceTarget instead of being converted.
-		if (PathUtil2.AreSameFormat(inputFile, convertTypeLower))
+		if (DocConversionAction.IsInFormat(inputFile, convertTypeLower))
 		{
 			return conversionDone(inputFile, outputFile, convertTypeLower);
 		}
@@ -256,7 +256,7 @@ internal sealed partial class ConversionService
 			s_log.Info(StringResources.Lookup(2038913007) + inputFile);
 		}
 
-		if (PathUtil2.AreSameFormat(inputFile, convertTypeLower))
+		if (DocConversionAction.IsInFormat(inputFile, convertTypeLower))
 		{
 			return conversionDone(inputFile, outputFile, convertTypeLower);
 		}
@@ -325,7 +325,7 @@ internal sealed partial class ConversionService
 
 	private bool convertPresentation(string inputFile, string outputFile, string convertTypeLower, ConversionDetail conversionDetail, List<String> conversions)
 	{
-		if (PathUtil2.AreSameFormat(inputFile, convertTypeLower))
+		if (DocConversionAction.IsInFormat(inputFile, convertTypeLower))
 		{
 			return conversionDone(inputFile, outputFile, convertTypeLower);
 		}
@@ -804,6 +804,11 @@ internal sealed partial class ConversionService
 	{
 		public ConversionService Owner;
 		public string InputPath;
+
+		public void OnConverted(string outputPath, string status)
+		{
+			Owner.reportProgress(InputPath, outputPath, status);
+		}
 	}
 
 	private sealed partial class OutputState
@@ -812,6 +817,11 @@ internal sealed partial class ConversionService
 		/// Set by outputAndSplit before Matches is used as the file filter.
 		/// </summary>
 		public string OutputPrefix;
+
+		public bool Matches(string file)
+		{
+			return file.EndsWith(OutputPrefix, StringComparison.OrdinalIgnoreCase);
+		}
 	}
 
 	private sealed partial class PdfState
@@ -822,6 +832,11 @@ internal sealed partial class ConversionService
 		/// </summary>
 		public ConversionService Owner;
 		public string InputPath;
+
+		public void OnConverted(string outputPath, string status)
+		{
+			Owner.reportProgress(InputPath, outputPath, status);
+		}
 	}
 
 	private sealed partial class LinkState
@@ -830,6 +845,21 @@ internal sealed partial class ConversionService
 		/// Folder of the body file, set before Replace is used as the match evaluator.
 		/// </summary>
 		public string Replacement;
+
+		/// <summary>
+		/// The first group holds the link; a relative one is made an absolute file URI under
+		/// Replacement, and a link with a scheme or a rooted path stays as it is.
+		/// </summary>
+		public string Replace(Match m)
+		{
+			Group link = m.Groups.Count > 1 && m.Groups[1].Success ? m.Groups[1] : m.Groups[0];
+			if (link.Value.Length == 0 || link.Value.Contains(":") || Path.IsPathRooted(link.Value))
+			{
+				return m.Value;
+			}
+			string target = new Uri(Path.Combine(Replacement, Uri.UnescapeDataString(link.Value))).AbsoluteUri;
+			return m.Value.Substring(0, link.Index - m.Index) + target + m.Value.Substring(link.Index - m.Index + link.Length);
+		}
 	}
 
 	private sealed partial class ImageState
@@ -840,6 +870,11 @@ internal sealed partial class ConversionService
 		/// </summary>
 		public ConversionService Owner;
 		public string InputPath;
+
+		public void OnConverted(string outputPath, string status)
+		{
+			Owner.reportProgress(InputPath, outputPath, status);
+		}
 	}
 
 	private sealed partial class TempWorkspace : IDisposable
@@ -871,6 +906,30 @@ internal sealed partial class ConversionService
 				// exception already leaving the using block.
 				s_log.Warn(StringResources.Lookup(2038910134) + GetPath(), ex);
 			}
+		}
+
+		public string GetPath()
+		{
+			return _path;
+		}
+
+		/// <summary>
+		/// Copies file into the workspace under the six-character stem "source" with its own
+		/// extension, so LibreOffice names its results after that stem (outputAndSplit cuts it off).
+		/// </summary>
+		public string GetPath(string file)
+		{
+			string copy = Path.Combine(_path, "source" + Path.GetExtension(file));
+			File.Copy(file, copy, true);
+			return copy;
+		}
+
+		/// <summary>
+		/// The folder LibreOffice writes into, apart from the copied input.
+		/// </summary>
+		public string GetDirectory()
+		{
+			return Directory.CreateDirectory(Path.Combine(_path, "out")).FullName;
 		}
 	}
 }

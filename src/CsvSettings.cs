@@ -79,12 +79,20 @@ public static partial class CsvSettings {
 
 		public DelimiterMatch() {
 		}
+
+		public bool IsMatch(string name) {
+			return string.Equals(name, DelimiterValue.Trim(), System.StringComparison.OrdinalIgnoreCase);
+		}
 	}
 
 	private sealed partial class EncodingMatch {
 		public string EncodingValue;
 
 		public EncodingMatch() {
+		}
+
+		public bool IsMatch(string name) {
+			return string.Equals(name, EncodingValue.Trim(), System.StringComparison.OrdinalIgnoreCase);
 		}
 	}
 }

@@ -184,7 +184,7 @@ internal static class MagickImageConverter
             if (format == MagickFormat.Eps3)
             {
                 image.BackgroundColor = MagickColors.White;
-                image.Alpha(AlphaOption.Remove);
+                image.Alpha(AlphaAction.Remove);
                 image.Settings.Compression = CompressionMethod.Zip;
             }
 

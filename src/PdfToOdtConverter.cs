@@ -555,6 +555,38 @@ internal static partial class PdfToOdtConverter
         public static Func<Letter, bool> FirstLetterPredicate;
         public static Func<Letter, double> LetterScore;
         public static readonly DelegateCache Instance = new DelegateCache();
+
+        /// <summary>Words with visible text.</summary>
+        internal bool ate(Word w) => !string.IsNullOrWhiteSpace(w.Text);
+
+        internal int ate(TextBlock b) => b.ReadingOrder;
+
+        internal double ate(PositionedFragment f) => f.Top;
+
+        internal IEnumerable<Letter> etv(Word w) => w.Letters;
+
+        /// <summary>Letters with visible text.</summary>
+        internal bool ate(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+
+        internal double etw(Letter l) => l.PointSize;
+
+        internal int ate(IGrouping<double, Letter> g) => g.Count();
+
+        internal IEnumerable<Letter> atf(Word w) => w.Letters;
+
+        internal bool atf(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+
+        internal double etx(Letter l) => l.PointSize;
+
+        internal bool ate(double size) => size > 0d;
+
+        internal double ety(double size) => size;
+
+        internal IEnumerable<Word> ate(TextLine line) => line.Words;
+
+        internal bool atg(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+
+        internal double etz(Letter l) => l.PointSize;
     }
 
     /// <summary>

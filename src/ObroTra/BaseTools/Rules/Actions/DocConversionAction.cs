@@ -801,6 +801,27 @@ namespace ObroTra.BaseTools.Rules.Actions
             public string lastMessage;
             public string inputFile;
             public string outputFile;
+
+            // Reports the engine's progress once per change of message, and a requested
+            // cancellation once.
+            public void HandleProgress(object eventInfo)
+            {
+                if (isCancelled)
+                {
+                    return;
+                }
+                string message = ConvertingInternallyStatus;
+                if (Owner.Cancellation.IsCancellationRequested)
+                {
+                    isCancelled = true;
+                    message = CancelledStatus;
+                }
+                if (message != lastMessage)
+                {
+                    lastMessage = message;
+                    Owner.convUpdate?.Invoke(inputFile, outputFile, message);
+                }
+            }
         }
 
         // A delegate that defines a custom conversion.

@@ -43,7 +43,7 @@ namespace ObroTraConverter.Tests
         [Fact]
         public void ProgramStartsCommandLineModeAndNoArgumentsIsAUsageError()
         {
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(CliRunner).Assembly.Location), "ObroTraConverter.exe");
+            string exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ObroTraConverter.exe");
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" -038937575")
             {
                 UseShellExecute = false,
@@ -56,7 +56,7 @@ namespace ObroTraConverter.Tests
                 process.StandardInput.Close();
                 string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
-                Assert.Equal(3, process.ExitCode);
+                Assert.True(process.ExitCode == 3, error);
                 Assert.Contains("2038900091", error);
             }
         }

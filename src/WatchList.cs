@@ -28,7 +28,7 @@ public sealed class WatchList
 
     public WatchRow FindRow(ConversionEntry entry)
     {
-        return GetRows().FirstOrDefault(row => row.Entry == entry);
+        return GetRows().FirstOrDefault(row => row.Matches(entry));
     }
 
     public ConversionEntry FindConversion(WatchRow row, ConversionManager manager)

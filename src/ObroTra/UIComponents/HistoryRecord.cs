@@ -56,6 +56,17 @@ internal sealed class HistoryRecord
   public string Note;
 
   /// <summary>
+  /// The file a row converted from. A row older than a day outlives the pruning while its
+  /// Request, the file it wrote, is the Download of a live row: the later conversion of its
+  /// output.
+  /// </summary>
+  [JsonIgnore]
+  public string Download => Source;
+
+  [JsonIgnore]
+  public string Request => Output;
+
+  /// <summary>
   /// Durations keep whole milliseconds, so 1234.9 ms is saved as 1234, and the engine is saved as
   /// its enum name. The undo record itself is not saved: only its description goes in Note, in
   /// place of any saved note.

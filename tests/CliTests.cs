@@ -109,7 +109,8 @@ namespace ObroTraConverter.Tests
         {
             var options = new ConversionOptions2 { ToType = "nosuchtype" };
             options.SetSource(CommandKind.Convert);
-            Assert.Throws<TargetInvocationException>(() => RunConvert(options));
+            var error = Assert.Throws<TargetInvocationException>(() => RunConvert(options));
+            Assert.IsType<CliException>(error.InnerException);
 
             options.ToType = DocConversionAction.PDF_KEY;
             Assert.Equal(4, RunConvert(options));

@@ -1,7 +1,7 @@
 /*
  * Describes one conversion (what to watch, which formats, where output goes) and runs it.
  * StartWatching attaches file system watchers whose events call TriggerConversion, and
- * TriggerConversionAsync walks every path of the source on a new thread. Both paths end in
+ * TriggerConversionAsync walks every file of the source on a new thread. Both paths end in
  * ConvertOne, which picks the options for the run, computes the output path through SaveFolderFor
  * and drives a DocConversionAction. The thread static CurrentSession carries the entry's SessionId
  * into the conversion and is restored afterwards. A static counter shared by all entries tracks
@@ -186,7 +186,8 @@ namespace ObroTra.Conversions
             var t = new Thread((ThreadStart)delegate
             {
                 CurrentSession = SessionId;
-                foreach (string fileName in ConversionSource.GetAllDirectoriesOrFiles())
+                // A watched folder and its subfolders give their files.
+                foreach (string fileName in ConversionSource.GetAllDirectoriesOrFiles().SelectMany(p => Directory.Exists(p) ? Directory.GetFiles(p) : new[] { p }))
                 {
                     // Checked before each path; a path that has already started runs on until the
                     // action itself notices the token.

@@ -9,9 +9,9 @@ namespace ObroTra.UIComponents;
 
 internal sealed class HistoryRecord
 {
-  public const string SessionKind = "s";
+  public static readonly string SessionKind = StringResources.Lookup(2038898382);
 
-  public const string RowKind = "r";
+  public static readonly string RowKind = StringResources.Lookup(2038761724);
 
   [JsonProperty("k")]
   public string Kind;

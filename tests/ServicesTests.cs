@@ -172,6 +172,11 @@ namespace ObroTraConverter.Tests
             Assert.Null(Registry.CurrentUser.OpenSubKey(menu));
             using (RegistryKey written = Registry.CurrentUser.OpenSubKey(@"Software\AlriNor\ZendaZa"))
                 Assert.StartsWith(exe + "|1.0", written.GetValue("ExplorerMenuStamp") as string);
+
+            // Removing the menu, as the unregister switch does, drops the stamp too.
+            ExplorerContextMenu.Unregister();
+            using (RegistryKey written = Registry.CurrentUser.OpenSubKey(@"Software\AlriNor\ZendaZa"))
+                Assert.Null(written.GetValue("ExplorerMenuStamp"));
         }
 
         [Fact]

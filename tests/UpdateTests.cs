@@ -27,7 +27,7 @@ namespace ObroTraConverter.Tests
                 + "{\"2038765112\":\"" + version + "\",\"2038765138\":\"" + url + "\",\"2038765128\":\"" + sha256 + "\"}}}}}}";
         }
 
-        /// <summary>Serves body to at most count requests, then stops.</summary>
+        /// <summary>Serves body to at most count requests, and stops after 30 seconds.</summary>
         private static string Serve(byte[] body, int count)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -37,24 +37,19 @@ namespace ObroTraConverter.Tests
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
+            // Closing the listener at once could cut off the last response, so it stays open
+            // until the time limit.
             Task.Run(() =>
             {
-                try
+                for (int i = 0; i < count; i++)
                 {
-                    for (int i = 0; i < count; i++)
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                finally
-                {
-                    listener.Close();
+                    HttpListenerContext context = listener.GetContext();
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
                 }
             });
-            Task.Delay(TimeSpan.FromSeconds(60)).ContinueWith(t => listener.Close());
+            Task.Delay(TimeSpan.FromSeconds(30)).ContinueWith(t => listener.Close());
             return "http://127.0.0.1:" + port + "/package.zip";
         }
 

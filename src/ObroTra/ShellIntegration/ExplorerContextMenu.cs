@@ -24,6 +24,9 @@ namespace ObroTra.ShellIntegration
     {
         public const int MaxCascadeItems = 16;
 
+        /// <summary>Where RegisterIfChanged keeps the stamp of what it registered.</summary>
+        const string StampKey = @"Software\AlriNor\ZendaZa", StampValue = "ExplorerMenuStamp";
+
         /// <summary>
         /// Caps the target formats in one menu. BuildMenus keeps the first 14 allowed entries of
         /// the format list, in list order, and Register numbers them 01 to 14, so two digits always
@@ -76,9 +79,9 @@ namespace ObroTra.ShellIntegration
         public static List<ExplorerMenuItem> BuildMenus(ExplorerMenuSettings settings = null)
         {
             List<ExplorerMenuItem> items = new List<ExplorerMenuItem>();
-            // Extensions with the same slug fall into one group and share one cascading menu; the
-            // group key is that slug.
-            var groups = Extensions.GroupBy(key => Slug(key));
+            // Extensions of the same source type fall into one group and share one cascading menu;
+            // the group key is that type, as DocConversionAction gives it for the extension.
+            var groups = Extensions.GroupBy(extension => DocConversionAction.GetDocConversionFromFilename(extension));
             foreach (var group in groups)
             {
                 // A group whose slug equals DocConversionAction.ALL_KEY is skipped.
@@ -161,11 +164,11 @@ namespace ObroTra.ShellIntegration
             {
                 try
                 {
-                    using (Microsoft.Win32.RegistryKey written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\AlriNor\ZendaZa"))
+                    using (Microsoft.Win32.RegistryKey written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StampKey))
                     {
                         // Compared ignoring case. A missing key or value gives null, which never
                         // equals the stamp, so the first run always writes.
-                        if (stamp.Equals(written?.GetValue("ExplorerMenuStamp") as string, StringComparison.OrdinalIgnoreCase))
+                        if (stamp.Equals(written?.GetValue(StampValue) as string, StringComparison.OrdinalIgnoreCase))
                         {
                             return;
                         }
@@ -184,9 +187,9 @@ namespace ObroTra.ShellIntegration
                     // The stamp is stored only after the write succeeded. If Register or
                     // Unregister throws, the catch skips this step, the old stamp stays and the
                     // next call tries again.
-                    using (Microsoft.Win32.RegistryKey written = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\AlriNor\ZendaZa"))
+                    using (Microsoft.Win32.RegistryKey written = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StampKey))
                     {
-                        written.SetValue("ExplorerMenuStamp", stamp);
+                        written.SetValue(StampValue, stamp);
                     }
                     logger.Info((settings.Enabled ? "Registered" : "Unregistered") + " the explorer menu with " + Localizer.GetCurrentLanguage().Code + " on " + exePath);
                 }
@@ -285,9 +288,14 @@ namespace ObroTra.ShellIntegration
             return UsualTypes.TryGetValue(slug, out string[] formats) ? formats : new string[0];
         }
 
-        /// <summary>Removes all menu entries of this user.</summary>
+        /// <summary>Removes all menu entries of this user, and the stamp of what was registered, so
+        /// the next RegisterIfChanged writes them again.</summary>
         public static void Unregister()
         {
+            using (Microsoft.Win32.RegistryKey written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StampKey, writable: true))
+            {
+                written?.DeleteValue(StampValue, false);
+            }
             using (Microsoft.Win32.RegistryKey base57 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\SystemFileAssociations", writable: true))
             {
                 // A user without this key has no entries to remove.
@@ -326,8 +334,8 @@ namespace ObroTra.ShellIntegration
         public static string[] ConvertHereTypesFor(string fromType)
         {
             // Rebuilds every menu with no settings, so the result comes from UsualTypes and
-            // ignores the user's own lists and turned-off types. FromType holds the slug and ==
-            // compares exactly, so the argument must be that lowercase slug.
+            // ignores the user's own lists and turned-off types. FromType holds the source type and
+            // == compares exactly, so the argument must be that type.
             var item = BuildMenus().FirstOrDefault(candidate => candidate.FromType == fromType);
             // A type without a menu gives an empty array, never null.
             return item?.HereTypes ?? new string[0];

@@ -160,7 +160,7 @@ public static class FileIcons
             // A frozen brush cannot be modified afterwards and can be used from any thread, so the
             // cached image cannot be changed through it.
             brush.Freeze();
-            icon = IconFactory.CreateSourceForBrush(profile.Icon, brush, true);
+            icon = IconFactory.Create(profile.Icon, brush, true);
             Cache[key] = icon;
         }
 

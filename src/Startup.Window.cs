@@ -23,7 +23,7 @@ internal static partial class Startup
         // control is created.
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        IconFactory.cfu();
+        IconFactory.Initialize();
         ObroTra.Diagnostics.BugReports.CatchWindowErrors(System.Windows.Application.Current);
         // The window is told whether this process holds the primary claim and whether it was
         // started with a request.
@@ -39,5 +39,13 @@ internal static partial class Startup
     private sealed partial class StartupContext
     {
         public MainWindow Window;
+
+        /// <summary>
+        /// Once the main screen is ready, a crash of the last run is offered for a report.
+        /// </summary>
+        public void buy()
+        {
+            ObroTra.Diagnostics.BugReports.OfferAfterCrash(Window);
+        }
     }
 }

@@ -46,6 +46,8 @@ public sealed class UndoRecord
         return target;
     }
 
+    public string Source => source;
+
     public bool CanUndo => !undone;
 
     /// <summary>

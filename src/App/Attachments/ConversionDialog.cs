@@ -544,11 +544,11 @@ namespace App.Attachments
 
 		void Initialise(ObroTra.ConversionManager conversionManager)
 		{
-			IconFactory.EnsureLoaded();
+			IconFactory.Initialize();
 			// IconFactory is loaded before InitializeComponent builds the XAML controls.
 			InitializeComponent();
 			ThemeHelper.Apply(this);
-			Icon = IconFactory.GetAppIcon();
+			Icon = IconFactory.GetWindowIcon();
 
 			manager = conversionManager;
 			// LoadIcons looks brushes up with FindResource, so it runs after InitializeComponent

@@ -53,8 +53,8 @@ namespace App.Attachments
             _store = store;
 
             // Set the icons
-            Icon = IconFactory.GetAppIcon();
-            docIcon.Source = IconFactory.CreateImage(IconName.DocumentArrowRight, Brushes.White, true);
+            Icon = IconFactory.GetWindowIcon();
+            docIcon.Source = IconFactory.Create(IconName.DocumentArrowRight, Brushes.White, true);
             // Only the first file sets the icon and the source type, so filenames must hold at
             // least one entry.
             targetIcon.Source = FileIcons.GetIcon(Path.GetExtension(filenames[0]));

@@ -28,8 +28,8 @@ namespace App.Attachments
         public ItemDetailsPanel()
         {
             InitializeComponent();
-            documentIcon.Source = IconFactory.cfu(IconName.DocumentArrowRight, (Brush)FindResource(StringResources.Lookup(2038930696)), true);
-            actionIcon.Source = IconFactory.cfu(IconName.Play, Brushes.White, true);
+            documentIcon.Source = IconFactory.Create(IconName.DocumentArrowRight, (Brush)FindResource(StringResources.Lookup(2038930696)), true);
+            actionIcon.Source = IconFactory.Create(IconName.Play, Brushes.White, true);
             actionButton.Click += OnActionButtonClick;
         }
 
@@ -145,7 +145,7 @@ namespace App.Attachments
             };
             stackPanel.Children.Add(new System.Windows.Controls.Image
             {
-                Source = IconFactory.cfu(IconName.FolderOpen, (Brush)FindResource(StringResources.Lookup(2038907801)), true),
+                Source = IconFactory.Create(IconName.FolderOpen, (Brush)FindResource(StringResources.Lookup(2038907801)), true),
                 Width = 14.0,
                 Height = 14.0,
                 Margin = new Thickness(0.0, 0.0, 6.0, 0.0)
@@ -191,7 +191,7 @@ namespace App.Attachments
             // one for plain files.
             if (kind == RowKind.Folder)
             {
-                source = IconFactory.cfu(IconName.FolderOpen, (Brush)FindResource(struck ? StringResources.Lookup(2038930696) : StringResources.Lookup(2038907801)), true);
+                source = IconFactory.Create(IconName.FolderOpen, (Brush)FindResource(struck ? StringResources.Lookup(2038930696) : StringResources.Lookup(2038907801)), true);
             }
             else
             {

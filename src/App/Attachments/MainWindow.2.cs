@@ -33,13 +33,6 @@ namespace App.Attachments
     public sealed partial class MainWindow : Window, IComponentConnector, IStyleConnector
     {
         /// <summary>
-        /// Win32 call that brings the window with the given handle to the foreground. It returns
-        /// false when the system refuses the request.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
-        private static extern bool SetForegroundWindow(IntPtr windowHandle);
-
-        /// <summary>
         /// Idle-timer handler that processes every queued conversion request. The timer is stopped
         /// first so that each batch gets only one tick. The isDrainingQueue flag makes a nested
         /// tick return at once instead of processing the same items twice.
@@ -67,7 +60,7 @@ namespace App.Attachments
                     // factory's key, which also carries defaultSaveFolder. Each group becomes one
                     // request, and the requests are sorted. ToList materialises the whole sequence
                     // before any dialog opens.
-                    foreach (Tuple10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>> request in id
+                    foreach (TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>> request in id
                         .SelectMany(DelegateCache.Instance.SelectEntries)
                         .GroupBy(f.CreateTuple)
                         .Select(DelegateCache.Instance.GroupToTuple)
@@ -92,7 +85,7 @@ namespace App.Attachments
                             // marker names the history session. In every other case control
                             // reaches the quick-convert dialog below, with the progress window
                             // shown.
-                            if (request.GetItem0() && EnqueueConversion(request.GetItem8(), request.ToType, detail ?? conversionManager.Settings.GetDefault(), request.SaveIn, request.GetItem6(), request.GetItem9(), request.GetItem7() ? StringResources.Lookup(2038935299) : StringResources.Lookup(2038935312)))
+                            if (request.GetItem0() && EnqueueConversion(request.GetItem8(), request.ToType, detail ?? conversionManager.Settings.GetDefault(), request.SaveIn, request.GetItem6(), request.GetItem9(), request.FromType ? StringResources.Lookup(2038935299) : StringResources.Lookup(2038935312)))
                                 continue;
                             StartQuickConvert(request.GetItem8(), request.ToType, true, (QuickConvertProfile)null, (Dictionary<string, string>)null);
                         }
@@ -241,7 +234,7 @@ namespace App.Attachments
                 activeSession = null;
             if (activeSession == null)
             {
-                context.currentJob = new TransferProgressWindow(IconFactory.GetWindowOptions());
+                context.currentJob = new TransferProgressWindow(IconFactory.CreateAppIcon());
                 context.currentJob.AddActionRequestedHandler(new Action<IList<string>>(SelectSessionsByIds));
                 context.currentJob.AddActionRequestedHandler(new Action<string, ConversionHistory.ConversionOutcome?>(SelectSession));
                 context.currentJob.AddActionRequestedHandler(new Action<TransferProgressWindow.ProgressSnapshot>(ApplyJobStateToWindows));
@@ -636,7 +629,7 @@ namespace App.Attachments
             }, toType);
             if (profile != null)
             {
-                dialog.ApplyBasicOptions(!string.IsNullOrEmpty(profile.SaveIn) ? profile.SaveIn : Path.GetDirectoryName(files[0]), profile.Recurse, profile.KeepFolders, string.IsNullOrEmpty(profile.SaveIn));
+                dialog.ApplyBasicOptions(!string.IsNullOrEmpty(profile.SaveIn) ? profile.SaveIn : Path.GetDirectoryName(files[0]), profile.Recurse, profile.PreserveFolders, string.IsNullOrEmpty(profile.SaveIn));
                 if (profile.Options != null && DocConversionAction.IsLiced())
                     dialog.ApplyDetail(profile.Options);
                 else
@@ -818,16 +811,16 @@ namespace App.Attachments
         /// </summary>
         private void WireEvents()
         {
-            this.headerImage.Source = IconFactory.CreateIcon(IconName.History, (Brush)this.FindResource((object)StringResources.Lookup(2038907693)), true);
+            this.headerImage.Source = IconFactory.Create(IconName.History, (Brush)this.FindResource((object)StringResources.Lookup(2038907693)), true);
             this.historyButton.Click += new RoutedEventHandler(RunSearch);
-            this.headerBorder.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnHeaderClick);
+            this.headerBorder.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnRefreshMouseDown);
             this.headerBorder.MouseEnter += new MouseEventHandler(this.OnHeaderMouseEnter);
             this.headerBorder.MouseLeave += new MouseEventHandler(this.OnHeaderMouseLeave);
             this.headerBorder.ToolTip = (object)Localizer.Translate(StringResources.Lookup(2038935087));
-            this.newButton.Click += new RoutedEventHandler(OnNewButtonClick);
-            this.saveButton.Click += new RoutedEventHandler(OnSaveButtonClick);
-            this.deleteButton.Click += new RoutedEventHandler(OnDeleteButtonClick);
-            this.closeButton.Click += new RoutedEventHandler(SetFilterAll);
+            this.newButton.Click += new RoutedEventHandler(OnFilterInitialClicked);
+            this.saveButton.Click += new RoutedEventHandler(OnFilterInProgressClicked);
+            this.deleteButton.Click += new RoutedEventHandler(OnFilterErrorClicked);
+            this.closeButton.Click += new RoutedEventHandler(OnFilterDoneClicked);
         }
 
         private void RefreshViews() => historyView.ShowAndActivate();

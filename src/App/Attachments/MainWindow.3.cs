@@ -139,7 +139,7 @@ namespace App.Attachments
             context.owner = this;
             // Finds the row from the event's original source first, then falls back to the element
             // directly under the mouse.
-            System.Windows.Controls.ListViewItem item = this.FindListViewItem(e.OriginalSource) ?? this.FindListViewItem((object) e.MouseDevice.DirectlyOver);
+            System.Windows.Controls.ListViewItem item = FindListViewItem(e.OriginalSource) ?? FindListViewItem((object) e.MouseDevice.DirectlyOver);
             context.row = ((item != null) ? item.Content : null) as WatchRow;
             // Clicks outside a WatchRow are ignored, as are clicks while isWatching is already
             // set, so a second click before the flag clears queues nothing.
@@ -246,7 +246,7 @@ namespace App.Attachments
         }
 
         private ImageSource GetIcon(IconName icon, string brushKey) => 
-            IconFactory.cfu(icon, (Brush) this.FindResource(brushKey), true);
+            IconFactory.Create(icon, (Brush) this.FindResource(brushKey), true);
 
         private void OnNavigationSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -276,12 +276,12 @@ namespace App.Attachments
             {
                 return;
             }
-            // When ffq returns false the switch is undone. lastTab is set back at once, and the
+            // When ConfirmDiscardChanges returns false the switch is undone. lastTab is set back at once, and the
             // reselection is queued because setting SelectedItem inside its own change handler is
             // avoided. Example: rules to settings is refused, so later SelectedItem becomes
             // rulesTab again; that raises this handler with previousTab and lastTab both rulesTab,
             // and it returns at the check above.
-            if (!this.currentDocumentWindow.ffq())
+            if (!this.currentDocumentWindow.ConfirmDiscardChanges())
             {
                 this.lastTab = this.rulesTab;
                 DispatcherExtensions.BeginInvokeOnUi(this, new Action(this.ReturnToPriorTab));
@@ -294,7 +294,7 @@ namespace App.Attachments
         }
 
         private ImageSource GetTintedIcon(IconName icon, string brushKey) => 
-            IconFactory.cfu(icon, (Brush) this.FindResource(brushKey), true);
+            IconFactory.Create(icon, (Brush) this.FindResource(brushKey), true);
 
         private void HandleInstallFailure(LibreOfficeInstaller.InstallProgress progress)
         {
@@ -504,7 +504,7 @@ namespace App.Attachments
             // passed to IsWebUrl, and the path is opened only when that check accepts it.
             ConnectionSettings settings = UpdateService.esp() ?? UpdateService.zn();
             string path = (settings != null) ? settings.Path : null;
-            if (this.IsWebUrl(path))
+            if (IsWebUrl(path))
             {
                 this.OpenPath(path);
             }
@@ -530,7 +530,7 @@ namespace App.Attachments
         }
 
         private ImageSource GetBrushedIcon(IconName icon, string brushKey) => 
-            IconFactory.cfu(icon, (Brush) this.FindResource(brushKey), true);
+            IconFactory.Create(icon, (Brush) this.FindResource(brushKey), true);
 
         private void OnQuickConvertToggled(object sender, RoutedEventArgs e)
         {
@@ -605,7 +605,7 @@ namespace App.Attachments
         {
             // The double-click must land on a list item, so double-clicking empty space does not
             // edit the profile that is still selected.
-            if ((this.FindListViewItem(e.OriginalSource) != null) && (this.GetSelectedProfile() != null))
+            if ((FindListViewItem(e.OriginalSource) != null) && (this.GetSelectedProfile() != null))
             {
                 this.EditProfile(this.GetSelectedProfile());
             }
@@ -625,7 +625,7 @@ namespace App.Attachments
 
         private void OnProfileMouseUp(object sender, MouseButtonEventArgs e)
         {
-            System.Windows.Controls.ListViewItem item = this.FindListViewItem(e.OriginalSource);
+            System.Windows.Controls.ListViewItem item = FindListViewItem(e.OriginalSource);
             if (item != null)
             {
                 // A row whose DataContext is not a QuickConvertRow passes null.
@@ -668,7 +668,7 @@ namespace App.Attachments
         private void ReleaseBackgroundTask()
         {
             // Does nothing when no session is active.
-            this.activeSession?.fgb();
+            this.activeSession?.EndOperation();
         }
     }
 }

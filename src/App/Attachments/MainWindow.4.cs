@@ -60,7 +60,7 @@ namespace App.Attachments
 		/// before it is assigned throws NullReferenceException.
 		/// </summary>
 		[Serializable]
-		private sealed class DelegateCache
+		private sealed partial class DelegateCache
 		{
 			public static readonly DelegateCache Instance = new DelegateCache();
 
@@ -79,9 +79,9 @@ namespace App.Attachments
 			/// result keeps the first seven fields of the key's shape, then ends with a bool, a
 			/// string array and an options dictionary.
 			/// </summary>
-			public static Func<IGrouping<TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, string, string, bool>, Pair<ConversionOptions, string>>, Tuple10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>>> GroupToTupleSelector;
+			public static Func<IGrouping<TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, string, string, bool>, Pair<ConversionOptions, string>>, TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>>> GroupToTupleSelector;
 
-			public static Func<Tuple10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>>, bool> TupleFilter;
+			public static Func<TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>>, bool> TupleFilter;
 
 			public static Func<Dictionary<string, string>, bool> OptionsFilter;
 
@@ -294,7 +294,7 @@ namespace App.Attachments
 						window.conversionManager.LoadEntries();
 						foreach (ConversionEntry conversion in window.conversionManager.GetConversions())
 						{
-							window.favoriteStore.bdl(conversion);
+							window.favoriteStore.AddRow(conversion);
 						}
 					}
 					catch (Exception ex)
@@ -348,7 +348,7 @@ namespace App.Attachments
 			}
 		}
 
-		private sealed class PendingCountUpdate
+		private sealed partial class PendingCountUpdate
 		{
 			public MainWindow owner;
 
@@ -375,7 +375,7 @@ namespace App.Attachments
 
 			internal bool MatchesFilterText(string value)
 			{
-				return QuickConvertPopup.CanConvert(value, filterText);
+				return DocConversionAction.CanConvertTo(value, filterText);
 			}
 
 			internal bool IsNotExcluded(string value)
@@ -473,21 +473,8 @@ namespace App.Attachments
 			{
 				RunOnDialog(delegate(TransferProgressWindow dialog)
 				{
-					dialog.dyw();
+					dialog.ReportItemResult(tag.GetFirstValue(), tag.GetKind(), tag.GetText());
 				});
-				// For Prompt-kind values a second UI post runs later. Inside it, RunOnDialog only
-				// queues its own call, so tag.eyt() runs before that second dialog call.
-				if (tag.GetKind() == ArgumentKind.Prompt)
-				{
-					DispatcherExtensions.BeginInvokeOnUi(owner, delegate
-					{
-						RunOnDialog(delegate(TransferProgressWindow dialog)
-						{
-							dialog.dyw();
-						});
-						tag.eyt();
-					});
-				}
 			}
 
 			public void ReportCompleted()
@@ -529,7 +516,7 @@ namespace App.Attachments
 				// Marking the event handled stops the click from bubbling to parent elements of
 				// the link.
 				e.Handled = true;
-				owner.SelectSessionsByIds(runs.Select((Descriptor item) => item.dbj()).ToList());
+				owner.SelectSessionsByIds(runs.Select((Descriptor item) => item.GetRuleName()).ToList());
 			}
 
 			internal void OnLinkEnter(object sender, MouseEventArgs e)
@@ -557,10 +544,10 @@ namespace App.Attachments
 				{
 					// A null lookup result skips the edit, but the list selection is still
 					// cleared.
-					ConversionEntry conversionEntry = owner.favoriteStore.bdl(row, owner.conversionManager);
+					ConversionEntry conversionEntry = owner.favoriteStore.FindConversion(row, owner.conversionManager);
 					if (conversionEntry != null)
 					{
-						owner.EditWatch(conversionEntry, owner.favoriteStore.bdl().IndexOf(row));
+						owner.EditWatch(conversionEntry, owner.favoriteStore.GetRows().IndexOf(row));
 					}
 					owner.filesList.SelectedItems.Clear();
 				}
@@ -610,7 +597,7 @@ namespace App.Attachments
 		/// written only inside UI-thread callbacks, so UI readers see values from one report at a
 		/// time.
 		/// </summary>
-		private sealed class ConversionEntryHandler : ConversionEntry.IConversionProgress
+		private sealed partial class ConversionEntryHandler : ConversionEntry.IConversionProgress
 		{
 			private string status;
 
@@ -698,9 +685,8 @@ namespace App.Attachments
 			{
 				RunOnUi(delegate
 				{
-					status = tag.ezh(tag.eym());
-					outputPaths = tag.eym();
-					progressValue = tag.ezb();
+					status = tag.GetText();
+					progressValue++;
 				});
 			}
 
@@ -716,7 +702,7 @@ namespace App.Attachments
 			}
 		}
 
-		private sealed class SessionHolder
+		private sealed partial class SessionHolder
 		{
 			public ConversionSession session;
 		}
@@ -887,7 +873,7 @@ namespace App.Attachments
 			}
 		}
 
-		private sealed class EngineHolder
+		private sealed partial class EngineHolder
 		{
 			public MainWindow owner;
 
@@ -1238,7 +1224,7 @@ namespace App.Attachments
 								// Progress goes through ActionProgress, so OnInstallProgress runs
 								// on whichever thread the installer reports from; the returned
 								// string is discarded.
-								installAwaiter = LibreOfficeInstaller.InstallAsync(new ActionProgress<LibreOfficeInstaller.InstallProgress>(window.OnInstallProgress), window.cancellation.Token, null).GetAwaiter();
+								installAwaiter = LibreOfficeInstaller.InstallAsync(new ActionProgress<LibreOfficeInstaller.InstallProgress>(window.HandleInstallFailure), window.cancellation.Token, null).GetAwaiter();
 								if (!installAwaiter.IsCompleted)
 								{
 									num = (state = 0);

@@ -127,10 +127,10 @@ namespace App.Attachments
 			});
 			handler.profile = ConversionSettings.GetEdition();
 			// First throws if MatchesEdition accepts none of the three items.
-			ModeBox.SelectedItem = Enumerable.First(ModeBox.Items.Cast<ComboBoxItem>(), handler.MatchesEdition);
+			ModeBox.SelectedItem = Enumerable.First(ModeBox.Items.Cast<ComboBoxItem>(), handler.IsSelectedMode);
 			// Subscribed only after the initial selection, so loading the stored edition does not
 			// fire OnEditionChanged.
-			ModeBox.SelectionChanged += handler.OnEditionChanged;
+			ModeBox.SelectionChanged += handler.OnModeChanged;
 			IEnumerator enumerator = ConversionSettings.SupportedFormats.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
@@ -217,15 +217,15 @@ namespace App.Attachments
 			// The stored state is applied before Checked/Unchecked are subscribed, so loading it
 			// triggers no handler.
 			AutoOpenCheck.IsChecked = ConversionSettings.IsEnabled();
-			AutoOpenCheck.Checked += handler.OnAutoOpenChecked;
-			AutoOpenCheck.Unchecked += handler.OnAutoOpenUnchecked;
+			AutoOpenCheck.Checked += handler.OnEnabled;
+			AutoOpenCheck.Unchecked += handler.OnDisabled;
 			InstallButton.Click += handler.OnApply;
 			CancelButton.Click += handler.OnCancel;
 			ReinstallButton.Click += handler.OnRefresh;
 			UninstallButton.Click += handler.OnReset;
 			CloseButton.Click += handler.OnSave;
-			Closed += handler.OnWindowClosed;
-			IsVisibleChanged += handler.OnVisibilityChanged;
+			Closed += handler.OnClosed;
+			IsVisibleChanged += handler.OnVisibleChanged;
 			// Brings the new controls in line with the stored edition and engines.
 			RefreshLibreOfficeState();
 		}
@@ -285,7 +285,7 @@ namespace App.Attachments
 				// case because Windows paths are case-insensitive.
 				bool flag2 = text != null && string.Equals(text, LibreOfficeInstaller.InstalledSoffice(), StringComparison.OrdinalIgnoreCase);
 				LibreOfficeStatusText.Text = ((text == null) ? Localizer.Translate("ObroTra LibreOffice was not found on this PC.") : (flag2 ? Localizer.FormatText("Installed in this user account: {0}", text) : Localizer.FormatText("Installed on this PC: {0}", text)));
-				LibreOfficeIcon.Source = IconFactory.CreateIcon((text != null) ? IconName.Checkmark : IconName.Cancel, (Brush)FindResource((text != null) ? "AccentedIcon" : "ImportantBackground"), true);
+				LibreOfficeIcon.Source = IconFactory.Create((text != null) ? IconName.CheckmarkCircle : IconName.ErrorCircle, (Brush)FindResource((text != null) ? "AccentedIcon" : "ImportantBackground"), true);
 				LibreOfficeStatusBorder.Background = (Brush)FindResource((text != null) ? "AccentBackground" : "DangerBackground");
 				// While an install runs, cancellation is set and the buttons stay as
 				// ShowProgressPanel left them.
@@ -546,7 +546,7 @@ namespace App.Attachments
 				});
 			}
 			languageHandlers.languageTag = Localizer.GetSavedLanguage();
-			ComboBoxItem comboBoxItem = Enumerable.FirstOrDefault(LanguageBox.Items.Cast<ComboBoxItem>(), languageHandlers.MatchesLanguage) ?? ((ComboBoxItem)LanguageBox.Items[0]);
+			ComboBoxItem comboBoxItem = Enumerable.FirstOrDefault(LanguageBox.Items.Cast<ComboBoxItem>(), languageHandlers.IsLanguageItem) ?? ((ComboBoxItem)LanguageBox.Items[0]);
 			LanguageBox.SelectedItem = comboBoxItem;
 			TextBlock textBlock = LanguageHintText;
 			textBlock.Text = Localizer.FormatText("If the UI language is not available, then $1 will be used.", Localizer.GetCurrentLanguage().Name);
@@ -577,7 +577,7 @@ namespace App.Attachments
 			};
 			menuItem.Icon = new System.Windows.Controls.Image
 			{
-				Source = IconFactory.CreateIcon(icon, (Brush)Application.Current.FindResource(brushKey), true),
+				Source = IconFactory.Create(icon, (Brush)Application.Current.FindResource(brushKey), true),
 				Width = 16.0,
 				Height = 16.0
 			};
@@ -617,7 +617,7 @@ namespace App.Attachments
 			contextMenu.Items.Add(new System.Windows.Controls.Separator());
 			// Bound straight to conversionLog.ClearAll, with no confirmation in this method.
 			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Clear Entire List"), IconName.Broom, "ImportantBackground", conversionLog.ClearAll));
-			contextMenu.Opened += menuHandlers.OnMenuOpened;
+			contextMenu.Opened += menuHandlers.OnUndoMenuOpened;
 			return contextMenu;
 		}
 

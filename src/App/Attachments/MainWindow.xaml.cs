@@ -19,14 +19,9 @@ namespace App.Attachments
 {
     public partial class MainWindow : Window
     {
-        internal Button AddProfileButton;
-
-        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
-
         private void WireUpControls()
         {
-            Func<IconName, string, ImageSource> icon = CreateIcon;
+            Func<IconName, string, ImageSource> icon = GetIcon;
             ContextMenuIcon.Source = icon(IconName.Open, StringResources.Lookup(2038907530));
             SaveIcon.Source = icon(IconName.Save, StringResources.Lookup(2038907714));
             SettingsIcon.Source = icon(IconName.Settings, StringResources.Lookup(2038907714));
@@ -61,7 +56,7 @@ namespace App.Attachments
                 if (licenced)
                     foreach (string name in conversionManager.Settings.GetNames())
                         PresetComboBox.Items.Add(new ComboBoxItem { Content = name, Tag = name });
-                PresetComboBox.SelectedItem = PresetComboBox.Items.Cast<ComboBoxItem>().FirstOrDefault(IsCurrentPresetItem) ?? PresetComboBox.Items[0];
+                PresetComboBox.SelectedItem = PresetComboBox.Items.Cast<ComboBoxItem>().FirstOrDefault(IsCurrentPreset) ?? PresetComboBox.Items[0];
                 PresetComboBox.IsEnabled = licenced;
                 PresetHintText.Text = Localizer.Translate(licenced ? StringResources.Lookup(2038936029) : StringResources.Lookup(2038935999));
                 PresetBorder.Visibility = licenced ? Visibility.Visible : Visibility.Collapsed;
@@ -94,7 +89,7 @@ namespace App.Attachments
 
                 Image extImg = new Image
                 {
-                    Source = FileIcons.GetIcon((spec.Exts())[0].TrimStart('.')),
+                    Source = FileIcons.GetIcon(spec.Types[0].TrimStart('.')),
                     Width = 18,
                     Height = 18,
                     Margin = new Thickness(0, 0, 8, 0)
@@ -105,7 +100,7 @@ namespace App.Attachments
                 cbType.Content = tHeadIn;
                 item.checkBox = cbType;
                 AutomationProperties.SetName(item.checkBox, spec.FromType);
-                item.checkBox.Click += item.OnFormatToggled;
+                item.checkBox.Click += item.OnCheckChanged;
                 FormatMenuPanel.Children.Add(item.checkBox);
 
                 item.formatChips = new FormatChips
@@ -115,7 +110,7 @@ namespace App.Attachments
                     IsEnabled = typeOn
                 };
                 item.formatChips.Show(fmts, DocConversionAction.GetPossibleConversionTypesFor(spec.FromType));
-                item.formatChips.Changed += item.OnFormatToggled;
+                item.formatChips.Changed += item.OnFormatsChanged;
                 FormatMenuPanel.Children.Add(item.formatChips);
             }
         }
@@ -152,7 +147,7 @@ namespace App.Attachments
             QuickConvertToggle.IsChecked = QuickConverts.Enabled;
             RefreshQuickConvertState();
             UpdateQuickConvertToggleText();
-            QuickConvertToggle.Click += OnQuickConvertToggleClick;
+            QuickConvertToggle.Click += OnQuickConvertToggleClicked;
             ManageButton.Click += RefreshHistoryView;
             AddProfileButton.Click += UpdateSelectionState;
             DeleteProfileButton.Click += ReloadSelectedItem;
@@ -161,7 +156,7 @@ namespace App.Attachments
             ProfileList.SelectionChanged += HandleProfileListEvent;
             ProfileList.PreviewMouseLeftButtonUp += HandleProfileListEvent;
             SystemEvents.DisplaySettingsChanged += OnDisplaySettingsChanged;
-            QuickConverts.Changed += OnQuickConvertsChanged;
+            QuickConverts.Changed += OnAppearanceChanged;
             ReloadProfileList();
         }
 
@@ -255,7 +250,7 @@ namespace App.Attachments
         private void EditProfile(QuickConvertProfile profile)
         {
             ConversionDialog editor = ConversionDialog.CreateForProfile(conversionManager, profile);
-            if (!IconFactory.ShowModal(editor, IsVisible ? this : null)) return;
+            if (!IconFactory.ShowDialog(editor, IsVisible ? this : null)) return;
             if (editor.IsEditing())
             {
                 RemoveProfile(profile, false);
@@ -345,7 +340,7 @@ namespace App.Attachments
             state.profile = profile;
             state.owner = this;
             state.outputName = toType;
-            state.convertDirectly = convertDirectly;
+            state.silent = convertDirectly;
             state.progressReporter = EnsureProgressWindow();
             AssignSession(state.progressReporter, StringResources.Lookup(2038935299));
             state.progressReporter.BeginOperation();
@@ -353,7 +348,7 @@ namespace App.Attachments
             state.progressCounter = new int[1];
 
             state.progressTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250d) };
-            state.progressTimer.Tick += state.OnProgressTimerTick;
+            state.progressTimer.Tick += state.OnProgressTick;
             state.progressTimer.Start();
             state.options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             state.cancelToken = state.progressReporter.GetCancellationToken();
@@ -403,31 +398,10 @@ namespace App.Attachments
             request.SetTemplatePath(presetName);
             request.SetConversionDetail(DocConversionAction.IsLiced() ? profile.Options : null);
             request.SaveIn = profile.SaveIn ?? string.Empty;
-            request.SetIsIncluded(profile.KeepFolders);
+            request.SetIsIncluded(profile.PreserveFolders);
             request.SetReplacements(passwords);
             request.SetIsEnabled(true);
             EnqueueRequest(request);
-        }
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCode()]
-        public void InitializeComponent()
-        {
-            if (isInitialized)
-            {
-                return;
-            }
-
-            isInitialized = true;
-            Uri resourceLocater = new Uri(StringResources.Lookup(2038937142), UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateEventDelegate(System.Type delegateType, string handler)
-        {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
     }
 }

@@ -34,14 +34,14 @@ namespace App.Attachments
 
         public NameEntryDialog(IList<string> names, string currentName, bool hasFileName)
         {
-            IconFactory.cfu();
+            IconFactory.Initialize();
             InitializeComponent();
-            ThemeHelper.ayg(this);
+            ThemeHelper.Apply(this);
             existingNames = names.ToList();
             originalName = currentName;
-            Icon = IconFactory.fbn();
-            saveIcon.Source = IconFactory.cfu(IconName.Save, Brushes.White, true);
-            keyIcon.Source = IconFactory.cfu(IconName.Key, (Brush)FindResource(StringResources.Lookup(2038929062)), true);
+            Icon = IconFactory.GetWindowIcon();
+            saveIcon.Source = IconFactory.Create(IconName.Save, Brushes.White, true);
+            keyIcon.Source = IconFactory.Create(IconName.Key, (Brush)FindResource(StringResources.Lookup(2038929062)), true);
             nameTextBox.MaxLength = 60;
             foreach (string item in names)
             {

@@ -98,8 +98,8 @@ namespace App.Attachments
             InitializeComponent();
             ThemeHelper.Apply(this);
             Icon = IconFactory.FromIcon(a);
-            StatusIcon.Source = IconFactory.CreateIcon(IconName.DocumentArrowRight, GetBrush(StringResources.Lookup(2038907530)), true);
-            FolderIcon.Source = IconFactory.CreateIcon(IconName.FolderOpen, GetBrush(StringResources.Lookup(2038907801)), true);
+            StatusIcon.Source = IconFactory.Create(IconName.DocumentArrowRight, GetBrush(StringResources.Lookup(2038907530)), true);
+            FolderIcon.Source = IconFactory.Create(IconName.FolderOpen, GetBrush(StringResources.Lookup(2038907801)), true);
             CancelButton.Click += OnCancelClick;
             OpenButton.Click += OnOpenClick;
             _closeTimer.Tick += OnCloseTimerTick;
@@ -238,7 +238,7 @@ namespace App.Attachments
                 _ignoredFiles.Clear();
                 ErrorDetailsBox.Visibility = Visibility.Collapsed;
                 SetLink(null, Array.Empty<string>());
-                StatusIcon.Source = IconFactory.CreateIcon(IconName.DocumentArrowRight, GetBrush(StringResources.Lookup(2038907530)), true);
+                StatusIcon.Source = IconFactory.Create(IconName.DocumentArrowRight, GetBrush(StringResources.Lookup(2038907530)), true);
                 ProgressIndicator.Foreground = GetBrush(StringResources.Lookup(2038906919));
                 UpdateWorkArea();
             }
@@ -484,18 +484,18 @@ namespace App.Attachments
             if (IsCancelled())
             {
                 HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038928975), num, FormatFileCount(_totalCount));
-                StatusIcon.Source = IconFactory.CreateIcon(IconName.ErrorCircle, GetBrush(StringResources.Lookup(2038929005)), false);
+                StatusIcon.Source = IconFactory.Create(IconName.ErrorCircle, GetBrush(StringResources.Lookup(2038929005)), false);
             }
             else if (_failures.Count == 0 && _warnings.Count + _hiddenWarningCount == 0)
             {
                 HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038929042), FormatFileCount(num));
-                StatusIcon.Source = ((list.Count > 0) ? IconFactory.CreateIcon(IconName.ErrorCircle, GetBrush(StringResources.Lookup(2038929062)), true) : IconFactory.CreateIcon(IconName.CheckmarkCircle, GetBrush(StringResources.Lookup(2038929083)), true));
+                StatusIcon.Source = ((list.Count > 0) ? IconFactory.Create(IconName.ErrorCircle, GetBrush(StringResources.Lookup(2038929062)), true) : IconFactory.Create(IconName.CheckmarkCircle, GetBrush(StringResources.Lookup(2038929083)), true));
             }
             else
             {
                 // The denominator adds the retry files, which were never counted in _totalCount.
                 HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038929109), num, FormatFileCount(_totalCount + _retryFiles.Count));
-                StatusIcon.Source = IconFactory.CreateIcon(IconName.ErrorCircle, GetBrush((_failures.Count > 0) ? StringResources.Lookup(2038929142) : StringResources.Lookup(2038929062)), true);
+                StatusIcon.Source = IconFactory.Create(IconName.ErrorCircle, GetBrush((_failures.Count > 0) ? StringResources.Lookup(2038929142) : StringResources.Lookup(2038929062)), true);
             }
 
             ProgressIndicator.Foreground = ((_failures.Count > 0) ? GetBrush(StringResources.Lookup(2038929142)) : ((_warnings.Count + _hiddenWarningCount > 0) ? GetBrush(StringResources.Lookup(2038929062)) : GetBrush(StringResources.Lookup(2038906919))));

@@ -73,6 +73,18 @@ namespace ObroTra.Diagnostics
             };
         }
 
+        /// <summary>
+        /// The one sink of the hooks above: an error on a screen is shown at once; any other error
+        /// ends the program, so it is kept for the next start.
+        /// </summary>
+        private static void Catch(Exception exception)
+        {
+            if (exception == null) return;
+            System.Windows.Application application = System.Windows.Application.Current;
+            if (application != null && application.Dispatcher.CheckAccess()) ShowError(application.MainWindow, exception);
+            else RememberCrash(exception);
+        }
+
         /// <summary>Explicit, so an error the code already catches can be reported too.</summary>
         public static void ShowError(Window owner, Exception exception)
         {

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ObroTra.UIComponents;
+using Xunit;
+
+namespace ObroTraConverter.Tests
+{
+    /// <summary>
+    /// The logic below the window (issue 5): the ranked search of SearchComboBox, the clipboard
+    /// text of a history row and the conversion log behind the history window.
+    /// </summary>
+    public class WindowTests
+    {
+        [Fact]
+        public void SearchRanksExactThenPrefixThenWordThenAnywhere()
+        {
+            var names = new List<string> { "Adobe PDF/A", "my pdf", "PDF", "PDF (image)", "Spdf", "Word" };
+            Assert.Equal(new[] { "PDF", "PDF (image)", "Adobe PDF/A", "my pdf", "Spdf" }, SearchMatcher.FilterAndRank(names, n => n, "pdf"));
+            Assert.Equal(names, SearchMatcher.FilterAndRank(names, n => n, " "));
+        }
+
+        [Fact]
+        public void ClipboardTextHoldsTheRowsParts()
+        {
+            var row = new HistoryRow(@"C:\in\a.docx", @"C:\out\a.pdf", "x");
+            string text = ClipboardFormatter.Format(row);
+            Assert.StartsWith(@"C:\in\a.docx" + Environment.NewLine + @"C:\out\a.pdf" + Environment.NewLine, text);
+            Assert.Contains(row.When.ToString("yyyy-MM-dd HH:mm:ss"), text);
+        }
+
+        [Fact]
+        public void LogRecordsStatusPerSessionAndClears()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "history.db");
+            var log = new ConversionLog(new HistoryStore(path));
+            int changes = 0;
+            log.AddChanged((s, e) => changes++);
+            ConversionSession session = log.StartSession(ConversionSession.FromQuickConvert);
+            log.RecordStatus("a.docx", "a.pdf", "one", session.Id);
+            log.RecordStatus("a.docx", "a.pdf", "two", session.Id);
+            Assert.Single(log.GetRows());
+            Assert.Equal("two", log.FindRow("a.docx", "a.pdf").Status);
+            Assert.Same(session, log.FindSession(session.Id));
+            log.GetHistoryStore().Flush();
+            Assert.Single(new ConversionLog(new HistoryStore(path)).GetRows());
+            log.ClearAll();
+            Assert.Empty(log.GetRows());
+            Assert.Empty(log.GetSessions());
+            Assert.True(changes >= 3);
+        }
+    }
+}

@@ -131,29 +131,39 @@ namespace ObroTraConverter.Tests
                 ConvertToDir = folder,
                 ConversionDetail = new ConversionDetail { ConvertFromType = DocConversionAction.PDF_KEY, ConvertToType = "docx" }
             };
-            var progress = new Progress();
+            var progress = new RecordingProgress();
 
             List<OptionValue> results = new List<OptionValue>(entry.RunOnce(progress));
 
             Assert.Equal(new[] { first, second }, results.ConvertAll(r => r.GetName()));
             Assert.Equal(results, progress.Reported);
+            Assert.True(progress.Completed.IsSet);
             Directory.Delete(folder, true);
         }
+    }
 
-        private sealed class Progress : ConversionEntry.IConversionProgress
+    /// <summary>
+    /// Progress that records what a run reports, with an event set when the run ends.
+    /// </summary>
+    internal sealed class RecordingProgress : ConversionEntry.IConversionProgress
+    {
+        public readonly List<OptionValue> Reported = new List<OptionValue>();
+        public readonly ManualResetEventSlim Completed = new ManualResetEventSlim();
+
+        public CancellationToken Token => CancellationToken.None;
+
+        public void ReportProgress(IList<string> files)
         {
-            public readonly List<OptionValue> Reported = new List<OptionValue>();
+        }
 
-            public CancellationToken Token => CancellationToken.None;
+        public void ReportProgress(OptionValue result)
+        {
+            Reported.Add(result);
+        }
 
-            public void ReportProgress(IList<string> files)
-            {
-            }
-
-            public void ReportProgress(OptionValue result)
-            {
-                Reported.Add(result);
-            }
+        public void ReportCompleted()
+        {
+            Completed.Set();
         }
     }
 }

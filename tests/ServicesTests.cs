@@ -83,9 +83,11 @@ namespace ObroTraConverter.Tests
             reloaded.RemoveConversion(reloaded.GetConversions()[0]);
             manager.RemoveConversion(entry);
 
-            entry.TriggerConversionAsync();
-            Assert.True(finished.Wait(TimeSpan.FromSeconds(30)));
+            var progress = new RecordingProgress();
+            entry.TriggerConversionAsync(progress);
+            Assert.True(progress.Completed.Wait(TimeSpan.FromSeconds(30)));
             Assert.Equal(2, started);
+            Assert.Single(progress.Reported);
             manager.LoadEntries();
             Assert.Empty(manager.GetConversions());
         }

@@ -140,9 +140,9 @@ namespace App.Attachments
             try
             {
                 System.IO.Directory.CreateDirectory(SupportBundle.GetTempFolderPath());
-                string path = Path.Combine(SupportBundle.GetTempFolderPath(), "Sample realtime files.xlsx");
-                // Writes the caller's bytes to a fixed temp name and opens it with the shell's
-                // default program; any failure ends up in StatusText.
+                string path = Path.Combine(SupportBundle.GetTempFolderPath(), "Screenshot.png");
+                // Writes the screenshot (PNG bytes from BugReports.Capture) to a fixed temp name and
+                // opens it with the shell's default program; any failure ends up in StatusText.
                 File.WriteAllBytes(path, output);
                 System.Diagnostics.Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }

@@ -825,7 +825,8 @@ namespace App.Attachments
 
 			internal void OnMenuClose(object sender, RoutedEventArgs e)
 			{
-				owner.RefreshViews();
+				owner.ShowFromTray();
+				owner.OnShowSettingsTabClicked(sender, e);
 			}
 
 			internal void OnMenuToggle(object sender, RoutedEventArgs e)
@@ -953,12 +954,12 @@ namespace App.Attachments
 
 			internal void OpenOutputFolder()
 			{
-				owner.OpenHistoryOutput(true);
+				owner.OpenHistoryOutput(false);
 			}
 
 			internal void SetUndoEnabled()
 			{
-				owner.OpenHistoryOutput(false);
+				owner.OpenHistoryOutput(true);
 			}
 
 			internal void Redo()

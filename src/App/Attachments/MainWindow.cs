@@ -147,7 +147,7 @@ namespace App.Attachments
 				string name = Localizer.Translate("ObroTra " + EngineDisplayName(key));
 				System.Windows.Controls.Image image = new System.Windows.Controls.Image
 				{
-					Source = FileIcons.GetIcon(EngineIconName(key)),
+					Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(EngineIconName(key), UriKind.Relative)),
 					Width = 24.0,
 					Height = 24.0,
 					Margin = new Thickness(0.0, 0.0, 12.0, 0.0),
@@ -221,8 +221,8 @@ namespace App.Attachments
 			AutoOpenCheck.Unchecked += handler.OnDisabled;
 			InstallButton.Click += handler.OnApply;
 			CancelButton.Click += handler.OnCancel;
-			ReinstallButton.Click += handler.OnRefresh;
-			UninstallButton.Click += handler.OnReset;
+			ReinstallButton.Click += handler.OnReset;
+			UninstallButton.Click += handler.OnRefresh;
 			CloseButton.Click += handler.OnSave;
 			Closed += handler.OnClosed;
 			IsVisibleChanged += handler.OnVisibleChanged;
@@ -504,7 +504,7 @@ namespace App.Attachments
 				case ComboKey.ExcelStandard:
 					return "For .xls and .xlsx workbooks.";
 				case ComboKey.Pdf:
-					return "/ObroTraConverter;component/Assets/Color Icons/file-pdf.png";
+					return "For .pdf files.";
 				default:
 					return "For CSV files, plain .txt files, and email attachments.";
 			}
@@ -549,7 +549,7 @@ namespace App.Attachments
 			ComboBoxItem comboBoxItem = Enumerable.FirstOrDefault(LanguageBox.Items.Cast<ComboBoxItem>(), languageHandlers.IsLanguageItem) ?? ((ComboBoxItem)LanguageBox.Items[0]);
 			LanguageBox.SelectedItem = comboBoxItem;
 			TextBlock textBlock = LanguageHintText;
-			textBlock.Text = Localizer.FormatText("If the UI language is not available, then $1 will be used.", Localizer.GetCurrentLanguage().Name);
+			textBlock.Text = Localizer.FormatText("If the UI language is not available, then {0} will be used.", Localizer.GetCurrentLanguage().Name);
 			// Subscribed last, so selecting the saved language does not fire OnLanguageChanged.
 			LanguageBox.SelectionChanged += languageHandlers.OnLanguageChanged;
 		}
@@ -594,8 +594,8 @@ namespace App.Attachments
 			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Edit Job"), IconName.Edit, "AccentedIconFading", EditSelectedWatch));
 			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Delete Job"), IconName.Delete, "DangerousBackground", RemoveSelectedWatches));
 			contextMenu.Items.Add(new System.Windows.Controls.Separator());
-			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Output Folder"), IconName.FolderOpen, "ImportantBackground", ShowBusyState));
-			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Source Folder"), IconName.FolderArrowRight, "ImportantBackground", HideBusyState));
+			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Output Folder"), IconName.FolderOpen, "ImportantBackground", HideBusyState));
+			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Source Folder"), IconName.FolderArrowRight, "ImportantBackground", ShowBusyState));
 			return contextMenu;
 		}
 
@@ -891,7 +891,7 @@ namespace App.Attachments
 			{
 				EnqueueRequest(options);
 			}
-			else if (arguments.Length != 0 && ConversionOptions.IsSwitchMatch(arguments[0], "--remember-explorer-setup"))
+			else if (arguments.Length != 0 && ConversionOptions.IsSwitchMatch(arguments[0], ConvertRequestChannel.ShowSwitch))
 			{
 				DispatcherExtensions.BeginInvokeOnUi(this, ShowFromTray);
 			}

@@ -150,7 +150,7 @@ namespace App.Attachments
             QuickConvertToggle.Click += OnQuickConvertToggleClicked;
             ManageButton.Click += RefreshHistoryView;
             AddProfileButton.Click += UpdateSelectionState;
-            DeleteProfileButton.Click += ReloadSelectedItem;
+            DeleteProfileButton.Click += OnDeleteProfileClicked;
             DuplicateProfileButton.Click += OnDuplicateProfileClick;
             ProfileList.MouseDoubleClick += HandleSelectionEvent;
             ProfileList.SelectionChanged += HandleProfileListEvent;

@@ -559,7 +559,7 @@ namespace App.Attachments
             {
                 Progress = _processedCount,
                 TotalCount = _totalCount,
-                FailedCount = num,
+                FailedCount = _failedFiles.Count,
                 RemainingCount = _failures.Count + _retryFiles.Count,
                 IsComplete = true,
                 IsCancelled = IsCancelled()

@@ -698,7 +698,7 @@ namespace ObroTra.Cli
                 runner.reportList(args, e);
             }
 
-            public void AllFinished()
+            public void ReportCompleted()
             {
             }
 

@@ -187,14 +187,7 @@ namespace ObroTra.Conversions
             {
                 CurrentSession = SessionId;
                 // A watched folder and its subfolders give their files.
-                foreach (string fileName in ConversionSource.GetAllDirectoriesOrFiles().SelectMany(p => Directory.Exists(p) ? Directory.GetFiles(p) : new[] { p }))
-                {
-                    // Checked before each path; a path that has already started runs on until the
-                    // action itself notices the token.
-                    if (cts.Token.IsCancellationRequested)
-                        break;
-                    TriggerConversion(fileName, cts.Token);
-                }
+                ConvertAll(ConversionSource.GetAllDirectoriesOrFiles().SelectMany(p => Directory.Exists(p) ? Directory.GetFiles(p) : new[] { p }).ToList(), cts.Token, progress, null);
             });
 
             // Wire Cancel before starting the thread, so an early cancel is not missed.
@@ -210,29 +203,37 @@ namespace ObroTra.Conversions
         public IEnumerable<OptionValue> RunOnce(IConversionProgress progress)
         {
             CancellationToken token = progress?.Token ?? CancellationToken.None;
-            List<string> files = ConversionSource.GetAllDirectoriesOrFiles();
-            progress?.ReportProgress(files);
             var results = new List<OptionValue>();
-            var worker = new Thread(() =>
-            {
-                foreach (string file in files)
-                {
-                    if (token.IsCancellationRequested)
-                        break;
-                    OptionValue result = TriggerConversion(file, token);
-                    // A null result is a file stopped by the cancel: nothing to report.
-                    if (result == null)
-                        continue;
-                    results.Add(result);
-                    progress?.ReportProgress(result);
-                }
-            });
+            var worker = new Thread(() => ConvertAll(ConversionSource.GetAllDirectoriesOrFiles(), token, progress, results));
             runningOnce = true;
             worker.Start();
             using (token.Register(() => StopConverting(worker)))
                 worker.Join();
             runningOnce = false;
             return results;
+        }
+
+        /// <summary>
+        /// Converts the files one by one until the token is cancelled, telling progress the files,
+        /// each result and the end of the run; results, when given, collects the results.
+        /// </summary>
+        private void ConvertAll(IList<string> files, CancellationToken token, IConversionProgress progress, List<OptionValue> results)
+        {
+            progress?.ReportProgress(files);
+            foreach (string file in files)
+            {
+                // Checked before each path; a path that has already started runs on until the
+                // action itself notices the token.
+                if (token.IsCancellationRequested)
+                    break;
+                OptionValue result = TriggerConversion(file, token);
+                // A null result is a file stopped by the cancel: nothing to report.
+                if (result == null)
+                    continue;
+                results?.Add(result);
+                progress?.ReportProgress(result);
+            }
+            progress?.ReportCompleted();
         }
 
         internal static TimeSpan CancelGrace = TimeSpan.FromMilliseconds(500);
@@ -437,6 +438,8 @@ namespace ObroTra.Conversions
             void ReportProgress(IList<string> files);
 
             void ReportProgress(OptionValue result);
+
+            void ReportCompleted();
         }
     }
 }

@@ -22,16 +22,6 @@ internal sealed class ArrayValue : ValueBase
         get { return 9; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         ArrayValue copy = new ArrayValue();

@@ -27,16 +27,6 @@ internal sealed class BoolValue : ValueBase
         get { return 3; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         BoolValue copy = new BoolValue();

@@ -27,16 +27,6 @@ internal sealed class CharValue2 : ValueBase
         get { return 16; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         CharValue2 copy = new CharValue2();

@@ -27,16 +27,6 @@ internal sealed class Int16Value : ValueBase
         get { return 20; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         Int16Value copy = new Int16Value();

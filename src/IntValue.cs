@@ -27,16 +27,6 @@ internal sealed class IntValue : ValueBase
         get { return 21; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         IntValue copy = new IntValue();

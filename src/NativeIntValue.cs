@@ -28,16 +28,6 @@ internal sealed class NativeIntValue : ValueBase
         get { return 19; }
     }
 
-    /// <summary>
-    /// Takes the other box's value through SetValue(object), so the same conversions apply.
-    /// </summary>
-    public override ValueBase Assign(ValueBase other)
-    {
-        SetElementType(other.GetElementType());
-        SetValue(other.GetBoxedValue());
-        return this;
-    }
-
     public override ValueBase Clone()
     {
         NativeIntValue copy = new NativeIntValue();

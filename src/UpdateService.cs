@@ -52,10 +52,6 @@ public static class UpdateService
 
     public static ConnectionSettings GetLatestInfo() => UpdateChecker.GetCachedPatch(DocumentLabel.CreateDefault(), GetSettings());
 
-    public static ConnectionSettings esp() => GetPendingUpdate();
-
-    public static ConnectionSettings zn() => GetLatestInfo();
-
     /// <summary>
     /// Turns the automatic check on or off.
     /// </summary>

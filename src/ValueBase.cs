@@ -6,7 +6,15 @@ internal abstract class ValueBase
 
     public abstract void SetValue(object value);
 
-    public abstract ValueBase Assign(ValueBase other);
+    /// <summary>
+    /// Takes the other box's value through SetValue(object), so the box's own conversions apply.
+    /// </summary>
+    public virtual ValueBase Assign(ValueBase other)
+    {
+        SetElementType(other.GetElementType());
+        SetValue(other.GetBoxedValue());
+        return this;
+    }
 
     public abstract ValueBase Clone();
 

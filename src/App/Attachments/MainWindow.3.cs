@@ -488,7 +488,7 @@ namespace App.Attachments
         {
             // When esp returns settings the update is installed; otherwise the same link as the
             // home handlers is opened. OpenLogFolder below does the same.
-            if (UpdateService.esp() != null)
+            if (UpdateService.GetPendingUpdate() != null)
             {
                 this.InstallUpdate();
             }
@@ -502,7 +502,7 @@ namespace App.Attachments
         {
             // Prefers esp and falls back to zn; null settings give a null path, which is still
             // passed to IsWebUrl, and the path is opened only when that check accepts it.
-            ConnectionSettings settings = UpdateService.esp() ?? UpdateService.zn();
+            ConnectionSettings settings = UpdateService.GetPendingUpdate() ?? UpdateService.GetLatestInfo();
             string path = (settings != null) ? settings.Path : null;
             if (IsWebUrl(path))
             {
@@ -512,7 +512,7 @@ namespace App.Attachments
 
         private void OpenLogFolder(object sender, RoutedEventArgs e)
         {
-            if (UpdateService.esp() != null)
+            if (UpdateService.GetPendingUpdate() != null)
             {
                 this.InstallUpdate();
             }

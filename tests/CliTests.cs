@@ -12,14 +12,14 @@ namespace ObroTraConverter.Tests
 {
     /// <summary>
     /// The command line, driven the way Program.RunCli builds its runner. Hidden names read as
-    /// their ids, so a command word is typed as its id.
+    /// h plus their ids, so a command word is typed that way.
     /// </summary>
     public class CliTests
     {
-        private const string HelpCommand = "2038901019";
-        private const string ListCommand = "2038900983";
-        private const string LicenseCommand = "2038900969";
-        private const string ConvertCommand = "2038900933";
+        private static readonly string HelpCommand = StringResources.Lookup(2038901019);
+        private static readonly string ListCommand = StringResources.Lookup(2038900983);
+        private static readonly string LicenseCommand = StringResources.Lookup(2038900969);
+        private static readonly string ConvertCommand = StringResources.Lookup(2038900933);
 
         private readonly StringWriter stdout = new StringWriter();
         private readonly StringWriter stderr = new StringWriter();
@@ -44,7 +44,7 @@ namespace ObroTraConverter.Tests
         public void ProgramStartsCommandLineModeAndNoArgumentsIsAUsageError()
         {
             string exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ObroTraConverter.exe");
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" -038937575")
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" -2038937575")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -57,7 +57,7 @@ namespace ObroTraConverter.Tests
                 string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
                 Assert.True(process.ExitCode == 3, error);
-                Assert.Contains("2038900091", error);
+                Assert.Contains(StringResources.Lookup(2038900091), error);
             }
         }
 
@@ -66,7 +66,7 @@ namespace ObroTraConverter.Tests
         {
             Assert.Equal(0, Run(HelpCommand));
             Assert.Equal(HelpText.CliUsage(true, false) + stdout.NewLine, stdout.ToString());
-            Assert.Equal(0, Run("--unknown", "2038902522"));
+            Assert.Equal(0, Run("--unknown", StringResources.Lookup(2038902522)));
         }
 
         [Fact]
@@ -75,11 +75,11 @@ namespace ObroTraConverter.Tests
             Assert.Equal(0, Run(ListCommand));
             foreach (string type in DocConversionAction.GetAllTypes())
                 Assert.Contains(type, stdout.ToString());
-            Assert.Contains(string.Join("2038903988", SecurityInfo.GetPdfCryptoAlgorithms()), stdout.ToString());
+            Assert.Contains(string.Join(StringResources.Lookup(2038903988), SecurityInfo.GetPdfCryptoAlgorithms()), stdout.ToString());
 
             stdout.GetStringBuilder().Clear();
             Assert.Equal(0, Run(ListCommand, DocConversionAction.PDF_KEY));
-            Assert.Contains("docx", stdout.ToString());
+            Assert.Contains(StringResources.Lookup(2038895518), stdout.ToString());
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace ObroTraConverter.Tests
         public void LicenceWithoutLicencePrintsTheIssueAndExits4()
         {
             Assert.Equal(4, Run(LicenseCommand));
-            Assert.Contains("2038905012", stderr.ToString());
+            Assert.Contains(StringResources.Lookup(2038905012), stderr.ToString());
             Assert.Equal(3, Run(LicenseCommand, "extra"));
         }
 
@@ -101,7 +101,7 @@ namespace ObroTraConverter.Tests
         public void ConvertFromTheCommandLineStopsAtTheParser()
         {
             Assert.Equal(3, Run(ConvertCommand, "a.docx"));
-            Assert.Contains("2038901006", stderr.ToString());
+            Assert.Contains(StringResources.Lookup(2038901006), stderr.ToString());
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace ObroTraConverter.Tests
 
             options.ToType = DocConversionAction.PDF_KEY;
             Assert.Equal(4, RunConvert(options));
-            Assert.Contains("2038905012", stderr.ToString());
+            Assert.Contains(StringResources.Lookup(2038905012), stderr.ToString());
         }
 
         [Fact]

@@ -15,16 +15,16 @@ namespace ObroTraConverter.Tests
 {
     /// <summary>
     /// The free engine, called as DocConversionAction.TryConvertWithFreeEngine calls it. Target
-    /// types are hidden names, so they are given as their ids.
+    /// types are hidden names, so they are given as the stand-in reads them.
     /// </summary>
     public class EngineTests : IDisposable
     {
-        private const string PdfType = "2038895520";
-        private const string TextType = "2038895530";
-        private const string WordType = "2038910180";
-        private const string CsvType = "2038907079";
-        private const string Rc4x128 = "2038915798";
-        private const string Semicolon = "2038909342";
+        private static readonly string PdfType = StringResources.Lookup(2038895520);
+        private static readonly string TextType = StringResources.Lookup(2038895530);
+        private static readonly string WordType = StringResources.Lookup(2038910180);
+        private static readonly string CsvType = StringResources.Lookup(2038907079);
+        private static readonly string Rc4x128 = StringResources.Lookup(2038915798);
+        private static readonly string Semicolon = StringResources.Lookup(2038909342);
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 

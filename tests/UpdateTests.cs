@@ -14,7 +14,7 @@ namespace ObroTraConverter.Tests
     /// <summary>
     /// Updates (job V5): the manifest is checked, the update picked, and its package downloaded
     /// from a server that the test runs on 127.0.0.1, verified and extracted. Hidden manifest keys
-    /// read as their ids.
+    /// read as h plus their ids.
     /// </summary>
     public class UpdateTests
     {
@@ -23,8 +23,8 @@ namespace ObroTraConverter.Tests
         private static string Manifest(string version, string url, string sha256)
         {
             // format version, body, revision, groups; channel and edition are the label's defaults
-            return "{\"2038763888\":2,\"2038763986\":{\"2038765074\":7,\"2038765060\":{\"app\":{\"2038764333\":{\"2038909411\":"
-                + "{\"2038765112\":\"" + version + "\",\"2038765138\":\"" + url + "\",\"2038765128\":\"" + sha256 + "\"}}}}}}";
+            return "{\"h2038763888\":2,\"h2038763986\":{\"h2038765074\":7,\"h2038765060\":{\"app\":{\"h2038764333\":{\"h2038909411\":"
+                + "{\"h2038765112\":\"" + version + "\",\"h2038765138\":\"" + url + "\",\"h2038765128\":\"" + sha256 + "\"}}}}}}";
         }
 
         /// <summary>Serves body to at most count requests, and stops after 30 seconds.</summary>

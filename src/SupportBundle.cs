@@ -66,7 +66,7 @@ public static class SupportBundle
         var contents = new List<string>();
         using (var zipArchive = ZipFile.Open(archivePath, ZipArchiveMode.Create))
         {
-            AddTextEntry(zipArchive, "session.json", BuildUserData(options));
+            AddTextEntry(zipArchive, "user_data.json", BuildUserData(options));
             // The document bytes and source files share one name set because they share a folder,
             // so a second a.docx gets a numbered name.
             var entryNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -284,7 +284,7 @@ public static class SupportBundle
         // Matches a quoted Source, SourcePath, OutputPath or TempDirectory key, in any case,
         // followed by a colon and a quoted non-empty value. The lazy value ends at the next quote,
         // and the whole pair is replaced.
-        return Regex.Replace(text, "\\\"(?:Source|SourcePath|OutputPath|TempDirectory)\\\"\\s*:\\s*\\\".+?\\\"",
+        return Regex.Replace(text, "\\\"(Source|SourcePath|OutputPath|TempDirectory)\\\"\\s*:\\s*\\\".+?\\\"",
             "\"$1\": \"<本机路径已隐藏>\"", RegexOptions.IgnoreCase);
     }
 

@@ -24,7 +24,7 @@ public static class UpdateService
         /// </summary>
         public void ats()
         {
-            UpdateDownloader.DeleteStaleDirectories(UpdateDownloader.GetDefaultDownloadPath(), DateTime.UtcNow);
+            UpdateDownloader.DeleteStaleDirectories(UpdateDownloader.GetDefaultDownloadPath(), DateTime.Now);
         }
     }
 

@@ -121,16 +121,17 @@ namespace ObroTraConverter.Tests
             var old = new HistoryRow("r1", "s1", "a.docx", "a.pdf", Done, DateTime.Now.AddDays(-2));
             var recent = new HistoryRow("r2", "s1", "a.pdf", "a.png", Done, DateTime.Now.AddHours(-1));
             var alone = new HistoryRow("r3", "s1", "b.docx", "b.pdf", StringResources.Lookup(2038897581), DateTime.Now.AddDays(-2));
+            var today = new HistoryRow("r4", "s1", "c.docx", "c.pdf", Done, DateTime.Now.AddHours(-20));
             store.Save(session);
-            foreach (HistoryRow row in new[] { old, recent, alone })
+            foreach (HistoryRow row in new[] { old, recent, alone, today })
                 store.Save(row);
             store.Flush();
 
             SessionHistory history = new HistoryStore(path).Load();
 
             Assert.Equal("s1", history.GetSessions().Single().Id);
-            Assert.Equal(new[] { "r1", "r2" }, history.GetHistoryRows().Select(r => r.Id));
-            Assert.True(history.GetHistoryRows()[1].IsDone);
+            Assert.Equal(new[] { "r1", "r4", "r2" }, history.GetHistoryRows().Select(r => r.Id));
+            Assert.True(history.GetHistoryRows()[2].IsDone);
             Assert.Equal(ConversionHistory.ConversionOutcome.Error, alone.Outcome);
             store.Clear();
             Assert.Empty(new HistoryStore(path).Load().GetHistoryRows());
@@ -197,7 +198,8 @@ namespace ObroTraConverter.Tests
             string archive = SupportBundle.CreateReportArchive(options, folder, options.GetEntries(), SupportBundle.BuildSupportReport());
 
             using (ZipArchive zip = ZipFile.OpenRead(archive))
-                Assert.Equal(new[] { "session.json", "大文件/转换文档.log", "大文件/a.docx", "运行环境与转换器设置.txt", "支持包说明.txt" }, zip.Entries.Select(e => e.FullName));
+                Assert.Equal(new[] { "user_data.json", "大文件/转换文档.log", "大文件/a.docx", "运行环境与转换器设置.txt", "支持包说明.txt" }, zip.Entries.Select(e => e.FullName));
+            Assert.Equal("{\"sourcePath\": \"<本机路径已隐藏>\"}", SupportBundle.ScrubSensitiveText("{\"sourcePath\": \"/home/someone/a.docx\"}"));
             Assert.Equal(MailResult.Unavailable, MapiMail.SendAsync("support", "subject", SupportBundle.BuildReadme(options), new[] { archive }).Result);
         }
 

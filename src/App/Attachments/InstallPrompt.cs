@@ -30,7 +30,7 @@ namespace App.Attachments
             installButton.Click += (sender, e) => Install();
             skipButton.Click += (sender, e) =>
             {
-                UpdateService.GetSettings().SkippedVersion = pending.BuildAddress();
+                UpdateService.GetSettings().SkippedVersion = pending.ResolveEndpoint().ToString();
                 UpdateService.GetSettings().Save();
                 DialogResult = false;
             };

@@ -234,7 +234,8 @@ namespace ObroTra.UIComponents
         /// </summary>
         bool Compact(bool drop)
         {
-            var now = UtcNowSource();
+            // Rows and sessions are stamped in local time, so the clock is compared in local time too.
+            var now = UtcNowSource().ToLocalTime();
             var count = live.Count;
 
             foreach (var key in live.Where(pair => now - pair.Value.Record.At > TimeSpan.FromDays(90)).Select(pair => pair.Key).ToList())

@@ -18,7 +18,7 @@ internal static partial class Startup
         bool claimed = ObroTra.ShellIntegration.ConvertRequestChannel.ClaimPrimary();
         // Secondary conversion launches hand their already-expanded items to the primary
         // session.  Only if no primary answers does this process become the window owner.
-        if (!claimed && ObroTra.ShellIntegration.ConvertRequestChannel.TrySend(options != null ? options.ToArguments() : new[] { ObroTra.ShellIntegration.ConvertRequestChannel.ShowSwitch })) return;
+        if (!claimed && ObroTra.ShellIntegration.ConvertRequestChannel.TrySend(options != null ? options.ToArguments() : new[] { StringResources.Lookup(2038935324) })) return;
         // Visual styles and the text rendering default must be set before any Windows Forms
         // control is created.
         Application.EnableVisualStyles();

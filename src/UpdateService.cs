@@ -40,10 +40,12 @@ public static class UpdateService
     public static void AddStateChanged(EventHandler handler) => stateChanged += handler;
 
     /// <summary>
-    /// Starts the automatic check when it is on and due.
+    /// Reports the saved state, so a cached update shows at once, then starts the automatic check
+    /// when it is on and due.
     /// </summary>
     public static void Initialize()
     {
+        OnStateChanged();
         if (UpdateChecker.IsCheckDue(GetSettings(), DateTime.UtcNow))
             zm((Action<TransferResult>)null);
     }
@@ -72,8 +74,9 @@ public static class UpdateService
         Task.Run(() => UpdateChecker.CheckForUpdates(label, GetSettings(), null, DateTime.UtcNow)).ContinueWith(task =>
         {
             TransferResult result = task.IsFaulted ? new TransferResult { ErrorMessage = task.Exception.InnerException.Message } : task.Result;
-            onDone?.Invoke(result);
+            // The state goes first, so the text that onDone writes is what stays.
             OnStateChanged();
+            onDone?.Invoke(result);
         }, scheduler);
     }
 

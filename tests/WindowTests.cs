@@ -7,8 +7,9 @@ using Xunit;
 namespace ObroTraConverter.Tests
 {
     /// <summary>
-    /// The logic below the window (issue 5): the ranked search of SearchComboBox, the clipboard
-    /// text of a history row and the conversion log behind the history window.
+    /// The logic below the window (issues 5 and 11): the ranked search of SearchComboBox, the
+    /// clipboard text of a history row, how the history window files a row, the update state at
+    /// start and the conversion log behind the history window.
     /// </summary>
     public class WindowTests
     {
@@ -27,6 +28,26 @@ namespace ObroTraConverter.Tests
             string text = ClipboardFormatter.Format(row);
             Assert.StartsWith(@"C:\in\a.docx" + Environment.NewLine + @"C:\out\a.pdf" + Environment.NewLine, text);
             Assert.Contains(row.When.ToString("yyyy-MM-dd HH:mm:ss"), text);
+        }
+
+        [Fact]
+        public void HistoryRowsAreFiledByTheirResult()
+        {
+            var clean = new HistoryRow("a.docx", "a.pdf", StringResources.Lookup(2038898500));
+            var warned = new HistoryRow("b.docx", "b.pdf", StringResources.Lookup(2038898500)) { FreeFailure = "x" };
+            var skipped = new HistoryRow("c.docx", "c.pdf", StringResources.Lookup(2038897581));
+            Assert.Equal(new[] { ConversionHistory.ConversionOutcome.History, ConversionHistory.ConversionOutcome.Changes, ConversionHistory.ConversionOutcome.Skips },
+                new[] { clean.Action, warned.Action, skipped.Action });
+        }
+
+        [Fact]
+        public void UpdateServiceReportsTheSavedStateAtStart()
+        {
+            UpdateService.GetSettings().Enabled = false;
+            int changes = 0;
+            UpdateService.AddStateChanged((s, e) => changes++);
+            UpdateService.Initialize();
+            Assert.Equal(1, changes);
         }
 
         [Fact]

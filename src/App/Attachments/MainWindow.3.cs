@@ -386,7 +386,7 @@ namespace App.Attachments
             // A null filterText or an empty historyFilter disables that test, so with both unset
             // every row passes. Example: filterText "A" with no outcome keeps all rows of session
             // "A". The cast throws if the item is not a HistoryRow.
-            return ((this.filterText == null) || (row.SessionId == this.filterText)) && (!this.historyFilter.HasValue || (row.Outcome == this.historyFilter.Value));
+            return ((this.filterText == null) || (row.SessionId == this.filterText)) && (!this.historyFilter.HasValue || (row.Outcome == this.historyFilter.Value) || (row.Action == this.historyFilter.Value));
         }
 
         private void OnRefreshTimerTick(object sender, EventArgs e)

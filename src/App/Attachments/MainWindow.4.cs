@@ -473,7 +473,7 @@ namespace App.Attachments
 			{
 				RunOnDialog(delegate(TransferProgressWindow dialog)
 				{
-					dialog.ReportItemResult(tag.GetFirstValue(), tag.GetKind(), tag.GetText());
+					dialog.ReportItemResult(tag.GetName(), tag.GetKind(), tag.GetText());
 				});
 			}
 

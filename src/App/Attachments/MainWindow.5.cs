@@ -90,6 +90,8 @@ namespace App.Attachments
 			isShellHost = claimed;
 			startedWithRequest = hasRequest;
 			InitializeComponent();
+			// The first settings page is picked once every panel exists.
+			mainNavList.SelectedItem = navItemFiles;
 			conversionManager = new ConversionManager(ReportConversionStatus, ShowPendingCount);
 			conversionLog = new ConversionLog(new HistoryStore(HistoryStore.DefaultPath));
 			idleTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
@@ -99,6 +101,7 @@ namespace App.Attachments
 			BuildSettingsControls();
 			LoadLanguageChoices();
 			InitializeTrayIcon();
+			(IsAutoStartEnabled() ? KeepRunningRadio : ExitOnCloseRadio).IsChecked = true;
 			filesList.ItemsSource = favoriteStore.GetRows();
 			filesList.ContextMenu = BuildRowContextMenu();
 			historyView.historyList.ItemsSource = conversionLog.GetRows();

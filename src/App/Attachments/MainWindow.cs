@@ -891,7 +891,7 @@ namespace App.Attachments
 			{
 				EnqueueRequest(options);
 			}
-			else if (arguments.Length != 0 && ConversionOptions.IsSwitchMatch(arguments[0], ConvertRequestChannel.ShowSwitch))
+			else if (arguments.Length != 0 && ConversionOptions.IsSwitchMatch(arguments[0], "--remember-explorer-setup"))
 			{
 				DispatcherExtensions.BeginInvokeOnUi(this, ShowFromTray);
 			}

@@ -1,7 +1,8 @@
 /*
  * One floating drop window per enabled quick-convert profile: files dropped on one of its format
  * buttons go to the callbacks' OnConvertWithOptions with that format, a click on the name edits
- * the profile. The window shows the profile's colour, the progress of a run and its result.
+ * the profile, and its context menu hands on the other callbacks. The window shows the saved
+ * profile's colour, the progress of a run and its result.
  */
 using System;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace App.Attachments
 {
     public sealed class QuickConvertPopup : Window
     {
-        private readonly QuickConvertProfile profile;
+        private QuickConvertProfile profile;
         private readonly ConvertCallbacks callbacks;
         private readonly int index;
         private readonly Border frame = new Border { CornerRadius = new CornerRadius(6), Padding = new Thickness(8), BorderThickness = new Thickness(2) };
@@ -34,7 +35,13 @@ namespace App.Attachments
             ShowInTaskbar = false;
             Topmost = true;
             SizeToContent = SizeToContent.WidthAndHeight;
-            nameText.MouseLeftButtonUp += (sender, e) => callbacks.OnProfileSelected?.Invoke(profile);
+            nameText.MouseLeftButtonUp += (sender, e) => callbacks.OnProfileSelected?.Invoke(this.profile);
+            ContextMenu = new ContextMenu();
+            AddMenuItem("New quick-convert window", callbacks.OnClear);
+            AddMenuItem("Show window", callbacks.OnStart);
+            AddMenuItem("Turn off quick convert", callbacks.OnFinish);
+            AddMenuItem("Reset", callbacks.OnReset);
+            AddMenuItem("Remove", () => callbacks.OnProfileChanged?.Invoke(this.profile));
             StackPanel content = new StackPanel();
             content.Children.Add(nameText);
             content.Children.Add(formatPanel);
@@ -42,16 +49,25 @@ namespace App.Attachments
             content.Children.Add(stateText);
             frame.Child = content;
             Content = frame;
-            MouseLeftButtonDown += (sender, e) => DragMove();
+            // A press on the name is left to its click, which DragMove would swallow.
+            MouseLeftButtonDown += (sender, e) => { if (!nameText.IsMouseOver) DragMove(); };
             ApplyAppearance();
             CheckScreenPlacement();
         }
 
+        private void AddMenuItem(string text, Action action)
+        {
+            MenuItem item = new MenuItem { Header = Localizer.Translate(text) };
+            item.Click += (sender, e) => action?.Invoke();
+            ContextMenu.Items.Add(item);
+        }
+
         /// <summary>
-        /// Name, colour and one drop button per format of the profile.
+        /// Name, colour and one drop button per format of the profile as it is saved now.
         /// </summary>
         public void ApplyAppearance()
         {
+            profile = QuickConverts.All.FirstOrDefault(p => p.Id == profile.Id) ?? profile;
             Title = nameText.Text = profile.Name;
             Brush colour = new SolidColorBrush((Color)ColorConverter.ConvertFromString(profile.Colour ?? "#0078D4"));
             frame.BorderBrush = colour;
@@ -100,10 +116,14 @@ namespace App.Attachments
             frame.BeginAnimation(OpacityProperty, new DoubleAnimation(1, 0.4, TimeSpan.FromMilliseconds(200)) { AutoReverse = true, RepeatBehavior = new RepeatBehavior(count) });
         }
 
+        /// <summary>
+        /// value files of count are done.
+        /// </summary>
         public void ShowProgress(double value, int count)
         {
             progress.Visibility = Visibility.Visible;
-            progress.Value = value * 100;
+            progress.Maximum = Math.Max(count, 1);
+            progress.Value = value;
             stateText.Text = Localizer.FormatText("{0}", count);
         }
 

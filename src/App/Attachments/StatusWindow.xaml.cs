@@ -226,10 +226,10 @@ namespace App.Attachments
             // include unfinished ones. Example: 2 finished History rows, 1 unfinished History row,
             // 1 finished Changes row and 1 Skips row give all 5, success 2, changes 1, attention 0
             // and skipped 1.
-            int successCount = rows.Count(row => row.Outcome == ConversionHistory.ConversionOutcome.History && row.IsDone);
-            int changesCount = rows.Count(row => row.Outcome == ConversionHistory.ConversionOutcome.Changes && row.IsDone);
-            int attentionCount = rows.Count(row => row.Outcome == ConversionHistory.ConversionOutcome.Attention && row.IsDone);
-            int skippedCount = rows.Count(row => row.Outcome == ConversionHistory.ConversionOutcome.Skips);
+            int successCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.History && row.IsDone);
+            int changesCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Changes && row.IsDone);
+            int attentionCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Attention && row.IsDone);
+            int skippedCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Skips);
             GetFirstRadioButton().Content = Localizer.FormatText("status.all_fmt", new object[] { rows.Count });
             GetSecondRadioButton().Content = CreateBadgeContent("SuccessColor", Localizer.FormatText("status.success_fmt", new object[] { successCount }));
             GetThirdRadioButton().Content = CreateBadgeContent("WarningColor", Localizer.FormatText("status.changes_fmt", new object[] { changesCount }));
@@ -397,8 +397,8 @@ namespace App.Attachments
             // Without a tracking snapshot there are no new rows, which leads to the 'no new'
             // message.
             List<HistoryRow> newRows = selectedHistoryRows == null ? new List<HistoryRow>() : conversionLog.GetRows().Where(IsNotSelected).ToList();
-            List<HistoryRow> changedRows = newRows.Where(row => row.Outcome == ConversionHistory.ConversionOutcome.Changes).ToList();
-            int attentionCount = newRows.Count(row => row.Outcome == ConversionHistory.ConversionOutcome.Attention);
+            List<HistoryRow> changedRows = newRows.Where(row => row.Action == ConversionHistory.ConversionOutcome.Changes).ToList();
+            int attentionCount = newRows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Attention);
             // Only changed and attention rows count as news; successes and skips alone give the
             // muted 'no new' line.
             if (changedRows.Count == 0 && attentionCount == 0)
@@ -472,7 +472,7 @@ namespace App.Attachments
             bool pendingShown = AppendPendingSummary();
             // The skipped hint names the last skipped new row. It appears only with more than one
             // change and no pending summary.
-            HistoryRow skippedRow = newRows.LastOrDefault(row => row.Outcome == ConversionHistory.ConversionOutcome.Skips);
+            HistoryRow skippedRow = newRows.LastOrDefault(row => row.Action == ConversionHistory.ConversionOutcome.Skips);
             if (skippedRow != null && changedRows.Count > 1 && !pendingShown)
             {
                 statusText.Inlines.Add(new Run(" · "));

@@ -48,6 +48,14 @@ public class HistoryRow : INotifyPropertyChanged
 
   public ConversionHistory.ConversionOutcome Outcome => ConversionHistory.ToOutcome(status);
 
+  /// <summary>
+  /// How the history window files the row: a clean conversion is History, one done with a free
+  /// engine failure Changes, one that was not converted Skips; other rows keep their Outcome.
+  /// </summary>
+  public ConversionHistory.ConversionOutcome Action => IsDoneClean ? ConversionHistory.ConversionOutcome.History
+    : IsDoneWithWarning ? ConversionHistory.ConversionOutcome.Changes
+    : IsFailed ? ConversionHistory.ConversionOutcome.Skips : Outcome;
+
   internal event Action<HistoryRow> Edited;
 
   public string Source { get; }

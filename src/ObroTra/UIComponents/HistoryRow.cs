@@ -49,12 +49,11 @@ public class HistoryRow : INotifyPropertyChanged
   public ConversionHistory.ConversionOutcome Outcome => ConversionHistory.ToOutcome(status);
 
   /// <summary>
-  /// How the history window files the row: a clean conversion is History, one done with a free
-  /// engine failure Changes, one that was not converted Skips; other rows keep their Outcome.
+  /// How the history window files the row: one done with a free engine failure is Changes, one
+  /// that was not converted Skips, and every other row, finished or not, History.
   /// </summary>
-  public ConversionHistory.ConversionOutcome Action => IsDoneClean ? ConversionHistory.ConversionOutcome.History
-    : IsDoneWithWarning ? ConversionHistory.ConversionOutcome.Changes
-    : IsFailed ? ConversionHistory.ConversionOutcome.Skips : Outcome;
+  public ConversionHistory.ConversionOutcome Action => IsDoneWithWarning ? ConversionHistory.ConversionOutcome.Changes
+    : IsFailed ? ConversionHistory.ConversionOutcome.Skips : ConversionHistory.ConversionOutcome.History;
 
   internal event Action<HistoryRow> Edited;
 

@@ -95,7 +95,7 @@ namespace App.Attachments
             foreach (string f in paths.Where(p => !files.Contains(p, StringComparer.OrdinalIgnoreCase)))
             {
                 files.Add(f);
-                FileList.Items.Add(Path.GetFileName(f));
+                FileList.Items.Add(new ListBoxItem { Content = Path.GetFileName(f) });
             }
         }
 
@@ -339,10 +339,10 @@ namespace App.Attachments
             string uri = prefix + Uri.EscapeDataString(text);
             // Each pass trims max(50, excess/3) characters, measured on the escaped URI. For
             // example, a 2600-character URI has an excess of 600 and loses 200 characters.
-            // Trimming stops once the text is down to 200 characters.
+            // Trimming stops once the text is down to 200 characters, and no pass cuts below that.
             while (uri.Length > 2000 && text.Length > 200)
             {
-                text = text.Substring(0, text.Length - Math.Max(50, (uri.Length - 2000) / 3));
+                text = text.Substring(0, Math.Max(200, text.Length - Math.Max(50, (uri.Length - 2000) / 3)));
                 // Dropping a trailing high surrogate keeps a surrogate pair from being split
                 // before escaping.
                 if (char.IsHighSurrogate(text[text.Length - 1]))

@@ -1267,9 +1267,10 @@ namespace App.Attachments
 			var options = choice.Name is null ? currentOptions : GetSettingsStore().Get(choice.Name);
 			if (options is null)
 			{
-				// If the record has gone, the list falls back to the default record.
+				// If the record has gone, the list falls back to the default record, or the
+				// built-in defaults while none is stored.
 				FillSettingsChoices(StringResources.Lookup(2038905167));               // Vanished since the list was read
-				options = GetSettingsStore().Get(StringResources.Lookup(2038905167));
+				options = GetSettingsStore().Get(StringResources.Lookup(2038905167)) ?? ConversionFactory.DefaultDetail();
 			}
 
 			LoadOptions(options);
@@ -1621,7 +1622,8 @@ namespace App.Attachments
 				if (IsPendingSelected())
 				{
 					pendingSettingsName = null;                  // The pending record is now a stored one
-					FillSettingsChoices(activeSettingsName);
+					// The rebuilt list keeps the row the user has picked meanwhile, if any.
+					FillSettingsChoices(GetSelectedChoice() is { } picked ? picked.Name : activeSettingsName);
 					UpdateSettingsButtons();
 				}
 				return true;
@@ -1781,7 +1783,7 @@ namespace App.Attachments
 			}
 
 			// Destination folder must differ from the source folder
-			if (!fixedSource && !IsSaveBesideSource() && sourceFolderBox.Text == outputFolderBox.Text)
+			if (!fixedSource && !IsSaveBesideSource() && string.Equals(sourceFolderBox.Text.Trim().TrimEnd('\\'), outputFolderBox.Text.Trim().TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
 			{
 				MessageBox.Show(GetOwnerWindow(), Localizer.FormatText(StringResources.Lookup(2038908138), [Localizer.Translate(StringResources.Lookup(2038908178)), Localizer.Translate(StringResources.Lookup(2038908212))]), Localizer.Translate(StringResources.Lookup(2038908104)), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;

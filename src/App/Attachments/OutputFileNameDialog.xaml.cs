@@ -52,7 +52,7 @@ namespace App.Attachments
                     ToolTip = Localizer.Translate(StringResources.Lookup(2038938265))
                 };
                 // Each button captures its own item, so clicking it fills exactly that name and
-                // switches to the custom radio button.
+                // switches to the custom radio button when that is enabled.
                 nameButton.Click += delegate
                 {
                     FillName(item);
@@ -95,7 +95,10 @@ namespace App.Attachments
         private void FillName(string name)
         {
             nameTextBox.Text = name;
-            customNameRadio.IsChecked = true;
+            if (customNameRadio.IsEnabled)
+            {
+                customNameRadio.IsChecked = true;
+            }
             nameTextBox.Focus();
             nameTextBox.SelectAll();
         }

@@ -493,8 +493,9 @@ namespace App.Attachments
             }
             else
             {
-                // The denominator adds the retry files, which were never counted in _totalCount.
-                HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038929109), num, FormatFileCount(_totalCount + _retryFiles.Count));
+                // The denominator counts every file: the queued ones and the error files, which
+                // were never counted in _totalCount. Queued files sent to the retry list count once.
+                HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038929109), num, FormatFileCount(_allFiles.Count));
                 StatusIcon.Source = IconFactory.Create(IconName.ErrorCircle, GetBrush((_failures.Count > 0) ? StringResources.Lookup(2038929142) : StringResources.Lookup(2038929062)), true);
             }
 

@@ -55,7 +55,8 @@ internal static class FileCollector
 				continue;
 			}
 
-			var root = path.TrimEnd('\\', '/');
+			// A drive root such as C:\ keeps its separator, and is its own base.
+			var root = Path.GetPathRoot(path) == path ? path : path.TrimEnd('\\', '/');
 			// The base is the selected folder's parent. For C:\Docs\ the root is C:\Docs, and
 			// every file found beneath it reports C:\ as its base.
 			var relativeBase = Path.GetDirectoryName(root) ?? root;

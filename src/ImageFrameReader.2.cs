@@ -28,6 +28,12 @@ internal static partial class ImageFrameReader
         }
         if (!allFrames)
         {
+            // The first frame is selected again, since an earlier call may have left another one
+            // active.
+            if (frameCount > 1)
+            {
+                image.SelectActiveFrame(dimension, 0);
+            }
             frameCount = 1;
         }
         for (int i = 0; i < frameCount; i++)

@@ -110,8 +110,8 @@ internal static partial class ImageFrameReader
                     else
                     {
                         parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, 23L);
-                        first.SaveAdd(frame, parameters);
-                        frame.Dispose();
+                        using (frame)
+                            first.SaveAdd(frame, parameters);
                     }
 
                     count++;
@@ -160,7 +160,8 @@ internal static partial class ImageFrameReader
 
     /// <summary>
     /// Expects a tightly packed buffer of width × height × 4 bytes, with the fourth byte of each
-    /// pixel as alpha. The first three bytes are blended and copied in order. The caller must
+    /// pixel as alpha. The first three bytes are blended and copied in order, so they are blue
+    /// first, as Docnet's page images and the bitmap's memory both have them. The caller must
     /// dispose the result.
     /// </summary>
     public static Bitmap CreateBitmapFromRgba(byte[] rgba, int width, int height, int dpi)

@@ -24,7 +24,7 @@ internal sealed class PageBreakCleaner
     {
         var firstRun = (Aspose.Words.Run)para.FirstChild;
 
-        if (firstRun.Text == StringResources.Lookup(2038938353))
+        if (firstRun?.Text == StringResources.Lookup(2038938353))
             para.RemoveChild(firstRun);
     }
 
@@ -34,6 +34,8 @@ internal sealed class PageBreakCleaner
     private void CleanParagraphEnd(Aspose.Words.Paragraph para)
     {
         // the last run contains section breaks
+        if (para.ChildNodes.Count == 0)
+            return;
         var lastNode = para.ChildNodes[para.ChildNodes.Count - 1];
         if (lastNode.NodeType != Aspose.Words.NodeType.Run)
             return;

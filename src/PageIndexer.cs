@@ -172,6 +172,7 @@ public sealed class PageIndexer
     private void ResetLayout()
     {
         collector.Clear();
+        nodesByPage = null;
         GetDocument().UpdatePageLayout();
         startPageOverrides.Clear();
         endPageOverrides.Clear();

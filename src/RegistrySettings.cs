@@ -136,7 +136,7 @@ public sealed partial class RegistrySettings
     {
         try
         {
-            var regKey = Registry.CurrentUser.OpenSubKey(settingsStore.GetString(), true);
+            using var regKey = Registry.CurrentUser.OpenSubKey(settingsStore.GetString(), true);
             if (regKey == null)
                 return;
 

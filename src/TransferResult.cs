@@ -12,6 +12,6 @@ public sealed class TransferResult
 
 	public bool HasError()
 	{
-		return ErrorMessage == null;
+		return ErrorMessage != null;
 	}
 }

@@ -9,7 +9,7 @@ using System;
 static class TypeRegistry
 {
 	public static readonly Type EnumerableType;
-	public static readonly Type GenericListType;
+	public static readonly Type GenericListType = typeof(System.Collections.Generic.List<>);
 	public static readonly Type DictionaryType;
 	public static readonly Type ArrayType;
 	public static bool IsGenericOf(Type type)

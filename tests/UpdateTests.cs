@@ -105,6 +105,7 @@ namespace ObroTraConverter.Tests
             TransferResult result = UpdateChecker.CheckForUpdates(new DocumentLabel(), settings, null, DateTime.UtcNow);
 
             Assert.Contains(UpdateChecker.ManifestUrls[1], result.ErrorMessage);
+            Assert.True(result.HasError());
             Assert.Null(result.Source);
             Assert.Null(settings.LastCheckUtc);
             Assert.True(UpdateChecker.IsCheckDue(settings, DateTime.UtcNow));

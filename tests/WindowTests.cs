@@ -9,7 +9,7 @@ namespace ObroTraConverter.Tests
     /// <summary>
     /// The logic below the window (issues 5 and 11): the ranked search of SearchComboBox, the
     /// clipboard text of a history row, how the history window files a row, the update state at
-    /// start and the conversion log behind the history window.
+    /// start, the folder walk behind added files and the conversion log behind the history window.
     /// </summary>
     public class WindowTests
     {
@@ -48,6 +48,14 @@ namespace ObroTraConverter.Tests
             UpdateService.AddStateChanged((s, e) => changes++);
             UpdateService.Initialize();
             Assert.Equal(1, changes);
+        }
+
+        [Fact]
+        public void ADriveRootIsWalked()
+        {
+            string found = null, root = Path.GetPathRoot(Path.GetTempPath());
+            FileCollector.CollectFiles(new[] { root }, true, (file, folder) => { found = folder; return false; }, System.Threading.CancellationToken.None);
+            Assert.Equal(root, found);
         }
 
         [Fact]

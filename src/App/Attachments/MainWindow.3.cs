@@ -462,10 +462,10 @@ namespace App.Attachments
         private void OnUpdateCheckCompleted(TransferResult result)
         {
             this.checkNowButton.IsEnabled = true;
-            // Three cases: when HasError() is false, the text is built from the part of
-            // ErrorMessage before the first ';' (for "x;y" that is "x"); on error with a null
-            // Source a fixed translated text is shown; any other error passes null.
-            this.RefreshVersionInfo(!result.HasError() ? Localizer.FormatText(StringResources.Lookup(2038937457), new object[] { result.ErrorMessage.Split(new char[] { ';' })[0] }) : ((result.Source == null) ? Localizer.Translate(StringResources.Lookup(2038937421)) : null));
+            // Three cases: on error, the text is built from the part of ErrorMessage before the
+            // first ';' (for "x;y" that is "x"); without error and with a null Source a fixed
+            // translated text is shown; a found update passes null.
+            this.RefreshVersionInfo(result.HasError() ? Localizer.FormatText(StringResources.Lookup(2038937457), new object[] { result.ErrorMessage.Split(new char[] { ';' })[0] }) : ((result.Source == null) ? Localizer.Translate(StringResources.Lookup(2038937421)) : null));
         }
 
         private void OpenRecentDocument(object sender, RoutedEventArgs e)

@@ -53,6 +53,11 @@ namespace ObroTraConverter.Tests
             Assert.Null(store.GetDefault());
             Assert.True(store.Delete("SCANS"));
             Assert.Empty(store.GetNames());
+
+            // A file that can't be read is not overwritten by the next change.
+            File.WriteAllText(store.FilePath, "{ broken");
+            Assert.ThrowsAny<Exception>(() => store.Save("Scans", options));
+            Assert.Equal("{ broken", File.ReadAllText(store.FilePath));
         }
 
         [Fact]
@@ -64,6 +69,7 @@ namespace ObroTraConverter.Tests
             var manager = new ConversionManager(delegate { }, count => { if (count > 0) Interlocked.Increment(ref started); else finished.Release(); });
             ConversionEntry entry = manager.CreateNewEntry();
             entry.ConversionSource = new ConversionSource { SourceType = ConversionSourceType.DIRECTORY_WATCH, SourcePaths = new List<string> { watched } };
+            Assert.Equal(new[] { watched }, entry.ConversionSource.GetAllDirectoriesOrFiles("*.pdf"));
             entry.ConvertToDir = NewFolder();
             entry.TriggerOnCreation = true;
             // With a step after converting, ConvertOne passes over a path that is not a file.
@@ -90,6 +96,13 @@ namespace ObroTraConverter.Tests
             Assert.Single(progress.Reported);
             manager.LoadEntries();
             Assert.Empty(manager.GetConversions());
+
+            // An edited entry that replaces a watched one stops the old one's watching.
+            var replaced = new WatchProbe { ConversionSource = entry.ConversionSource };
+            manager.AddConversion(replaced);
+            manager.ReplaceConversion(entry, 0);
+            Assert.False(replaced.Watching);
+            manager.RemoveConversion(entry);
         }
 
         [Fact]
@@ -135,6 +148,15 @@ namespace ObroTraConverter.Tests
             Assert.Equal(ConversionHistory.ConversionOutcome.Error, alone.Outcome);
             store.Clear();
             Assert.Empty(new HistoryStore(path).Load().GetHistoryRows());
+
+            // A timed append that fails keeps its line, and the next save writes both.
+            Directory.CreateDirectory(path);
+            store.Save(today);
+            Thread.Sleep(2500);
+            Directory.Delete(path);
+            store.Save(recent);
+            Thread.Sleep(2500);
+            Assert.Equal(2, new HistoryStore(path).Load().GetHistoryRows().Count);
         }
 
         [Fact]
@@ -283,6 +305,11 @@ namespace ObroTraConverter.Tests
             Localizer.SetLanguage(Localizer.GetSavedLanguage());
             Assert.Equal("en", Localizer.GetCurrentLanguage().Code);
             Localizer.SaveLanguage(string.Empty);
+        }
+
+        private sealed class WatchProbe : ConversionEntry
+        {
+            public bool Watching => fileWatchers?.Any(w => w.EnableRaisingEvents) == true;
         }
 
         /// <summary>Reports on the caller's thread, unlike Progress, which posts.</summary>

@@ -124,7 +124,9 @@ namespace ObroTra
         internal void ReplaceConversion(ConversionEntry entry, int index)
         {
             // The index must be inside the list; otherwise the indexer throws
-            // ArgumentOutOfRangeException before anything is saved.
+            // ArgumentOutOfRangeException before anything is saved. The replaced entry stops
+            // watching, as a removed one does.
+            conversions[index].StopWatching();
             conversions[index] = entry;
             SaveEntries();
         }

@@ -143,9 +143,11 @@ namespace ObroTra.Conversions
             {
                 foreach (FileSystemWatcher fileWatcher in fileWatchers)
                 {
-                    // The watchers stay in the list until StartWatching replaces it.
+                    // The watchers are released, and StartWatching makes new ones.
                     fileWatcher.EnableRaisingEvents = false;
+                    fileWatcher.Dispose();
                 }
+                fileWatchers = null;
             }
         }
 
@@ -323,10 +325,9 @@ namespace ObroTra.Conversions
             try
             {
                 // Incremented inside the try, so the finally always pairs it with a decrement,
-                // also for runs that produce no files or fail. The callback gets the shared value,
-                // which other threads may have changed meanwhile.
-                Interlocked.Increment(ref currentConversionCount);
-                convCountUpdate(currentConversionCount);
+                // also for runs that produce no files or fail. The callback gets the value this
+                // change gave.
+                convCountUpdate(Interlocked.Increment(ref currentConversionCount));
                 
                 action.executeDownloadAction(file, file, string.Empty, string.Empty);
 
@@ -358,8 +359,7 @@ namespace ObroTra.Conversions
             }
             finally
             {
-                Interlocked.Decrement(ref currentConversionCount);
-                convCountUpdate(currentConversionCount);
+                convCountUpdate(Interlocked.Decrement(ref currentConversionCount));
             }
         }
 

@@ -89,7 +89,7 @@ namespace ObroTra.Conversions
 
         public void SaveDefault(ConversionDetail options)
         {
-            Contents c = Load();
+            Contents c = Load(true);
             c.Default = OptionsOnly(options);
             Write(c);
         }
@@ -97,7 +97,7 @@ namespace ObroTra.Conversions
         // Removes the saved default options.
         public void ResetDefault()
         {
-            Contents c = Load();
+            Contents c = Load(true);
             c.Default = null;
             Write(c);
         }
@@ -114,7 +114,7 @@ namespace ObroTra.Conversions
             string problem = CheckName(name);
             if (problem != null)
                 throw new ArgumentException(problem, nameof(name));
-            Contents c = Load();
+            Contents c = Load(true);
             // Replaces any set whose trimmed name matches ignoring case, then stores the trimmed
             // name. Example: saving my pdf over My PDF leaves one set named my pdf.
             c.Named.RemoveAll(s => SameName(s.Name, name));
@@ -124,7 +124,7 @@ namespace ObroTra.Conversions
 
         public bool Delete(string name)
         {
-            Contents c = Load();
+            Contents c = Load(true);
             // When no set matched, nothing is written and Changed does not fire.
             if (c.Named.RemoveAll(s => SameName(s.Name, name)) == 0)
                 return false;
@@ -218,7 +218,7 @@ namespace ObroTra.Conversions
             public List<NamedConversionSettings> Named { get; set; } = new List<NamedConversionSettings>();
         }
 
-        private Contents Load()
+        private Contents Load(bool forChange = false)
         {
             try
             {
@@ -233,11 +233,11 @@ namespace ObroTra.Conversions
                 c.Named.RemoveAll(s => IsDefaultName(s.Name));
                 return c;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!forChange)
             {
                 logger.Error($"Could not read conversion settings from {FilePath}", ex);
-                // Unreadable or invalid files are logged and read as empty; a change made then
-                // starts from that empty content when it is written.
+                // Unreadable or invalid files are logged and read as empty. A change reads with
+                // forChange, so the error reaches its caller and the file is not overwritten.
                 return new Contents();
             }
         }

@@ -50,9 +50,9 @@ namespace ObroTra.Conversions
                 {
                     foreach (string fileName in SourcePaths)
                     {
-                        // The mask is matched against the whole path of each watched folder.
-                        if (FitsMask(fileName, fileMask))
-                            finalResult.Add(fileName);
+                        // Each watched folder is listed whatever the mask, as in the recursive
+                        // branch; without recursion there are no subfolders to match it against.
+                        finalResult.Add(fileName);
                     }
 
                 }

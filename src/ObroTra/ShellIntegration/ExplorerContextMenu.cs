@@ -230,10 +230,10 @@ namespace ObroTra.ShellIntegration
                             // the separator flag only when the menu also lists formats.
                             WriteItem(shell, "00-convert", ConvertHereWithSettingsText, BuildConvertHereWithSettingsCommand(exePath), fileMenu.HereTypes.Length != 0);
                         }
-                        // The options entry is always written. It is flagged only when there is no
-                        // preset entry and formats are listed, so at most one of these two entries
-                        // carries the flag.
-                        WriteItem(shell, "01-options", ConvertWithOptionsText, BuildCommand(exePath, string.Empty, false), !presetItem && fileMenu.HereTypes.Length != 0);
+                        // The options entry is always written, numbered after the last format so
+                        // it follows them. It is flagged only when there is no preset entry and
+                        // formats are listed, so at most one of these two entries carries the flag.
+                        WriteItem(shell, (fileMenu.HereTypes.Length + 1).ToString("00") + "-options", ConvertWithOptionsText, BuildCommand(exePath, string.Empty, false), !presetItem && fileMenu.HereTypes.Length != 0);
                     }
                     foreach (string extension in fileMenu.Types)
                     {

@@ -366,10 +366,10 @@ public class FormatChips : System.Windows.Controls.StackPanel
     {
       behind.Visibility = before.Visibility = Visibility.Hidden;
     };
-    // after is true on the chip's trailing half. For example, with left-to-right flow, width 100
-    // and X = 70: (70 > 50) == false is false, so after is true and the item lands behind this
-    // chip.
-    chip.Drop += (a, b) => Dropped(b, format, !(b.GetPosition(chip).X > chip.ActualWidth / 2 == (FlowDirection == FlowDirection.RightToLeft)));
+    // after is true on the chip's trailing half. For example, with width 100 and X = 70, after is
+    // true and the item lands behind this chip; right-to-left, X is already measured from the
+    // chip's right edge.
+    chip.Drop += (a, b) => Dropped(b, format, b.GetPosition(chip).X > chip.ActualWidth / 2);
     return chip;
   }
 
@@ -392,7 +392,7 @@ public class FormatChips : System.Windows.Controls.StackPanel
     }
 
     List<System.Windows.Shapes.Rectangle> marks = ((System.Windows.Controls.Grid)chip.Child).Children.OfType<System.Windows.Shapes.Rectangle>().ToList();
-    bool after = !(e.GetPosition(chip).X > chip.ActualWidth / 2 == (FlowDirection == FlowDirection.RightToLeft));
+    bool after = e.GetPosition(chip).X > chip.ActualWidth / 2;
     marks[after ? 1 : 0].Visibility = Visibility.Visible;
   }
 

@@ -45,6 +45,11 @@ namespace ObroTra.UIComponents
         /// </summary>
         private readonly Timer flush;
         /// <summary>
+        /// True from arming the timer until the next Flush, so the first line written after a
+        /// failed append arms it again.
+        /// </summary>
+        private bool flushArmed;
+        /// <summary>
         /// Rises with every record loaded or written; compaction writes lines in this order, and
         /// rows with equal times are ordered by it.
         /// </summary>
@@ -152,10 +157,11 @@ namespace ObroTra.UIComponents
                 live[record.Kind + "\n" + record.Id] = new CacheEntry { Json = line, Record = record, Sequence = sequence++, ByteCount = utf8.GetByteCount(line) + 2 };
                 pending.Add(line);
 
-                // Only the first queued line arms the timer, so writes within the next 1.5 seconds
-                // share one append rather than pushing the flush back.
-                if (pending.Count == 1)
+                // Only the first line queued since the last flush arms the timer, so writes within
+                // the next 1.5 seconds share one append rather than pushing the flush back.
+                if (!flushArmed)
                 {
+                    flushArmed = true;
                     flush.Change(1500, -1);
                 }
             }
@@ -169,6 +175,7 @@ namespace ObroTra.UIComponents
         {
             lock (gate)
             {
+                flushArmed = false;
                 if (pending.Count == 0)
                 {
                     return;

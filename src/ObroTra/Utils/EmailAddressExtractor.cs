@@ -15,7 +15,7 @@ namespace ObroTra.Utils
         /// <summary>
         /// Defines the named groups name and email, but callers receive the whole match.
         /// </summary>
-        private static Regex emailRegex = new Regex(@"((?<name>[\S ]*?)\s*\<(?<email>[\w-_.+]+\@[\w-_.+]+)\>\s*\s+)(?=\s*|$)", RegexOptions.IgnoreCase);
+        private static Regex emailRegex = new Regex(@"((?<name>[\S ]*?)\s*\<(?<email>[\w-_.+]+\@[\w-_.+]+)\>\s*)(?=\s*|$)", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Return all emails from a comma separeted string of email addresses sometimes with including a name

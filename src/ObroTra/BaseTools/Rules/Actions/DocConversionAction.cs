@@ -281,7 +281,7 @@ namespace ObroTra.BaseTools.Rules.Actions
             }
             else
             {
-                return filename.Substring(lastBackSlash).Contains(extension);
+                return filename.Substring(lastBackSlash).EndsWith(extension, StringComparison.Ordinal);
             }
         }
 

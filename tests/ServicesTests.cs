@@ -96,6 +96,10 @@ namespace ObroTraConverter.Tests
             Assert.Single(progress.Reported);
             manager.LoadEntries();
             Assert.Empty(manager.GetConversions());
+            // A stored JSON null, as an interrupted write leaves it, reads as no entries.
+            File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), StringResources.Lookup(2038909646), StringResources.Lookup(2038909665)), "null");
+            manager.LoadEntries();
+            Assert.Empty(manager.GetConversions());
 
             // An edited entry that replaces a watched one stops the old one's watching.
             var replaced = new WatchProbe { ConversionSource = entry.ConversionSource };

@@ -167,9 +167,9 @@ namespace ObroTra
                 string filePath = Path.Combine(baseFilePath, StringResources.Lookup(2038909665));
                 logger.Info("Load File Path:" + filePath);
                 // A missing file throws here and lands in the catch, leaving the current list as
-                // it was.
+                // it was. An empty file or JSON null reads as an empty list.
                 string data = File.ReadAllText(filePath);
-                conversions = JsonConvert.DeserializeObject<List<ConversionEntry>>(data);
+                conversions = JsonConvert.DeserializeObject<List<ConversionEntry>>(data) ?? new List<ConversionEntry>();
 
                 // Old entries only stored a source folder; it is rebuilt into a source.
                 bool changed = false;

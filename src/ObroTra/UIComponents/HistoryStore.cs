@@ -111,6 +111,8 @@ namespace ObroTra.UIComponents
                 {
                     Log.Warn("Reading the run history failed.", e);
                     live.Clear();
+                    // Nothing was read, so the unread file is not rewritten from the empty list.
+                    records = 0;
                 }
 
                 // Compact(true) always runs first. The file is rewritten when it pruned anything

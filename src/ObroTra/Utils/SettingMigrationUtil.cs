@@ -22,8 +22,8 @@ namespace ObroTra.Utils
         private static readonly string NEW_GTP_TOOL = "LansaRexProductivity";
 
         /// <summary>
-        /// Returns origFileName after a full migration, or fileName unchanged when the file is
-        /// missing or holds neither marker.
+        /// Returns origFileName after a full migration or a failed one, or fileName unchanged when
+        /// the file is missing or holds neither marker.
         /// </summary>
         public static string LoadMigratedSettings(string fileName)
         {
@@ -98,6 +98,9 @@ namespace ObroTra.Utils
                 }
                 catch (Exception)
                 {
+                    // A failed pass or copy leaves a temp file in fileName; the settings file is
+                    // loaded instead.
+                    fileName = origFileName;
                 }
             }
             return fileName;

@@ -791,15 +791,15 @@ namespace App.Attachments
 
         private ComboBox GetSessionPicker() => this.historyView.filterComboBox;
 
-        private RadioButton GetFirstRadioButton() => this.historyView.allRowsRadio;
+        private RadioButton GetAllRowsRadio() => this.historyView.allRowsRadio;
 
-        private RadioButton GetSecondRadioButton() => this.historyView.todayRadio;
+        private RadioButton GetSuccessRadio() => this.historyView.successRadio;
 
-        private RadioButton GetThirdRadioButton() => this.historyView.weekRadio;
+        private RadioButton GetChangesRadio() => this.historyView.changesRadio;
 
-        private RadioButton GetFourthRadioButton() => this.historyView.monthRadio;
+        private RadioButton GetAttentionRadio() => this.historyView.attentionRadio;
 
-        private RadioButton GetFifthRadioButton() => this.historyView.yearRadio;
+        private RadioButton GetSkippedRadio() => this.historyView.skippedRadio;
 
         private Button GetClearButton() => this.historyView.clearButton;
 
@@ -817,10 +817,10 @@ namespace App.Attachments
             this.headerBorder.MouseEnter += new MouseEventHandler(this.OnHeaderMouseEnter);
             this.headerBorder.MouseLeave += new MouseEventHandler(this.OnHeaderMouseLeave);
             this.headerBorder.ToolTip = (object)Localizer.Translate(StringResources.Lookup(2038935087));
-            this.newButton.Click += new RoutedEventHandler(OnFilterDoneClicked);
-            this.saveButton.Click += new RoutedEventHandler(OnFilterInProgressClicked);
-            this.deleteButton.Click += new RoutedEventHandler(OnFilterErrorClicked);
-            this.closeButton.Click += new RoutedEventHandler(OnFilterInitialClicked);
+            this.doneCountButton.Click += new RoutedEventHandler(OnFilterDoneClicked);
+            this.inProgressCountButton.Click += new RoutedEventHandler(OnFilterInProgressClicked);
+            this.errorCountButton.Click += new RoutedEventHandler(OnFilterErrorClicked);
+            this.initialCountButton.Click += new RoutedEventHandler(OnFilterInitialClicked);
         }
 
         private void RefreshViews() => historyView.ShowAndActivate();
@@ -836,10 +836,10 @@ namespace App.Attachments
             holder.session = conversionLog.GetSessions().FirstOrDefault<ConversionSession>();
             this.searchText = holder.session?.Id;
             List<HistoryRow> list = holder.session == null ? new List<HistoryRow>() : conversionLog.GetRows().Where<HistoryRow>(new Func<HistoryRow, bool>(holder.IsInSession)).ToList<HistoryRow>();
-            this.ShowCountButton(this.newButton, StringResources.Lookup(2038929083), StringResources.Lookup(2038936119), list.Count<HistoryRow>(DelegateCache.Instance.IsDoneRow));
-            this.ShowCountButton(this.saveButton, StringResources.Lookup(2038929062), StringResources.Lookup(2038936159), list.Count<HistoryRow>(DelegateCache.Instance.IsSelectableRow));
-            this.ShowCountButton(this.deleteButton, StringResources.Lookup(2038929142), StringResources.Lookup(2038936137), list.Count<HistoryRow>(DelegateCache.Instance.IsFailedRow));
-            this.ShowCountButton(this.closeButton, StringResources.Lookup(2038930696), StringResources.Lookup(2038936178), list.Count<HistoryRow>(DelegateCache.Instance.IsVisibleRow));
+            this.ShowCountButton(this.doneCountButton, StringResources.Lookup(2038929083), StringResources.Lookup(2038936119), list.Count<HistoryRow>(DelegateCache.Instance.IsDoneRow));
+            this.ShowCountButton(this.inProgressCountButton, StringResources.Lookup(2038929062), StringResources.Lookup(2038936159), list.Count<HistoryRow>(DelegateCache.Instance.IsSelectableRow));
+            this.ShowCountButton(this.errorCountButton, StringResources.Lookup(2038929142), StringResources.Lookup(2038936137), list.Count<HistoryRow>(DelegateCache.Instance.IsFailedRow));
+            this.ShowCountButton(this.initialCountButton, StringResources.Lookup(2038930696), StringResources.Lookup(2038936178), list.Count<HistoryRow>(DelegateCache.Instance.IsVisibleRow));
         }
     }
 }

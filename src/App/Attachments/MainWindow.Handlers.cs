@@ -35,9 +35,9 @@ namespace App.Attachments
 
         private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // historyView.dtv is collapsed while this window is visible and shown while it is
-            // hidden, so the two are never visible together.
-            this.historyView.dtv.Visibility = this.IsVisible ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            // historyView.openMainButton is collapsed while this window is visible and shown while
+            // it is hidden, so the two are never visible together.
+            this.historyView.openMainButton.Visibility = this.IsVisible ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
         }
 
         private void OnRegisterExplorerMenuRequested(object sender, EventArgs e)
@@ -80,7 +80,7 @@ namespace App.Attachments
             }
             // GetHistoryStore may return null, and then the flush is skipped rather than throwing.
             this.conversionLog.GetHistoryStore()?.Flush();
-            this.historyView.duj(true);
+            this.historyView.SetCloseAllowed(true);
             this.historyView.Close();
             this.trayIcon.Dispose();
             // Teardown order is popups, history store, history view, tray icon, then application
@@ -444,7 +444,7 @@ namespace App.Attachments
             this.OpenPath(StringResources.Lookup(2038937323));
         }
 
-        private void OnSkipFailuresChanged(object sender, RoutedEventArgs e)
+        private void OnAutoCheckChanged(object sender, RoutedEventArgs e)
         {
             // An indeterminate checkbox is passed as false.
             UpdateService.zm(this.autoCheckCheckBox.IsChecked.GetValueOrDefault());
@@ -455,7 +455,7 @@ namespace App.Attachments
             // The button stays disabled until OnUpdateCheckCompleted enables it again, so this
             // button cannot start a second check while one is pending.
             this.checkNowButton.IsEnabled = false;
-            this.historyCountText.Text = Localizer.Translate(StringResources.Lookup(2038937379));
+            this.updateStatusText.Text = Localizer.Translate(StringResources.Lookup(2038937379));
             UpdateService.zm(new Action<TransferResult>(this.OnUpdateCheckCompleted));
         }
 
@@ -468,17 +468,17 @@ namespace App.Attachments
             this.RefreshVersionInfo(result.HasError() ? Localizer.FormatText(StringResources.Lookup(2038937457), new object[] { result.ErrorMessage.Split(new char[] { ';' })[0] }) : ((result.Source == null) ? Localizer.Translate(StringResources.Lookup(2038937421)) : null));
         }
 
-        private void OpenRecentDocument(object sender, RoutedEventArgs e)
+        private void OnInstallNowClicked(object sender, RoutedEventArgs e)
         {
             this.InstallUpdate();
         }
 
-        private void ShowHelp(object sender, RoutedEventArgs e)
+        private void OnWhatsNewClicked(object sender, RoutedEventArgs e)
         {
             this.OpenPath(StringResources.Lookup(2038937156));
         }
 
-        private void ResetPresetChoice(object sender, RoutedEventArgs e)
+        private void OnRestoreSkippedClicked(object sender, RoutedEventArgs e)
         {
             UpdateService.zo();
             this.RefreshVersionInfo((string) null);
@@ -486,8 +486,8 @@ namespace App.Attachments
 
         private void OnUpdateBannerClicked(object sender, RoutedEventArgs e)
         {
-            // When esp returns settings the update is installed; otherwise the same link as the
-            // home handlers is opened. OpenLogFolder below does the same.
+            // When GetPendingUpdate returns settings the update is installed; otherwise the same
+            // link as the home handlers is opened. OnDismissedUpdateClicked below does the same.
             if (UpdateService.GetPendingUpdate() != null)
             {
                 this.InstallUpdate();
@@ -498,10 +498,11 @@ namespace App.Attachments
             }
         }
 
-        private void OpenCurrentReport(object sender, RoutedEventArgs e)
+        private void OnReleaseNotesClicked(object sender, RoutedEventArgs e)
         {
-            // Prefers esp and falls back to zn; null settings give a null path, which is still
-            // passed to IsWebUrl, and the path is opened only when that check accepts it.
+            // Prefers GetPendingUpdate and falls back to GetLatestInfo; null settings give a null
+            // path, which is still passed to IsWebUrl, and the path is opened only when that check
+            // accepts it.
             ConnectionSettings settings = UpdateService.GetPendingUpdate() ?? UpdateService.GetLatestInfo();
             string path = (settings != null) ? settings.Path : null;
             if (IsWebUrl(path))
@@ -510,7 +511,7 @@ namespace App.Attachments
             }
         }
 
-        private void OpenLogFolder(object sender, RoutedEventArgs e)
+        private void OnDismissedUpdateClicked(object sender, RoutedEventArgs e)
         {
             if (UpdateService.GetPendingUpdate() != null)
             {

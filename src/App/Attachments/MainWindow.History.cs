@@ -115,7 +115,7 @@ namespace App.Attachments
 
             // All five radios share one handler; FilterFromRadio maps the checked one back to an
             // outcome.
-            foreach (RadioButton radio in new[] { GetFirstRadioButton(), GetSecondRadioButton(), GetThirdRadioButton(), GetFourthRadioButton(), GetFifthRadioButton() })
+            foreach (RadioButton radio in new[] { GetAllRowsRadio(), GetSuccessRadio(), GetChangesRadio(), GetAttentionRadio(), GetSkippedRadio() })
             {
                 radio.Checked += OnOutcomeFilterChanged;
             }
@@ -132,19 +132,19 @@ namespace App.Attachments
         /// </summary>
         private ConversionHistory.ConversionOutcome? FilterFromRadio(RadioButton radio)
         {
-            if (radio == GetSecondRadioButton())
+            if (radio == GetSuccessRadio())
             {
                 return ConversionHistory.ConversionOutcome.History;
             }
-            if (radio == GetThirdRadioButton())
+            if (radio == GetChangesRadio())
             {
                 return ConversionHistory.ConversionOutcome.Changes;
             }
-            if (radio == GetFourthRadioButton())
+            if (radio == GetAttentionRadio())
             {
                 return ConversionHistory.ConversionOutcome.Attention;
             }
-            if (radio == GetFifthRadioButton())
+            if (radio == GetSkippedRadio())
             {
                 return ConversionHistory.ConversionOutcome.Skips;
             }
@@ -160,14 +160,14 @@ namespace App.Attachments
             {
                 switch (outcome.GetValueOrDefault())
                 {
-                    case ConversionHistory.ConversionOutcome.History: return GetSecondRadioButton();
-                    case ConversionHistory.ConversionOutcome.Changes: return GetThirdRadioButton();
-                    case ConversionHistory.ConversionOutcome.Attention: return GetFourthRadioButton();
-                    case ConversionHistory.ConversionOutcome.Skips: return GetFifthRadioButton();
+                    case ConversionHistory.ConversionOutcome.History: return GetSuccessRadio();
+                    case ConversionHistory.ConversionOutcome.Changes: return GetChangesRadio();
+                    case ConversionHistory.ConversionOutcome.Attention: return GetAttentionRadio();
+                    case ConversionHistory.ConversionOutcome.Skips: return GetSkippedRadio();
                 }
             }
 
-            return GetFirstRadioButton();
+            return GetAllRowsRadio();
         }
 
         private static string FormatSessionLabel(ConversionSession session)
@@ -230,17 +230,17 @@ namespace App.Attachments
             int changesCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Changes && row.IsDone);
             int attentionCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Attention && row.IsDone);
             int skippedCount = rows.Count(row => row.Action == ConversionHistory.ConversionOutcome.Skips);
-            GetFirstRadioButton().Content = Localizer.FormatText("status.all_fmt", new object[] { rows.Count });
-            GetSecondRadioButton().Content = CreateBadgeContent("SuccessColor", Localizer.FormatText("status.success_fmt", new object[] { successCount }));
-            GetThirdRadioButton().Content = CreateBadgeContent("WarningColor", Localizer.FormatText("status.changes_fmt", new object[] { changesCount }));
-            GetFourthRadioButton().Content = CreateBadgeContent("ErrorColor", Localizer.FormatText("status.attention_fmt", new object[] { attentionCount }));
-            GetFifthRadioButton().Content = CreateBadgeContent("Skipped", Localizer.FormatText("status.skipped_fmt", new object[] { skippedCount }));
+            GetAllRowsRadio().Content = Localizer.FormatText("status.all_fmt", new object[] { rows.Count });
+            GetSuccessRadio().Content = CreateBadgeContent("SuccessColor", Localizer.FormatText("status.success_fmt", new object[] { successCount }));
+            GetChangesRadio().Content = CreateBadgeContent("WarningColor", Localizer.FormatText("status.changes_fmt", new object[] { changesCount }));
+            GetAttentionRadio().Content = CreateBadgeContent("ErrorColor", Localizer.FormatText("status.attention_fmt", new object[] { attentionCount }));
+            GetSkippedRadio().Content = CreateBadgeContent("Skipped", Localizer.FormatText("status.skipped_fmt", new object[] { skippedCount }));
             // The first radio is never hidden here; the others collapse at zero unless they are
             // checked.
-            SetFilterVisibility(GetSecondRadioButton(), successCount);
-            SetFilterVisibility(GetThirdRadioButton(), changesCount);
-            SetFilterVisibility(GetFourthRadioButton(), attentionCount);
-            SetFilterVisibility(GetFifthRadioButton(), skippedCount);
+            SetFilterVisibility(GetSuccessRadio(), successCount);
+            SetFilterVisibility(GetChangesRadio(), changesCount);
+            SetFilterVisibility(GetAttentionRadio(), attentionCount);
+            SetFilterVisibility(GetSkippedRadio(), skippedCount);
             RefreshHistoryCounts();
         }
 
@@ -572,19 +572,19 @@ namespace App.Attachments
         {
             // Icons are drawn with brushes from the window resources, so those resources must be
             // available before this runs.
-            csv.Source = IconFactory.Create(IconName.ArrowDown, (Brush)FindResource("TextMutedBrush"), true);
-            historyDeleteIcon.Source = IconFactory.Create(IconName.DocumentText, (Brush)FindResource("TextSecondaryBrush"), true);
-            historyOpenButton.Click += ShowAbout;
-            autoCheckCheckBox.Click += OnSkipFailuresChanged;
+            linksIcon.Source = IconFactory.Create(IconName.ArrowDown, (Brush)FindResource("TextMutedBrush"), true);
+            restoreSkippedIcon.Source = IconFactory.Create(IconName.DocumentText, (Brush)FindResource("TextSecondaryBrush"), true);
+            aboutButton.Click += ShowAbout;
+            autoCheckCheckBox.Click += OnAutoCheckChanged;
             checkNowButton.Click += CheckForUpdates;
-            historyExportButton.Click += OpenRecentDocument;
-            historyRefreshButton.Click += ShowHelp;
-            historyDeleteButton.Click += ResetPresetChoice;
-            licenseButton.Click += OnUpdateActionClick;
-            logoutButton.Click += OpenCurrentReport;
+            installNowButton.Click += OnInstallNowClicked;
+            whatsNewButton.Click += OnWhatsNewClicked;
+            restoreSkippedButton.Click += OnRestoreSkippedClicked;
+            updateActionButton.Click += OnUpdateActionClick;
+            releaseNotesButton.Click += OnReleaseNotesClicked;
             // A lambda is used because InstallUpdate takes no event arguments.
-            col.Click += (sender, args) => InstallUpdate();
-            dismissBannerButton.Click += OpenLogFolder;
+            bannerInstallButton.Click += (sender, args) => InstallUpdate();
+            dismissBannerButton.Click += OnDismissedUpdateClicked;
             // Passing null means the version text has no leading message.
             RefreshVersionInfo(null);
         }
@@ -617,30 +617,30 @@ namespace App.Attachments
             SemanticVersion currentVersion = UpdateService.GetState().CurrentVersion;
             if (pending != null)
             {
-                accountText.Text = Localizer.Translate("update.banner_new");
+                bannerTitleText.Text = Localizer.Translate("update.banner_new");
                 bannerBodyText.Text = Localizer.FormatText("update.banner_fmt", new object[] { pending.BuildAddress(), currentVersion.FormatVersion() });
-                licenseButton.Content = Localizer.Translate("update.install");
+                updateActionButton.Content = Localizer.Translate("update.install");
                 bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { pending.ResolveEndpoint().Major, pending.ResolveEndpoint().Minor });
             }
             else
             {
                 // Without a pending update, the banner reports the latest major.minor and the
                 // current major version.
-                accountText.Text = Localizer.FormatText("update.up_to_date", new object[] { latest.ResolveEndpoint().Major.ToString() + "." + latest.ResolveEndpoint().Minor.ToString() });
+                bannerTitleText.Text = Localizer.FormatText("update.up_to_date", new object[] { latest.ResolveEndpoint().Major.ToString() + "." + latest.ResolveEndpoint().Minor.ToString() });
                 bannerBodyText.Text = Localizer.FormatText("update.up_to_date_fmt", new object[] { currentVersion.Major });
-                licenseButton.Content = Localizer.Translate("update.check_again");
+                updateActionButton.Content = Localizer.Translate("update.check_again");
                 bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { latest.ResolveEndpoint().Major, latest.ResolveEndpoint().Minor });
             }
 
             // Shown only when the latest Path parses as an absolute http or https address.
-            logoutButton.Visibility = IsWebUrl(latest.Path) ? Visibility.Visible : Visibility.Collapsed;
+            releaseNotesButton.Visibility = IsWebUrl(latest.Path) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void RefreshVersionInfo(string message)
         {
             // The version is read from the assembly that holds UpdateService and formatted by
             // SemanticVersion.
-            historyEmptyText.Text = Localizer.FormatText("update.current_fmt", new object[] { SemanticVersion.FromAssembly(typeof(UpdateService).Assembly).FormatVersion() });
+            currentVersionText.Text = Localizer.FormatText("update.current_fmt", new object[] { SemanticVersion.FromAssembly(typeof(UpdateService).Assembly).FormatVersion() });
             autoCheckCheckBox.IsChecked = UpdateService.GetSettings().Enabled;
             autoCheckCheckBox.Content = Localizer.Translate(UpdateService.GetSettings().Enabled ? "update.auto_on" : "update.auto_off");
             DateTime? lastCheckUtc = UpdateService.GetSettings().LastCheckUtc;
@@ -653,15 +653,15 @@ namespace App.Attachments
             // after each of the first two. Example: message 'Check failed', no pending update,
             // known latest info and major version 3 give 'Check failed. ', then the up-to-date
             // text with 3 and '. ', then the last-check text.
-            historyCountText.Text = (message != null ? message + ". " : string.Empty) + (pending != null ? Localizer.FormatText("update.available_fmt", new object[] { pending.BuildAddress() }) + ". " : latest != null ? Localizer.FormatText("update.up_to_date_fmt", new object[] { UpdateService.GetState().CurrentVersion.Major }) + ". " : string.Empty) + lastCheck;
+            updateStatusText.Text = (message != null ? message + ". " : string.Empty) + (pending != null ? Localizer.FormatText("update.available_fmt", new object[] { pending.BuildAddress() }) + ". " : latest != null ? Localizer.FormatText("update.up_to_date_fmt", new object[] { UpdateService.GetState().CurrentVersion.Major }) + ". " : string.Empty) + lastCheck;
             // When update info exists, exactly one of these two buttons shows: the first for a
             // pending update, the second when there is only latest info.
-            historyExportButton.Visibility = pending != null ? Visibility.Visible : Visibility.Collapsed;
-            historyRefreshButton.Visibility = pending == null && latest != null ? Visibility.Visible : Visibility.Collapsed;
+            installNowButton.Visibility = pending != null ? Visibility.Visible : Visibility.Collapsed;
+            whatsNewButton.Visibility = pending == null && latest != null ? Visibility.Visible : Visibility.Collapsed;
             string skippedVersion = UpdateService.GetSettings().SkippedVersion;
             // The button appears only when a skipped version is recorded.
-            historyDeleteButton.Visibility = skippedVersion != null ? Visibility.Visible : Visibility.Collapsed;
-            historyDeleteButton.Content = Localizer.FormatText("update.restore_skipped_fmt", new object[] { skippedVersion });
+            restoreSkippedButton.Visibility = skippedVersion != null ? Visibility.Visible : Visibility.Collapsed;
+            restoreSkippedButton.Content = Localizer.FormatText("update.restore_skipped_fmt", new object[] { skippedVersion });
         }
 
         private static bool IsWebUrl(string address)

@@ -108,7 +108,7 @@ namespace App.Attachments
 			historyView.historyList.ContextMenu = BuildOptionsMenu();
 			historyView.historyList.ContextMenuOpening += OnListContextMenuOpening;
 			historyView.clearButton.Click += ShowSettings;
-			historyView.dtv.Click += OnTrayOpenClicked;
+			historyView.openMainButton.Click += OnTrayOpenClicked;
 			SetupView();
 			InitializeUi();
 			WireEvents();

@@ -22,7 +22,7 @@ namespace App.Attachments
 			Activate();
 		}
 
-		internal void duj(bool allowClose) => closeAllowed = allowClose;
+		internal void SetCloseAllowed(bool allowClose) => closeAllowed = allowClose;
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{

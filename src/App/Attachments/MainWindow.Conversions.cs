@@ -812,8 +812,8 @@ namespace App.Attachments
         private void WireEvents()
         {
             this.headerImage.Source = IconFactory.Create(IconName.History, (Brush)this.FindResource((object)StringResources.Lookup(2038907693)), true);
-            this.historyButton.Click += new RoutedEventHandler(RunSearch);
-            this.headerBorder.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnRefreshMouseDown);
+            this.historyButton.Click += new RoutedEventHandler(OnHistoryButtonClick);
+            this.headerBorder.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnHeaderMouseUp);
             this.headerBorder.MouseEnter += new MouseEventHandler(this.OnHeaderMouseEnter);
             this.headerBorder.MouseLeave += new MouseEventHandler(this.OnHeaderMouseLeave);
             this.headerBorder.ToolTip = (object)Localizer.Translate(StringResources.Lookup(2038935087));
@@ -823,7 +823,7 @@ namespace App.Attachments
             this.initialCountButton.Click += new RoutedEventHandler(OnFilterInitialClicked);
         }
 
-        private void RefreshViews() => historyView.ShowAndActivate();
+        private void ShowHistoryWindow() => historyView.ShowAndActivate();
 
         /// <summary>
         /// Uses the first session the log returns and stores its id in searchText. It counts that

@@ -161,7 +161,7 @@ namespace App.Attachments
             this.OpenPath(StringResources.Lookup(2038937241));
         }
 
-        private void ShowDiagnostics(object sender, RoutedEventArgs e)
+        private void OnLogFolderClicked(object sender, RoutedEventArgs e)
         {
             this.OpenTempFolder();
         }
@@ -193,7 +193,7 @@ namespace App.Attachments
             this.AddFilesAndConvert();
         }
 
-        private void RefreshWatchState(object sender, RoutedEventArgs e)
+        private void OnToggleWatchesClicked(object sender, RoutedEventArgs e)
         {
             // Toggles from the static ConversionManager.WatchesOn value, not from any checkbox
             // state.
@@ -221,12 +221,12 @@ namespace App.Attachments
             this.UpdateHeaderLayout();
         }
 
-        private void OnWatchesToggled(object sender, RoutedEventArgs e)
+        private void OnHomePageClicked(object sender, RoutedEventArgs e)
         {
             this.OpenPath(StringResources.Lookup(2038937156));
         }
 
-        private void ShowSettings(object sender, RoutedEventArgs e)
+        private void OnClearHistoryClicked(object sender, RoutedEventArgs e)
         {
             this.conversionLog.ClearAll();
         }
@@ -296,22 +296,22 @@ namespace App.Attachments
         private ImageSource GetTintedIcon(IconName icon, string brushKey) => 
             IconFactory.Create(icon, (Brush) this.FindResource(brushKey), true);
 
-        private void HandleInstallFailure(LibreOfficeInstaller.InstallProgress progress)
+        private void OnInstallProgress(LibreOfficeInstaller.InstallProgress progress)
         {
-            MainWindow.InstallFailureContext context = new MainWindow.InstallFailureContext();
+            MainWindow.InstallProgressContext context = new MainWindow.InstallProgressContext();
             context.owner = this;
-            context.installer = progress;
-            // Queued on the window's dispatcher so the context's Install runs on the UI thread,
-            // whichever thread reported the failure.
-            this.Dispatcher.BeginInvoke(new Action(context.Install), Array.Empty<object>());
+            context.progress = progress;
+            // Queued on the window's dispatcher so the context's Report runs on the UI thread,
+            // whichever thread reported the progress.
+            this.Dispatcher.BeginInvoke(new Action(context.Report), Array.Empty<object>());
         }
 
-        private void ShowBusyState()
+        private void OpenSelectedSourceFolder()
         {
             this.OpenSelectedFolder(true);
         }
 
-        private void HideBusyState()
+        private void OpenSelectedOutputFolder()
         {
             this.OpenSelectedFolder(false);
         }
@@ -331,19 +331,19 @@ namespace App.Attachments
             }
         }
 
-        private void ClearCache()
+        private void DeleteStaleDownloads()
         {
             this.presenter.ats();
         }
 
-        private void RunSearch(object sender, RoutedEventArgs e)
+        private void OnHistoryButtonClick(object sender, RoutedEventArgs e)
         {
-            this.RefreshViews();
+            this.ShowHistoryWindow();
         }
 
-        private void OnRefreshMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnHeaderMouseUp(object sender, MouseButtonEventArgs e)
         {
-            this.RefreshViews();
+            this.ShowHistoryWindow();
         }
 
         private void OnHeaderMouseEnter(object sender, MouseEventArgs e)
@@ -533,7 +533,7 @@ namespace App.Attachments
         private ImageSource GetBrushedIcon(IconName icon, string brushKey) => 
             IconFactory.Create(icon, (Brush) this.FindResource(brushKey), true);
 
-        private void OnQuickConvertToggled(object sender, RoutedEventArgs e)
+        private void OnExplorerMenuToggled(object sender, RoutedEventArgs e)
         {
             // Each Explorer-menu handler writes one field of explorerMenuSettings and then saves
             // and refreshes through SaveAndRefresh.
@@ -554,7 +554,7 @@ namespace App.Attachments
             this.SaveAndRefresh(true);
         }
 
-        private void ToggleAutoConvert(object sender, RoutedEventArgs e)
+        private void OnAskPresetToggled(object sender, RoutedEventArgs e)
         {
             this.explorerMenuSettings.AskPreset = this.AskPresetToggle.IsChecked.GetValueOrDefault();
             this.SaveAndRefresh(true);
@@ -574,17 +574,17 @@ namespace App.Attachments
             this.SetQuickConvertEnabled(this.QuickConvertToggle.IsChecked.GetValueOrDefault(), true);
         }
 
-        private void RefreshHistoryView(object sender, RoutedEventArgs e)
+        private void OnManageClicked(object sender, RoutedEventArgs e)
         {
             this.SetQuickConvertEnabled(true, true);
         }
 
-        private void UpdateSelectionState(object sender, RoutedEventArgs e)
+        private void OnAddProfileClicked(object sender, RoutedEventArgs e)
         {
             this.AddNewProfile();
         }
 
-        private void ReloadSelectedItem(object sender, RoutedEventArgs e)
+        private void OnEditProfileClicked(object sender, RoutedEventArgs e)
         {
             // Without a selected profile nothing happens; the delete handler below is guarded the
             // same way.
@@ -638,10 +638,10 @@ namespace App.Attachments
         {
             // Queued so the popups check their placement after the display-change event has
             // returned.
-            this.Dispatcher.BeginInvoke(new Action(this.FlushConversions), Array.Empty<object>());
+            this.Dispatcher.BeginInvoke(new Action(this.CheckPopupPlacements), Array.Empty<object>());
         }
 
-        private void FlushConversions()
+        private void CheckPopupPlacements()
         {
             // Iterates a copy, so a popup that changes activeTasks while checking its placement
             // does not break the loop.
@@ -661,12 +661,12 @@ namespace App.Attachments
             this.ReloadProfileList();
         }
 
-        private void ApplyHistoryFilters()
+        private void TurnOffQuickConvert()
         {
             this.SetQuickConvertEnabled(false, false);
         }
 
-        private void ReleaseBackgroundTask()
+        private void EndActiveOperation()
         {
             // Does nothing when no session is active.
             this.activeSession?.EndOperation();

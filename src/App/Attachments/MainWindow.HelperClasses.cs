@@ -246,7 +246,7 @@ namespace App.Attachments
 
 			void IAsyncStateMachine.MoveNext()
 			{
-				// A state of 0 means resuming after ClearCache; any other value means first entry.
+				// A state of 0 means resuming after DeleteStaleDownloads; any other value means first entry.
 				int num = state;
 				MainWindow window = owner;
 				try
@@ -264,9 +264,9 @@ namespace App.Attachments
 						TaskAwaiter taskAwaiter;
 						if (num != 0)
 						{
-							// ClearCache runs off the UI thread; the continuation comes back
+							// DeleteStaleDownloads runs off the UI thread; the continuation comes back
 							// through the builder on the captured context.
-							taskAwaiter = Task.Run(window.ClearCache).GetAwaiter();
+							taskAwaiter = Task.Run(window.DeleteStaleDownloads).GetAwaiter();
 							// When the task is still running, the awaiter is saved, the state is
 							// set to 0 and the method returns; the builder calls MoveNext again on
 							// completion.
@@ -284,7 +284,7 @@ namespace App.Attachments
 							awaiter = default(TaskAwaiter);
 							num = (state = -1);
 						}
-						// GetResult rethrows any ClearCache exception, so the catch below logs it
+						// GetResult rethrows any DeleteStaleDownloads exception, so the catch below logs it
 						// and the entries are not reloaded.
 						taskAwaiter.GetResult();
 						if (DocConversionAction.IsLiced())
@@ -769,29 +769,29 @@ namespace App.Attachments
 				owner.RefreshLibreOfficeState();
 			}
 
-			internal void OnApply(object sender, RoutedEventArgs e)
+			internal void OnInstallClick(object sender, RoutedEventArgs e)
 			{
-				owner.LoadStateAsync();
+				owner.InstallLibreOfficeAsync();
 			}
 
 			internal void OnCancel(object sender, RoutedEventArgs e)
 			{
 				// The null-conditional makes this a no-op when no install is running, because
-				// InitializeAsyncState sets cancellation to null when it ends.
+				// InstallLibreOfficeStateMachine sets cancellation to null when it ends.
 				owner.cancellation?.Cancel();
 			}
 
-			internal void OnRefresh(object sender, RoutedEventArgs e)
+			internal void OnUninstallClick(object sender, RoutedEventArgs e)
 			{
 				owner.UninstallLibreOffice();
 			}
 
-			internal void OnReset(object sender, RoutedEventArgs e)
+			internal void OnReinstallClick(object sender, RoutedEventArgs e)
 			{
-				owner.LoadStateAsync();
+				owner.InstallLibreOfficeAsync();
 			}
 
-			internal void OnSave(object sender, RoutedEventArgs e)
+			internal void OnBrowseClick(object sender, RoutedEventArgs e)
 			{
 				owner.BrowseForLibreOffice();
 			}
@@ -818,12 +818,12 @@ namespace App.Attachments
 
 			public ContextMenu menu;
 
-			internal void OnMenuOpen(object sender, RoutedEventArgs e)
+			internal void OnShowWindowClick(object sender, RoutedEventArgs e)
 			{
 				owner.ShowFromTray();
 			}
 
-			internal void OnMenuClose(object sender, RoutedEventArgs e)
+			internal void OnSettingsClick(object sender, RoutedEventArgs e)
 			{
 				owner.ShowFromTray();
 				owner.OnShowSettingsTabClicked(sender, e);
@@ -834,12 +834,12 @@ namespace App.Attachments
 				owner.SetQuickConvertEnabled(owner.autoConvertItem.IsChecked, true);
 			}
 
-			internal void OnMenuRefresh(object sender, RoutedEventArgs e)
+			internal void OnQuitClick(object sender, RoutedEventArgs e)
 			{
 				owner.ExitApplication();
 			}
 
-			internal void OnMenuFocus(object sender, RoutedEventArgs e)
+			internal void OnMenuOpened(object sender, RoutedEventArgs e)
 			{
 				// A menu that has no native window yet is skipped. Bringing its window to the
 				// foreground lets a tray menu close when the user clicks elsewhere, as Win32
@@ -1158,15 +1158,15 @@ namespace App.Attachments
 			}
 		}
 
-		private sealed class InstallFailureContext
+		private sealed class InstallProgressContext
 		{
-			public LibreOfficeInstaller.InstallProgress installer;
+			public LibreOfficeInstaller.InstallProgress progress;
 
 			public MainWindow owner;
 
-			internal void Install()
+			internal void Report()
 			{
-				owner.ReportInstallProgress(installer);
+				owner.ReportInstallProgress(progress);
 			}
 		}
 
@@ -1187,7 +1187,7 @@ namespace App.Attachments
 		/// awaits the installer, then shows any error once cleanup is done.
 		/// </summary>
 		[StructLayout(LayoutKind.Auto)]
-		private struct InitializeAsyncState : IAsyncStateMachine
+		private struct InstallLibreOfficeStateMachine : IAsyncStateMachine
 		{
 			public int state;
 
@@ -1225,7 +1225,7 @@ namespace App.Attachments
 								// Progress goes through ActionProgress, so OnInstallProgress runs
 								// on whichever thread the installer reports from; the returned
 								// string is discarded.
-								installAwaiter = LibreOfficeInstaller.InstallAsync(new ActionProgress<LibreOfficeInstaller.InstallProgress>(window.HandleInstallFailure), window.cancellation.Token, null).GetAwaiter();
+								installAwaiter = LibreOfficeInstaller.InstallAsync(new ActionProgress<LibreOfficeInstaller.InstallProgress>(window.OnInstallProgress), window.cancellation.Token, null).GetAwaiter();
 								if (!installAwaiter.IsCompleted)
 								{
 									num = (state = 0);

@@ -75,7 +75,7 @@ namespace App.Attachments
             {
                 pendingActions.Add(descriptor);
                 RefreshHistoryCounts();
-                RefreshViews();
+                ShowHistoryWindow();
             }));
         }
 
@@ -87,7 +87,7 @@ namespace App.Attachments
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 RefreshHistoryCounts();
-                RefreshViews();
+                ShowHistoryWindow();
             }));
         }
 
@@ -281,7 +281,7 @@ namespace App.Attachments
         {
             // Sets both filters before the rows are refreshed, so the view is filtered once with
             // the final state.
-            RefreshViews();
+            ShowHistoryWindow();
             // An unknown or null id clears the session filter instead of filtering down to
             // nothing.
             filterText = conversionLog.FindSession(sessionId) == null ? null : sessionId;

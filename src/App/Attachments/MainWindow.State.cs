@@ -107,7 +107,7 @@ namespace App.Attachments
 			historyView.historyList.ItemsSource = conversionLog.GetRows();
 			historyView.historyList.ContextMenu = BuildOptionsMenu();
 			historyView.historyList.ContextMenuOpening += OnListContextMenuOpening;
-			historyView.clearButton.Click += ShowSettings;
+			historyView.clearButton.Click += OnClearHistoryClicked;
 			historyView.openMainButton.Click += OnTrayOpenClicked;
 			SetupView();
 			InitializeUi();
@@ -171,9 +171,9 @@ namespace App.Attachments
 			watchCheckBox.IsChecked = on;
 		}
 
-		private void LoadStateAsync()
+		private void InstallLibreOfficeAsync()
 		{
-			InitializeAsyncState machine = new InitializeAsyncState { owner = this, state = -1, builder = AsyncVoidMethodBuilder.Create() };
+			InstallLibreOfficeStateMachine machine = new InstallLibreOfficeStateMachine { owner = this, state = -1, builder = AsyncVoidMethodBuilder.Create() };
 			machine.builder.Start(ref machine);
 		}
 

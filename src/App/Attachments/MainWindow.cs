@@ -219,11 +219,11 @@ namespace App.Attachments
 			AutoOpenCheck.IsChecked = ConversionSettings.IsEnabled();
 			AutoOpenCheck.Checked += handler.OnEnabled;
 			AutoOpenCheck.Unchecked += handler.OnDisabled;
-			InstallButton.Click += handler.OnApply;
+			InstallButton.Click += handler.OnInstallClick;
 			CancelButton.Click += handler.OnCancel;
-			ReinstallButton.Click += handler.OnReset;
-			UninstallButton.Click += handler.OnRefresh;
-			CloseButton.Click += handler.OnSave;
+			ReinstallButton.Click += handler.OnReinstallClick;
+			UninstallButton.Click += handler.OnUninstallClick;
+			BrowseButton.Click += handler.OnBrowseClick;
 			Closed += handler.OnClosed;
 			IsVisibleChanged += handler.OnVisibleChanged;
 			// Brings the new controls in line with the stored edition and engines.
@@ -307,7 +307,7 @@ namespace App.Attachments
 
 		/// <summary>
 		/// Hides every install button in both modes; only RefreshLibreOfficeState brings them back.
-		/// Closing is disabled while the panel is visible, and the bar and text are reset each
+		/// Browsing is disabled while the panel is visible, and the bar and text are reset each
 		/// time.
 		/// </summary>
 		private void ShowProgressPanel(bool visible)
@@ -317,7 +317,7 @@ namespace App.Attachments
 			InstallButton.Visibility = Visibility.Collapsed;
 			ReinstallButton.Visibility = Visibility.Collapsed;
 			UninstallButton.Visibility = Visibility.Collapsed;
-			CloseButton.IsEnabled = !visible;
+			BrowseButton.IsEnabled = !visible;
 			InstallSizeText.Visibility = Visibility.Collapsed;
 			InstallProgress.IsIndeterminate = false;
 			InstallProgress.Value = 0.0;
@@ -594,8 +594,8 @@ namespace App.Attachments
 			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Edit Job"), IconName.Edit, "AccentedIconFading", EditSelectedWatch));
 			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Delete Job"), IconName.Delete, "DangerousBackground", RemoveSelectedWatches));
 			contextMenu.Items.Add(new System.Windows.Controls.Separator());
-			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Output Folder"), IconName.FolderOpen, "ImportantBackground", HideBusyState));
-			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Source Folder"), IconName.FolderArrowRight, "ImportantBackground", ShowBusyState));
+			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Output Folder"), IconName.FolderOpen, "ImportantBackground", OpenSelectedOutputFolder));
+			contextMenu.Items.Add(CreateMenuItem(Localizer.Translate("Open Source Folder"), IconName.FolderArrowRight, "ImportantBackground", OpenSelectedSourceFolder));
 			return contextMenu;
 		}
 
@@ -722,13 +722,13 @@ namespace App.Attachments
 				Header = Localizer.Translate("Show window"),
 				Style = style
 			};
-			menuItem.Click += menuHandler.OnMenuOpen;
+			menuItem.Click += menuHandler.OnShowWindowClick;
 			MenuItem menuItem2 = new MenuItem
 			{
 				Header = Localizer.Translate("Settings"),
 				Style = style
 			};
-			menuItem2.Click += menuHandler.OnMenuClose;
+			menuItem2.Click += menuHandler.OnSettingsClick;
 			autoConvertItem = new MenuItem
 			{
 				Header = Localizer.Translate("Use Previous Settings"),
@@ -742,7 +742,7 @@ namespace App.Attachments
 				Header = Localizer.Translate("Quit"),
 				Style = style
 			};
-			menuItem3.Click += menuHandler.OnMenuRefresh;
+			menuItem3.Click += menuHandler.OnQuitClick;
 			MenuItem[] array = new MenuItem[4] { menuItem, menuItem2, autoConvertItem, menuItem3 };
 			foreach (MenuItem menuItem4 in array)
 			{
@@ -755,7 +755,7 @@ namespace App.Attachments
 				}
 				menuHandler.menu.Items.Add(menuItem4);
 			}
-			menuHandler.menu.Opened += menuHandler.OnMenuFocus;
+			menuHandler.menu.Opened += menuHandler.OnMenuOpened;
 			return menuHandler.menu;
 		}
 
@@ -766,7 +766,7 @@ namespace App.Attachments
 			trayIcon.Visible = (!exitRequested && (IsAutoStartEnabled() || !IsVisible));
 		}
 
-		private void OnExplorerMenuToggled(object sender, RoutedEventArgs e)
+		private void OnKeepRunningChanged(object sender, RoutedEventArgs e)
 		{
 			// Treats a null IsChecked as unchecked.
 			SetAutoStart(KeepRunningRadio.IsChecked == true);

@@ -29,9 +29,9 @@ namespace App.Attachments
             OpenIcon.Source = icon(IconName.Open, StringResources.Lookup(2038907530));
 
             explorerMenuSettings = ExplorerMenuSettings.Load();
-            ContextMenuToggle.Click += OnQuickConvertToggled;
+            ContextMenuToggle.Click += OnExplorerMenuToggled;
             PresetComboBox.SelectionChanged += HandleSelectionEvent;
-            AskPresetToggle.Click += ToggleAutoConvert;
+            AskPresetToggle.Click += OnAskPresetToggled;
             AddPresetButton.Click += OnAddPresetButtonClick;
             RefreshMenuState();
         }
@@ -148,8 +148,8 @@ namespace App.Attachments
             RefreshQuickConvertState();
             UpdateQuickConvertToggleText();
             QuickConvertToggle.Click += OnQuickConvertToggleClicked;
-            ManageButton.Click += RefreshHistoryView;
-            AddProfileButton.Click += UpdateSelectionState;
+            ManageButton.Click += OnManageClicked;
+            AddProfileButton.Click += OnAddProfileClicked;
             DeleteProfileButton.Click += OnDeleteProfileClicked;
             DuplicateProfileButton.Click += OnDuplicateProfileClick;
             ProfileList.MouseDoubleClick += HandleSelectionEvent;
@@ -168,8 +168,8 @@ namespace App.Attachments
                 OnProfileSelected = new Action<QuickConvertProfile>(EditProfile),
                 OnClear = AddNewProfile,
                 OnStart = ShowFromTray,
-                OnFinish = ApplyHistoryFilters,
-                OnReset = ReleaseBackgroundTask,
+                OnFinish = TurnOffQuickConvert,
+                OnReset = EndActiveOperation,
                 OnProfileChanged = new Action<QuickConvertProfile>(ConvertWithProfile)
             };
         }

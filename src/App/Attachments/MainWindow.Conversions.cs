@@ -108,8 +108,8 @@ namespace App.Attachments
 
             // Closes the shared progress window once all of its work has finished, then lets
             // CloseIfIdle decide whether the main window can close.
-            if (activeSession != null && activeSession.IsFinished())
-                activeSession.Close();
+            if (activeProgressWindow != null && activeProgressWindow.IsFinished())
+                activeProgressWindow.Close();
             CloseIfIdle();
         }
 
@@ -211,7 +211,7 @@ namespace App.Attachments
             run.SourceRoots = entry.SourceRoots;
             run.ConversionDetail = entry.ConversionDetail;
             run.KeepExistingFiles = entry.KeepExistingFiles;
-            run.SessionId = progressWindow.GetTargetName();
+            run.SessionId = progressWindow.GetSessionId();
             // The pending count is incremented and the window's operation opened before the
             // asynchronous start. This way the first progress callback always finds the operation
             // registered.
@@ -230,19 +230,19 @@ namespace App.Attachments
         {
             ProgressWindowContext context = new ProgressWindowContext();
             context.owner = this;
-            if (activeSession != null && activeSession.IsCancelled())
-                activeSession = null;
-            if (activeSession == null)
+            if (activeProgressWindow != null && activeProgressWindow.IsCancelled())
+                activeProgressWindow = null;
+            if (activeProgressWindow == null)
             {
-                context.currentJob = new TransferProgressWindow(IconFactory.CreateAppIcon());
-                context.currentJob.AddActionRequestedHandler(new Action<IList<string>>(SelectSessionsByIds));
-                context.currentJob.AddActionRequestedHandler(new Action<string, ConversionHistory.ConversionOutcome?>(SelectSession));
-                context.currentJob.AddActionRequestedHandler(new Action<TransferProgressWindow.ProgressSnapshot>(ApplyJobStateToWindows));
-                context.currentJob.Closed += new EventHandler(context.OnClosed);
-                context.currentJob.ShowAtCursor();
-                activeSession = context.currentJob;
+                context.progressWindow = new TransferProgressWindow(IconFactory.CreateAppIcon());
+                context.progressWindow.AddActionRequestedHandler(new Action<IList<string>>(SelectSessionsByIds));
+                context.progressWindow.AddActionRequestedHandler(new Action<string, ConversionHistory.ConversionOutcome?>(SelectSession));
+                context.progressWindow.AddActionRequestedHandler(new Action<TransferProgressWindow.ProgressSnapshot>(ApplyJobStateToWindows));
+                context.progressWindow.Closed += new EventHandler(context.OnClosed);
+                context.progressWindow.ShowAtCursor();
+                activeProgressWindow = context.progressWindow;
             }
-            return activeSession;
+            return activeProgressWindow;
         }
 
         /// <summary>
@@ -279,8 +279,8 @@ namespace App.Attachments
         /// </summary>
         private void AssignSession(TransferProgressWindow progressWindow, string sessionName)
         {
-            if (!progressWindow.HasActiveOperations() || progressWindow.GetTargetName() == null || conversionLog.FindSession(progressWindow.GetTargetName()) == null)
-                progressWindow.SetTargetName(conversionLog.StartSession(sessionName).Id);
+            if (!progressWindow.HasActiveOperations() || progressWindow.GetSessionId() == null || conversionLog.FindSession(progressWindow.GetSessionId()) == null)
+                progressWindow.SetSessionId(conversionLog.StartSession(sessionName).Id);
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace App.Attachments
         {
             PendingCountUpdate update = new PendingCountUpdate();
             update.owner = this;
-            update.attempt = count;
+            update.count = count;
             DispatcherExtensions.InvokeOnUi(this, new Action(update.Apply));
         }
 
@@ -712,7 +712,7 @@ namespace App.Attachments
         {
             EngineHolder holder = new EngineHolder();
             holder.owner = this;
-            holder.engine = record;
+            holder.record = record;
             DispatcherExtensions.InvokeOnUi(this, new Action(holder.Execute));
         }
 
@@ -826,7 +826,7 @@ namespace App.Attachments
         private void ShowHistoryWindow() => historyView.ShowAndActivate();
 
         /// <summary>
-        /// Uses the first session the log returns and stores its id in searchText. It counts that
+        /// Uses the first session the log returns and stores its id in countsSessionId. It counts that
         /// session's rows in four categories, one count per button. With no session every count is
         /// zero.
         /// </summary>
@@ -834,7 +834,7 @@ namespace App.Attachments
         {
             SessionHolder holder = new SessionHolder();
             holder.session = conversionLog.GetSessions().FirstOrDefault<ConversionSession>();
-            this.searchText = holder.session?.Id;
+            this.countsSessionId = holder.session?.Id;
             List<HistoryRow> list = holder.session == null ? new List<HistoryRow>() : conversionLog.GetRows().Where<HistoryRow>(new Func<HistoryRow, bool>(holder.IsInSession)).ToList<HistoryRow>();
             this.ShowCountButton(this.doneCountButton, StringResources.Lookup(2038929083), StringResources.Lookup(2038936119), list.Count<HistoryRow>(DelegateCache.Instance.IsDoneRow));
             this.ShowCountButton(this.inProgressCountButton, StringResources.Lookup(2038929062), StringResources.Lookup(2038936159), list.Count<HistoryRow>(DelegateCache.Instance.IsSelectableRow));

@@ -333,7 +333,7 @@ namespace App.Attachments
 
         private void DeleteStaleDownloads()
         {
-            this.presenter.ats();
+            this.updateState.ats();
         }
 
         private void OnHistoryButtonClick(object sender, RoutedEventArgs e)
@@ -360,24 +360,24 @@ namespace App.Attachments
 
         private void OnFilterInitialClicked(object sender, RoutedEventArgs e)
         {
-            // Each outcome button keeps the current searchText and passes a fixed outcome to
+            // Each outcome button keeps the current countsSessionId and passes a fixed outcome to
             // SelectSession.
-            this.SelectSession(this.searchText, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Initial));
+            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Initial));
         }
 
         private void OnFilterInProgressClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.searchText, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.InProgress));
+            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.InProgress));
         }
 
         private void OnFilterDoneClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.searchText, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Done));
+            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Done));
         }
 
         private void OnFilterErrorClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.searchText, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Error));
+            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Error));
         }
 
         private bool MatchesHistoryFilter(object item)
@@ -669,7 +669,7 @@ namespace App.Attachments
         private void EndActiveOperation()
         {
             // Does nothing when no session is active.
-            this.activeSession?.EndOperation();
+            this.activeProgressWindow?.EndOperation();
         }
     }
 }

@@ -352,7 +352,7 @@ namespace App.Attachments
 		{
 			public MainWindow owner;
 
-			public int attempt;
+			public int count;
 		}
 
 		private sealed class RowSourceFilter
@@ -434,7 +434,7 @@ namespace App.Attachments
 			{
 				owner = ownerWindow;
 				job = progressWindow;
-				jobName = progressWindow.GetTargetName();
+				jobName = progressWindow.GetSessionId();
 				cancelToken = progressWindow.GetCancellationToken();
 			}
 
@@ -855,7 +855,7 @@ namespace App.Attachments
 		{
 			public MainWindow owner;
 
-			public TransferProgressWindow currentJob;
+			public TransferProgressWindow progressWindow;
 
 			internal void OnClosed(object sender, EventArgs e)
 			{
@@ -864,11 +864,11 @@ namespace App.Attachments
 				{
 					value.HideProgress();
 				}
-				// activeSession is cleared only when it still points at this dialog, so a newer
+				// activeProgressWindow is cleared only when it still points at this dialog, so a newer
 				// dialog stays tracked.
-				if (owner.activeSession == currentJob)
+				if (owner.activeProgressWindow == progressWindow)
 				{
-					owner.activeSession = null;
+					owner.activeProgressWindow = null;
 				}
 				owner.CloseIfIdle();
 			}
@@ -878,7 +878,7 @@ namespace App.Attachments
 		{
 			public MainWindow owner;
 
-			public UndoRecord engine;
+			public UndoRecord record;
 		}
 
 		private sealed class FormatItemState

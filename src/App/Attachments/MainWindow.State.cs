@@ -33,7 +33,7 @@ namespace App.Attachments
 		private readonly ConversionLog conversionLog;
 		private readonly WatchList favoriteStore = new WatchList();
 		private readonly StatusWindow historyView = new StatusWindow();
-		private readonly UpdateService.ServiceState presenter = UpdateService.GetState();
+		private readonly UpdateService.ServiceState updateState = UpdateService.GetState();
 		private readonly bool startedWithRequest;
 		private readonly Dictionary<string, QuickConvertPopup> activeTasks = new Dictionary<string, QuickConvertPopup>();
 		private readonly List<ConversionEntryHandler> activeRuns = new List<ConversionEntryHandler>();
@@ -46,7 +46,7 @@ namespace App.Attachments
 		private System.Windows.Forms.NotifyIcon trayIcon;
 		private ContextMenu listContextMenu;
 		private MenuItem autoConvertItem;
-		private TransferProgressWindow activeSession;
+		private TransferProgressWindow activeProgressWindow;
 		private ConversionDialog currentDocumentWindow;
 		private ConversionSession conversionSession;
 		private ExplorerMenuSettings explorerMenuSettings;
@@ -56,11 +56,11 @@ namespace App.Attachments
 		private TabItem lastTab;
 		private HashSet<HistoryRow> selectedHistoryRows;
 		private ConversionHistory.ConversionOutcome? historyFilter;
-		private bool? dialogResult;
+		private bool? lastActivated;
 		private string[] pendingFiles;
 		private string pendingTargetType;
 		private string filterText;
-		private string searchText;
+		private string countsSessionId;
 		private string lastStatusText;
 		private int pendingCount;
 		private int retryCount;
@@ -309,7 +309,7 @@ namespace App.Attachments
 		{
 			internal void Apply()
 			{
-				owner.retryCount = attempt;
+				owner.retryCount = count;
 				owner.UpdateStatusDisplay();
 			}
 		}
@@ -321,7 +321,7 @@ namespace App.Attachments
 			/// </summary>
 			internal void Execute()
 			{
-				owner.conversionLog.GetRows().LastOrDefault(row => row.Source == engine.Source)?.SetUndo(engine);
+				owner.conversionLog.GetRows().LastOrDefault(row => row.Source == record.Source)?.SetUndo(record);
 			}
 		}
 

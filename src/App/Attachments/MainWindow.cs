@@ -55,7 +55,7 @@ namespace App.Attachments
 
 		/// <summary>
 		/// Rebuilds the version labels on every call, but refreshes open ConversionDialog windows
-		/// only when the activation state differs from the last one stored in dialogResult.
+		/// only when the activation state differs from the last one stored in lastActivated.
 		/// </summary>
 		internal void ApplyActivationState(bool activated)
 		{
@@ -63,13 +63,13 @@ namespace App.Attachments
 			string text = version.Major.ToString() + "." + version.Minor.ToString();
 			VersionText.Text = (activated ? "ObroTra " + text : Localizer.FormatText(StringResources.Lookup(2038933431), text));
 			RevisionText.Text = Localizer.FormatText(StringResources.Lookup(2038933470), version.Revision);
-			bool? flag = dialogResult;
+			bool? flag = lastActivated;
 			bool flag2 = activated;
-			// Also true while dialogResult is still null, so the first call always refreshes the
+			// Also true while lastActivated is still null, so the first call always refreshes the
 			// dialogs; later calls with the same value skip the refresh.
 			if (flag.GetValueOrDefault() != flag2 || !flag.HasValue)
 			{
-				dialogResult = activated;
+				lastActivated = activated;
 				Application current = Application.Current;
 				// Application.Current may be null, in which case only currentDocumentWindow can be
 				// refreshed.
@@ -807,7 +807,7 @@ namespace App.Attachments
 		{
 			// Exits only when auto-start is off, the window is hidden, auto-close is on, and no
 			// queue, pending count, session or task remains.
-			if (!IsAutoStartEnabled() && !IsVisible && !exitRequested && autoCloseEnabled && !isDrainingQueue && pendingItems.Count <= 0 && pendingCount <= 0 && activeSession == null && activeTasks.Count <= 0)
+			if (!IsAutoStartEnabled() && !IsVisible && !exitRequested && autoCloseEnabled && !isDrainingQueue && pendingItems.Count <= 0 && pendingCount <= 0 && activeProgressWindow == null && activeTasks.Count <= 0)
 			{
 				ExitApplication();
 			}

@@ -316,7 +316,7 @@ namespace App.Attachments
             pendingFiles = null;
             foreach (string path in pending.Take(100))
                 conversionLog.RecordStatus(path, string.Empty, Localizer.FormatText(StringResources.Lookup(2038927741), new object[] { target.ToUpperInvariant() }),
-                    window.GetTargetName());
+                    window.GetSessionId());
             window.AddErrorFiles(pending, target);
         }
 

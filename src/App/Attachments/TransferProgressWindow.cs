@@ -72,7 +72,7 @@ namespace App.Attachments
         private List<string> _linkFiles = new List<string>();
         private event Action<IList<string>>? FilesRequested;
         private event Action<string, ConversionHistory.ConversionOutcome?>? ActionRequested;
-        private string? _targetName;
+        private string? _sessionId;
         private event Action<ProgressSnapshot>? ProgressChanged;
         /// <summary>
         /// Fractional progress of files still in flight, added on top of _processedCount; an entry
@@ -92,12 +92,12 @@ namespace App.Attachments
         /// InitializeComponent must run before any named element is touched, and
         /// IconFactory.Initialize before icons are created.
         /// </summary>
-        public TransferProgressWindow(System.Drawing.Icon a)
+        public TransferProgressWindow(System.Drawing.Icon appIcon)
         {
             IconFactory.Initialize();
             InitializeComponent();
             ThemeHelper.Apply(this);
-            Icon = IconFactory.FromIcon(a);
+            Icon = IconFactory.FromIcon(appIcon);
             StatusIcon.Source = IconFactory.Create(IconName.DocumentArrowRight, GetBrush(StringResources.Lookup(2038907530)), true);
             FolderIcon.Source = IconFactory.Create(IconName.FolderOpen, GetBrush(StringResources.Lookup(2038907801)), true);
             CancelButton.Click += OnCancelClick;
@@ -124,9 +124,9 @@ namespace App.Attachments
         public void AddActionRequestedHandler(Action<string, ConversionHistory.ConversionOutcome?> value) => ActionRequested += value;
         public void RemoveActionRequestedHandler(Action<string, ConversionHistory.ConversionOutcome?> value) => ActionRequested -= value;
 
-        public string? GetTargetName() => _targetName;
+        public string? GetSessionId() => _sessionId;
 
-        public void SetTargetName(string? a) => _targetName = a;
+        public void SetSessionId(string? sessionId) => _sessionId = sessionId;
 
         public bool HasActiveOperations() => _activeOperations > 0;
 
@@ -136,7 +136,7 @@ namespace App.Attachments
         /// <summary>
         /// Raises ActionRequested with no outcome, the same call the Continue button makes.
         /// </summary>
-        public void InvokeDefaultAction() => ActionRequested?.Invoke(GetTargetName(), null);
+        public void InvokeDefaultAction() => ActionRequested?.Invoke(GetSessionId(), null);
 
         public CancellationToken GetCancellationToken() => _cancellation.Token;
 
@@ -144,7 +144,7 @@ namespace App.Attachments
 
         public bool IsPaused() => _paused;
 
-        private void SetPaused(bool a) => _paused = a;
+        private void SetPaused(bool paused) => _paused = paused;
 
         /// <summary>
         /// True only when nothing is running and no counted, failed or retryable files remain from
@@ -254,10 +254,10 @@ namespace App.Attachments
         /// <summary>
         /// Only files added here count toward _totalCount; error files added elsewhere do not.
         /// </summary>
-        public void AddPendingFiles(IList<string> a)
+        public void AddPendingFiles(IList<string> files)
         {
-            _totalCount += a.Count;
-            _allFiles.AddRange(a);
+            _totalCount += files.Count;
+            _allFiles.AddRange(files);
             ContinueButton.Visibility = Visibility.Visible;
             RefreshProgress();
         }
@@ -266,11 +266,11 @@ namespace App.Attachments
         /// Shows a scanning count only while no files have been queued and nothing is cancelled;
         /// after that RefreshProgress owns the headline.
         /// </summary>
-        public void ShowScanningCount(int a)
+        public void ShowScanningCount(int count)
         {
             if (_totalCount <= 0 && !IsCancelled())
             {
-                HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038927662), a);
+                HeadlineText.Text = Localizer.FormatText(StringResources.Lookup(2038927662), count);
                 CountText.Text = string.Empty;
                 ProgressIndicator.IsIndeterminate = true;
             }
@@ -280,19 +280,19 @@ namespace App.Attachments
         /// These files go straight to the retry list and warnings without being counted or
         /// processed. An empty list changes nothing.
         /// </summary>
-        public void AddErrorFiles(IList<string> a, string b)
+        public void AddErrorFiles(IList<string> files, string targetType)
         {
-            if (a.Count != 0)
+            if (files.Count != 0)
             {
-                _allFiles.AddRange(a);
-                _retryFiles.AddRange(a);
-                foreach (var a2 in a)
+                _allFiles.AddRange(files);
+                _retryFiles.AddRange(files);
+                foreach (var file in files)
                 {
                     // At most 200 warning lines are kept; further ones only raise
                     // _hiddenWarningCount, so the summary still counts them as warnings.
                     if (_warnings.Count < 200)
                     {
-                        _warnings.Add(Localizer.FormatText(StringResources.Lookup(2038927698), Path.GetFileName(a2), Localizer.FormatText(StringResources.Lookup(2038927741), b.ToUpperInvariant())));
+                        _warnings.Add(Localizer.FormatText(StringResources.Lookup(2038927698), Path.GetFileName(file), Localizer.FormatText(StringResources.Lookup(2038927741), targetType.ToUpperInvariant())));
                     }
                     else
                     {
@@ -305,43 +305,42 @@ namespace App.Attachments
         }
 
         /// <summary>
-        /// a is the source path, b the output path and e the status. Exact-match branches are
-        /// tested before prefix branches, and only a status matching none of them can carry percent
-        /// progress.
+        /// Exact-match branches are tested before prefix branches, and only a status matching none
+        /// of them can carry percent progress.
         /// </summary>
-        public void HandleFileStatus(string a, string b, string e)
+        public void HandleFileStatus(string sourcePath, string outputPath, string status)
         {
-            _fileStatuses[a] = e ?? string.Empty;
-            if (e == StringResources.Lookup(2038896543))
+            _fileStatuses[sourcePath] = status ?? string.Empty;
+            if (status == StringResources.Lookup(2038896543))
             {
-                DetailText.Text = Path.GetFileName(a) + StringResources.Lookup(2038927713) + Path.GetFileName(b);
+                DetailText.Text = Path.GetFileName(sourcePath) + StringResources.Lookup(2038927713) + Path.GetFileName(outputPath);
                 SetLink(null, Array.Empty<string>());
             }
-            else if (e != null && e.StartsWith(StringResources.Lookup(2038927758), StringComparison.Ordinal))
+            else if (status != null && status.StartsWith(StringResources.Lookup(2038927758), StringComparison.Ordinal))
             {
-                SetLink(ConversionHistory.Localize(e), a);
+                SetLink(ConversionHistory.Localize(status), sourcePath);
             }
-            else if (e == StringResources.Lookup(2038897581) && _ignoredFiles.Contains(a))
+            else if (status == StringResources.Lookup(2038897581) && _ignoredFiles.Contains(sourcePath))
             {
-                SetLink(ConversionHistory.Localize(e), a);
+                SetLink(ConversionHistory.Localize(status), sourcePath);
             }
-            else if (e != null && e.StartsWith(StringResources.Lookup(2038927801)))
+            else if (status != null && status.StartsWith(StringResources.Lookup(2038927801)))
             {
                 // Recording the output here is what lets ReportItemResult count the file as saved.
-                _completedOutputs[a] = b;
+                _completedOutputs[sourcePath] = outputPath;
             }
             else
             {
-                var text = ConversionHistory.FormatProgress(e);
+                var text = ConversionHistory.FormatProgress(status);
                 if (text != null)
                 {
-                    DetailText.Text = text + StringResources.Lookup(2038927839) + Path.GetFileName(a) + StringResources.Lookup(2038927713) + Path.GetFileName(b);
-                    double? num = ConversionHistory.ParsePercent(e);
+                    DetailText.Text = text + StringResources.Lookup(2038927839) + Path.GetFileName(sourcePath) + StringResources.Lookup(2038927713) + Path.GetFileName(outputPath);
+                    double? num = ConversionHistory.ParsePercent(status);
                     // A status that formats as progress but has no parsable percent updates the
                     // detail line without moving the bar.
                     if (num.HasValue)
                     {
-                        _partialProgress[a] = num.Value;
+                        _partialProgress[sourcePath] = num.Value;
                         RefreshProgress();
                     }
                 }
@@ -352,11 +351,11 @@ namespace App.Attachments
         /// The file must already have a status and the descriptor must be required, so this has to
         /// follow HandleFileStatus for that file.
         /// </summary>
-        public void MarkIgnoredFile(Descriptor a)
+        public void MarkIgnoredFile(Descriptor descriptor)
         {
-            if (_fileStatuses.ContainsKey(a.GetRuleName()) && a.IsRequired())
+            if (_fileStatuses.ContainsKey(descriptor.GetRuleName()) && descriptor.IsRequired())
             {
-                _ignoredFiles.Add(a.GetRuleName());
+                _ignoredFiles.Add(descriptor.GetRuleName());
             }
         }
 
@@ -364,45 +363,45 @@ namespace App.Attachments
         /// Capitalizes only the first character. Null or empty text collapses the link. The list
         /// button is always hidden here, and ShowSummary re-shows it after its own call.
         /// </summary>
-        private void SetLink(string? a, params string[] b)
+        private void SetLink(string? text, params string[] files)
         {
-            if (!string.IsNullOrEmpty(a))
+            if (!string.IsNullOrEmpty(text))
             {
-                a = char.ToUpper(a[0]) + a.Substring(1);
+                text = char.ToUpper(text[0]) + text.Substring(1);
             }
 
-            LinkText.Text = a ?? string.Empty;
-            LinkText.Visibility = ((string.IsNullOrEmpty(a) ? Visibility.Collapsed : Visibility.Visible));
-            _linkFiles = b.ToList();
+            LinkText.Text = text ?? string.Empty;
+            LinkText.Visibility = ((string.IsNullOrEmpty(text) ? Visibility.Collapsed : Visibility.Visible));
+            _linkFiles = files.ToList();
             ShowListButton.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
-        /// Success depends only on _completedOutputs. Otherwise b decides the bucket: Unsupported
+        /// Success depends only on _completedOutputs. Otherwise kind decides the bucket: Unsupported
         /// goes to the retry list and warnings, anything else to failed files and failures.
         /// </summary>
-        public void ReportItemResult(string a, ArgumentKind b, string? e)
+        public void ReportItemResult(string sourcePath, ArgumentKind kind, string? reason)
         {
             _processedCount++;
             // Drops the file's partial value so it is not counted again on top of the processed
             // count.
-            _partialProgress.Remove(a);
-            if (_completedOutputs.TryGetValue(a, out var value))
+            _partialProgress.Remove(sourcePath);
+            if (_completedOutputs.TryGetValue(sourcePath, out var value))
             {
                 _savedFiles.Add(value);
             }
             else
             {
-                if (e == null)
+                if (reason == null)
                 {
                     // With no explicit reason, the last recorded status is used; an empty or
                     // unrecognised one falls back to a generic message.
-                    _fileStatuses.TryGetValue(a, out e);
+                    _fileStatuses.TryGetValue(sourcePath, out reason);
                 }
 
-                var text = ((string.IsNullOrEmpty(e) || ConversionHistory.ParseSourceKind(e) == ConversionHistory.SourceKind.Unknown) ? Localizer.Translate(StringResources.Lookup(2038927827)) : ConversionHistory.Localize(e));
-                (b == ArgumentKind.Unsupported ? _retryFiles : _failedFiles).Add(a);
-                (b == ArgumentKind.Unsupported ? _warnings : _failures).Add(Localizer.FormatText(StringResources.Lookup(2038927698), Path.GetFileName(a), text));
+                var text = ((string.IsNullOrEmpty(reason) || ConversionHistory.ParseSourceKind(reason) == ConversionHistory.SourceKind.Unknown) ? Localizer.Translate(StringResources.Lookup(2038927827)) : ConversionHistory.Localize(reason));
+                (kind == ArgumentKind.Unsupported ? _retryFiles : _failedFiles).Add(sourcePath);
+                (kind == ArgumentKind.Unsupported ? _warnings : _failures).Add(Localizer.FormatText(StringResources.Lookup(2038927698), Path.GetFileName(sourcePath), text));
             }
 
             RefreshProgress();
@@ -568,38 +567,38 @@ namespace App.Attachments
         }
 
         /// <summary>
-        /// Scales b into the 0–1 range the taskbar expects, for example 2.5 of 4 gives 0.625. A
-        /// negative b becomes 0, and e of 0 or less gives 0.
+        /// Scales value into the 0–1 range the taskbar expects, for example 2.5 of 4 gives 0.625. A
+        /// negative value becomes 0, and a maximum of 0 or less gives 0.
         /// </summary>
-        private void SetTaskbarProgress(TaskbarItemProgressState a, double b, int e)
+        private void SetTaskbarProgress(TaskbarItemProgressState state, double value, int maximum)
         {
-            TaskbarInfo.ProgressState = a;
-            TaskbarInfo.ProgressValue = ((e > 0) ? (Math.Max(b, 0.0) / e) : 0.0);
+            TaskbarInfo.ProgressState = state;
+            TaskbarInfo.ProgressValue = ((maximum > 0) ? (Math.Max(value, 0.0) / maximum) : 0.0);
         }
 
-        private Brush GetBrush(string a)
+        private Brush GetBrush(string key)
         {
-            return (Brush)FindResource(a);
+            return (Brush)FindResource(key);
         }
 
         /// <summary>
         /// For a root path such as C:\, GetFileName returns an empty string, so the whole path is
         /// shown instead.
         /// </summary>
-        private static string? GetFolderDisplayName(string a)
+        private static string? GetFolderDisplayName(string path)
         {
-            var fileName = Path.GetFileName(a);
+            var fileName = Path.GetFileName(path);
             if (string.IsNullOrEmpty(fileName))
             {
-                return a;
+                return path;
             }
 
             return fileName;
         }
 
-        private static string FormatFileCount(int a)
+        private static string FormatFileCount(int count)
         {
-            return Localizer.FormatPlural(StringResources.Lookup(2038929371), a);
+            return Localizer.FormatPlural(StringResources.Lookup(2038929371), count);
         }
 
         /// <summary>
@@ -631,7 +630,7 @@ namespace App.Attachments
         /// While work runs this requests cancellation once and disables itself; otherwise it closes
         /// the window.
         /// </summary>
-        private void OnCancelClick(object a, RoutedEventArgs b)
+        private void OnCancelClick(object sender, RoutedEventArgs e)
         {
             if (_activeOperations > 0)
             {
@@ -649,7 +648,7 @@ namespace App.Attachments
         /// Last() needs at least one saved file, which holds because the button is only shown when
         /// something was saved. Any exception from starting the process is ignored.
         /// </summary>
-        private void OnOpenClick(object a, RoutedEventArgs b)
+        private void OnOpenClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -664,7 +663,7 @@ namespace App.Attachments
         /// While the pointer rests on the window, closing is put off and checked again every
         /// second.
         /// </summary>
-        private void OnCloseTimerTick(object a, EventArgs b)
+        private void OnCloseTimerTick(object sender, EventArgs e)
         {
             if (IsCursorOverWindow())
             {
@@ -676,7 +675,7 @@ namespace App.Attachments
             Close();
         }
 
-        private void OnLinkClick(object a, MouseButtonEventArgs b)
+        private void OnLinkClick(object sender, MouseButtonEventArgs e)
         {
             if (_linkFiles.Count > 0)
             {
@@ -687,22 +686,22 @@ namespace App.Attachments
         /// <summary>
         /// Retry and Skip pass the target name with an outcome; Continue passes none.
         /// </summary>
-        private void OnRetryClick(object a, RoutedEventArgs b)
+        private void OnRetryClick(object sender, RoutedEventArgs e)
         {
-            ActionRequested?.Invoke(GetTargetName(), ConversionHistory.ConversionOutcome.Retry);
+            ActionRequested?.Invoke(GetSessionId(), ConversionHistory.ConversionOutcome.Retry);
         }
 
-        private void OnSkipClick(object a, RoutedEventArgs b)
+        private void OnSkipClick(object sender, RoutedEventArgs e)
         {
-            ActionRequested?.Invoke(GetTargetName(), ConversionHistory.ConversionOutcome.Skip);
+            ActionRequested?.Invoke(GetSessionId(), ConversionHistory.ConversionOutcome.Skip);
         }
 
-        private void OnContinueClick(object a, RoutedEventArgs b)
+        private void OnContinueClick(object sender, RoutedEventArgs e)
         {
-            ActionRequested?.Invoke(GetTargetName(), null);
+            ActionRequested?.Invoke(GetSessionId(), null);
         }
 
-        private void OnShowListClick(object a, RoutedEventArgs b)
+        private void OnShowListClick(object sender, RoutedEventArgs e)
         {
             if (_linkFiles.Count > 0)
             {
@@ -710,12 +709,12 @@ namespace App.Attachments
             }
         }
 
-        private void OnLinkMouseEnter(object a, MouseEventArgs b)
+        private void OnLinkMouseEnter(object sender, MouseEventArgs e)
         {
             LinkText.TextDecorations = TextDecorations.Underline;
         }
 
-        private void OnLinkMouseLeave(object a, MouseEventArgs b)
+        private void OnLinkMouseLeave(object sender, MouseEventArgs e)
         {
             LinkText.TextDecorations = null;
         }
@@ -723,7 +722,7 @@ namespace App.Attachments
         /// <summary>
         /// Keeps the bottom-right anchoring as the height changes with SizeToContent.
         /// </summary>
-        private void OnSizeChanged(object a, SizeChangedEventArgs b)
+        private void OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
             PositionWindow();
         }
@@ -731,7 +730,7 @@ namespace App.Attachments
         /// <summary>
         /// Closing during work requests cancellation but does not stop the close.
         /// </summary>
-        private void OnClosing(object a, CancelEventArgs b)
+        private void OnClosing(object sender, CancelEventArgs e)
         {
             if (_activeOperations > 0)
             {
@@ -743,7 +742,7 @@ namespace App.Attachments
         /// Stopping the timer keeps a pending tick from calling Close on a closed window; IsPaused
         /// reports true afterwards.
         /// </summary>
-        private void OnClosed(object a, EventArgs b)
+        private void OnClosed(object sender, EventArgs e)
         {
             SetPaused(true);
             _closeTimer.Stop();

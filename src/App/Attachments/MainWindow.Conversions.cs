@@ -53,14 +53,14 @@ namespace App.Attachments
                     ConversionTupleFactory f = new ConversionTupleFactory();
                     // Takes a snapshot and then clears the list. Items added during processing
                     // land in the next pass instead of changing the collection being enumerated.
-                    List<ConversionOptions> id = pendingItems.ToList<ConversionOptions>();
+                    List<ConversionOptions> items = pendingItems.ToList<ConversionOptions>();
                     pendingItems.Clear();
                     f.defaultSaveFolder = GetActivePresetName();
                     // Each item is expanded into entries, and the entries are grouped by the
                     // factory's key, which also carries defaultSaveFolder. Each group becomes one
                     // request, and the requests are sorted. ToList materialises the whole sequence
                     // before any dialog opens.
-                    foreach (TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>> request in id
+                    foreach (TupleOf10<bool, bool, string, string, ConversionDetail, string, bool, bool, string[], Dictionary<string, string>> request in items
                         .SelectMany(DelegateCache.Instance.SelectEntries)
                         .GroupBy(f.CreateTuple)
                         .Select(DelegateCache.Instance.GroupToTuple)
@@ -79,7 +79,7 @@ namespace App.Attachments
                             // otherwise the named settings (item 3) are used when that name is
                             // non-empty; otherwise the result is null. A null result later falls
                             // back to the manager's default settings.
-                            ConversionDetail detail = request.GetItem4() ?? (request.GetItem3().Length > 0 ? conversionManager.Settings.Get(request.GetItem3()) : (ConversionDetail)null);
+                            ConversionDetail detail = request.GetItem4() ?? (request.GetItem3().Length > 0 ? conversionManager.Settings.Get(request.GetItem3()) : null);
                             // A direct run happens only when item 0 is set and EnqueueConversion
                             // can build a detail for the file type. Item 7 picks which origin
                             // marker names the history session. In every other case control
@@ -87,7 +87,7 @@ namespace App.Attachments
                             // shown.
                             if (request.GetItem0() && EnqueueConversion(request.GetItem8(), request.ToType, detail ?? conversionManager.Settings.GetDefault(), request.SaveIn, request.GetItem6(), request.GetItem9(), request.FromType ? StringResources.Lookup(2038935299) : StringResources.Lookup(2038935312)))
                                 continue;
-                            StartQuickConvert(request.GetItem8(), request.ToType, true, (QuickConvertProfile)null, (Dictionary<string, string>)null);
+                            StartQuickConvert(request.GetItem8(), request.ToType, true, null, null);
                         }
                     }
                 }
@@ -98,7 +98,7 @@ namespace App.Attachments
                 // stay set. It iterates over a copy because removing from deferredJobs while
                 // enumerating it directly would throw.
                 isDrainingQueue = false;
-                pendingFiles = (string[])null;
+                pendingFiles = null;
                 foreach (TransferProgressWindow job in deferredJobs.ToList<TransferProgressWindow>())
                 {
                     deferredJobs.Remove(job);
@@ -131,7 +131,7 @@ namespace App.Attachments
             ConversionDetail detail = ConversionFactory.BuildFromFilename(files[0], toType, baseDetail);
             if (detail == null)
             {
-                log.Warn((object)(StringResources.Lookup(2038935351) + files[0] + StringResources.Lookup(2038896016) + toType + StringResources.Lookup(2038935329)));
+                log.Warn(StringResources.Lookup(2038935351) + files[0] + StringResources.Lookup(2038896016) + toType + StringResources.Lookup(2038935329));
                 return false;
             }
             // An empty saveIn writes output into the first file's folder and sets
@@ -142,12 +142,12 @@ namespace App.Attachments
                 ConversionSource = new ConversionSource()
                 {
                     SourceType = ConversionSourceType.ONE_TIME_RUN,
-                    SourcePaths = new List<string>((IEnumerable<string>)files)
+                    SourcePaths = new List<string>(files)
                 },
                 ConvertToDir = string.IsNullOrEmpty(saveIn) ? Path.GetDirectoryName(files[0]) : saveIn,
                 SaveBesideSource = string.IsNullOrEmpty(saveIn),
                 PreserveFolders = preserveFolders,
-                SourceRoots = sourceRoots ?? new Dictionary<string, string>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase),
+                SourceRoots = sourceRoots ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase),
                 ConversionDetail = detail,
                 KeepExistingFiles = true
             }, originMarker);
@@ -161,8 +161,8 @@ namespace App.Attachments
         /// </summary>
         private static Dictionary<string, string> MergeSourceRoots(IEnumerable<Dictionary<string, string>> source)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
-            foreach (Dictionary<string, string> keyValuePairs in source.Where<Dictionary<string, string>>((Func<Dictionary<string, string>, bool>)(roots => roots != null && roots.Count > 0)))
+            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (Dictionary<string, string> keyValuePairs in source.Where(roots => roots != null && roots.Count > 0))
             {
                 foreach (KeyValuePair<string, string> keyValuePair in keyValuePairs)
                     dictionary[keyValuePair.Key] = keyValuePair.Value;
@@ -177,17 +177,17 @@ namespace App.Attachments
         /// </summary>
         private void ConvertFiles(string[] files, string toType)
         {
-            ConvertDialog dialog = new ConvertDialog(conversionManager.Settings, files, DocConversionAction.IsLiced(), !string.IsNullOrEmpty(toType) ? toType : (string)null);
-            if (!IconFactory.ShowDialog((Window)dialog, this.IsVisible ? (Window)this : (Window)null))
+            ConvertDialog dialog = new ConvertDialog(conversionManager.Settings, files, DocConversionAction.IsLiced(), !string.IsNullOrEmpty(toType) ? toType : null);
+            if (!IconFactory.ShowDialog(dialog, this.IsVisible ? this : null))
                 return;
             // Each source folder becomes its own run, so every output lands beside its own
             // sources. For example, a\1.doc, a\2.doc and b\3.doc give two runs. When a folder's
             // files can't be enqueued directly, they go to the quick-convert dialog instead.
-            foreach (IGrouping<string, string> igrouping in ((IEnumerable<string>)files).GroupBy<string, string>((Func<string, string>)(file => Path.GetDirectoryName(file))))
+            foreach (IGrouping<string, string> igrouping in files.GroupBy(file => Path.GetDirectoryName(file)))
             {
                 string[] array = igrouping.ToArray<string>();
-                if (!EnqueueConversion(array, dialog.ToType, dialog.GetConversionDetail(), string.Empty, true, (Dictionary<string, string>)null, StringResources.Lookup(2038935312)))
-                    StartQuickConvert(array, dialog.ToType, true, (QuickConvertProfile)null, (Dictionary<string, string>)null);
+                if (!EnqueueConversion(array, dialog.ToType, dialog.GetConversionDetail(), string.Empty, true, null, StringResources.Lookup(2038935312)))
+                    StartQuickConvert(array, dialog.ToType, true, null, null);
             }
         }
 
@@ -329,7 +329,7 @@ namespace App.Attachments
         private void UpdateStatusDisplay()
         {
             isBusy = retryCount > 0 || activeRuns.Count > 0;
-            string fileName = (string)null;
+            string fileName = null;
             bool showProgress = true;
             bool allReady = false;
             int done = 0;
@@ -347,7 +347,7 @@ namespace App.Attachments
                 total = tracked.Sum<ConversionEntryHandler>(DelegateCache.Instance.TotalCount);
                 done = tracked.Sum<ConversionEntryHandler>(DelegateCache.Instance.DoneCount);
                 ConversionEntryHandler current = tracked.FirstOrDefault<ConversionEntryHandler>(DelegateCache.Instance.IsActive);
-                string currentName = current == null ? (string)null : Path.GetFileName(current.OutputPaths()[current.Progress()]);
+                string currentName = current == null ? null : Path.GetFileName(current.OutputPaths()[current.Progress()]);
                 fileName = currentName;
                 allReady = activeRuns.All<ConversionEntryHandler>(DelegateCache.Instance.IsReady);
                 if (allReady)
@@ -390,14 +390,14 @@ namespace App.Attachments
             progressBar.IsIndeterminate = showProgress && !hasTotal;
             if (hasTotal)
             {
-                progressBar.Maximum = (double)total;
-                progressBar.Value = (double)done;
+                progressBar.Maximum = total;
+                progressBar.Value = done;
             }
 
             // The taskbar shows no progress when idle or auto-selecting, paused when all runs are
             // ready, normal when there is a total, and indeterminate otherwise.
             TaskbarInfo.ProgressState = !showProgress || isAutoSelecting ? TaskbarItemProgressState.None : (allReady ? TaskbarItemProgressState.Paused : (hasTotal ? TaskbarItemProgressState.Normal : TaskbarItemProgressState.Indeterminate));
-            TaskbarInfo.ProgressValue = hasTotal ? (double)done / (double)total : 0.0;
+            TaskbarInfo.ProgressValue = hasTotal ? (double)done / total : 0.0;
         }
 
         private WatchRow[] GetSelectedWatchRows() => filesList.SelectedItems.Cast<WatchRow>().ToArray<WatchRow>();
@@ -413,7 +413,7 @@ namespace App.Attachments
             try
             {
                 ConversionDialog dialog = new ConversionDialog(conversionManager);
-                if (IconFactory.ShowDialog((Window)dialog, (Window)this))
+                if (IconFactory.ShowDialog(dialog, this))
                 {
                     ConversionEntry entry = dialog.BuildEntry();
                     WatchRow watchRow = favoriteStore.FindRow(entry);
@@ -482,7 +482,7 @@ namespace App.Attachments
         private void EditWatch(ConversionEntry entry, int index)
         {
             ConversionDialog dialog = new ConversionDialog(conversionManager, entry);
-            if (!IconFactory.ShowDialog((Window)dialog, (Window)this))
+            if (!IconFactory.ShowDialog(dialog, this))
                 return;
             ConversionEntry conversionEntry = dialog.BuildEntry();
             conversionEntry.Enabled = entry.Enabled;
@@ -505,7 +505,7 @@ namespace App.Attachments
             if (watchRowArray.Length == 0)
             {
                 ShowMessage(Localizer.Translate(StringResources.Lookup(2038934906)), this.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return (ConversionEntry)null;
+                return null;
             }
             return favoriteStore.FindConversion(watchRowArray[0], conversionManager);
         }
@@ -555,7 +555,7 @@ namespace App.Attachments
                 Multiselect = true,
                 Title = Localizer.Translate(StringResources.Lookup(2038934942))
             };
-            if (!fileDialog.ShowDialog((Window)this).GetValueOrDefault())
+            if (!fileDialog.ShowDialog(this).GetValueOrDefault())
                 return;
             foreach (WatchRow watchRow in selectedRows)
             {
@@ -568,7 +568,7 @@ namespace App.Attachments
                     entry.ConversionSource = new ConversionSource();
                     entry.ConversionSource.Recurse = source.ConversionSource.Recurse;
                     entry.ConversionSource.SourceType = ConversionSourceType.ONE_TIME_RUN;
-                    entry.ConversionSource.SourcePaths = new List<string>((IEnumerable<string>)fileDialog.FileNames);
+                    entry.ConversionSource.SourcePaths = new List<string>(fileDialog.FileNames);
                     QueueConversion(entry);
                 }
             }
@@ -578,23 +578,22 @@ namespace App.Attachments
         /// Sorts the list by the clicked column. Only columns bound through a Binding as
         /// DisplayMemberBinding can be sorted.
         /// </summary>
-        private void OnColumnHeaderClick(object sender, RoutedEventArgs a)
+        private void OnColumnHeaderClick(object sender, RoutedEventArgs e)
         {
-            Binding binding = (a.OriginalSource as GridViewColumnHeader)?.Column?.DisplayMemberBinding as Binding;
+            Binding binding = (e.OriginalSource as GridViewColumnHeader)?.Column?.DisplayMemberBinding as Binding;
             if (binding == null)
                 return;
             string path = binding.Path.Path;
-            ICollectionView defaultView = CollectionViewSource.GetDefaultView((object)filesList.ItemsSource);
-            int num;
-            // Clicking the column that is already sorted ascending switches it to descending (1).
-            // Any other click sorts ascending (0). The new sort replaces any earlier one.
+            ICollectionView defaultView = CollectionViewSource.GetDefaultView(filesList.ItemsSource);
+            ListSortDirection direction;
+            // Clicking the column that is already sorted ascending switches it to descending.
+            // Any other click sorts ascending. The new sort replaces any earlier one.
             if (defaultView.SortDescriptions.Count <= 0 || !(defaultView.SortDescriptions[0].PropertyName == path) || defaultView.SortDescriptions[0].Direction != ListSortDirection.Ascending)
-                num = 0;
+                direction = ListSortDirection.Ascending;
             else
-                num = 1;
-            ListSortDirection b = (ListSortDirection)num;
+                direction = ListSortDirection.Descending;
             defaultView.SortDescriptions.Clear();
-            defaultView.SortDescriptions.Add(new SortDescription(path, b));
+            defaultView.SortDescriptions.Add(new SortDescription(path, direction));
         }
 
         private void AddFilesAndConvert()
@@ -604,9 +603,9 @@ namespace App.Attachments
                 Multiselect = true,
                 Title = Localizer.Translate(StringResources.Lookup(2038934915))
             };
-            if (!fileDialog.ShowDialog((Window)this).GetValueOrDefault())
+            if (!fileDialog.ShowDialog(this).GetValueOrDefault())
                 return;
-            StartQuickConvert(fileDialog.FileNames, (string)null, false, (QuickConvertProfile)null, (Dictionary<string, string>)null);
+            StartQuickConvert(fileDialog.FileNames, null, false, null, null);
         }
 
         /// <summary>
@@ -625,7 +624,7 @@ namespace App.Attachments
             ConversionDialog dialog = new ConversionDialog(conversionManager, new ConversionSource()
             {
                 SourceType = ConversionSourceType.ONE_TIME_RUN,
-                SourcePaths = new List<string>((IEnumerable<string>)files)
+                SourcePaths = new List<string>(files)
             }, toType);
             if (profile != null)
             {
@@ -635,7 +634,7 @@ namespace App.Attachments
                 else
                     dialog.ApplySettingsName(profile.SettingsName);
             }
-            if (!IconFactory.ShowDialog((Window)dialog, this.IsVisible ? (Window)this : (Window)null))
+            if (!IconFactory.ShowDialog(dialog, this.IsVisible ? this : null))
                 return;
             ConversionEntry entry = dialog.BuildEntry();
             // Profile runs always keep existing files and use the caller's source roots when these
@@ -658,7 +657,7 @@ namespace App.Attachments
         /// <summary>
         /// Returns null unless the drag data carries a file list.
         /// </summary>
-        private static string[] GetDroppedPaths(System.Windows.DragEventArgs args) => !args.Data.GetDataPresent(DataFormats.FileDrop) ? (string[])null : args.Data.GetData(DataFormats.FileDrop) as string[];
+        private static string[] GetDroppedPaths(System.Windows.DragEventArgs args) => !args.Data.GetDataPresent(DataFormats.FileDrop) ? null : args.Data.GetData(DataFormats.FileDrop) as string[];
 
         /// <summary>
         /// Switches to the convert tab only while the tabs are enabled, then highlights the drop
@@ -669,7 +668,7 @@ namespace App.Attachments
             if (GetDroppedPaths(e) == null)
                 return;
             if (mainTabs.IsEnabled)
-                mainTabs.SelectedItem = (object)convertTab;
+                mainTabs.SelectedItem = convertTab;
             SetDropHighlight(true);
         }
 
@@ -689,7 +688,7 @@ namespace App.Attachments
             string[] array = GetDroppedPaths(e);
             if (array == null || array.Length == 0)
                 return;
-            DispatcherExtensions.BeginInvokeOnUi((Window)this, (Action)(() => StartQuickConvert(array, (string)null, true, (QuickConvertProfile)null, (Dictionary<string, string>)null)));
+            DispatcherExtensions.BeginInvokeOnUi(this, () => StartQuickConvert(array, null, true, null, null));
         }
 
         /// <summary>
@@ -698,8 +697,8 @@ namespace App.Attachments
         /// </summary>
         private void SetDropHighlight(bool highlighted)
         {
-            convertBorder.Background = (Brush)this.FindResource((object)(highlighted ? StringResources.Lookup(2038934990) : StringResources.Lookup(2038934947)));
-            dropZoneOutline.Stroke = (Brush)this.FindResource((object)(highlighted ? StringResources.Lookup(2038906919) : StringResources.Lookup(2038935032)));
+            convertBorder.Background = (Brush)this.FindResource(highlighted ? StringResources.Lookup(2038934990) : StringResources.Lookup(2038934947));
+            dropZoneOutline.Stroke = (Brush)this.FindResource(highlighted ? StringResources.Lookup(2038906919) : StringResources.Lookup(2038935032));
         }
 
         private HistoryRow GetSelectedHistoryRow()
@@ -724,11 +723,11 @@ namespace App.Attachments
         {
             if (row == null || !row.CanUndo)
                 return;
-            string str = row.Undo.Undo();
+            string message = row.Undo.Undo();
             row.UndoChanged();
-            if (str == null)
+            if (message == null)
                 return;
-            ShowMessage(str, this.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            ShowMessage(message, this.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         /// <summary>
@@ -785,7 +784,7 @@ namespace App.Attachments
           string caption,
           MessageBoxButton buttons,
           MessageBoxImage image)
-            => !this.IsVisible ? MessageBox.Show(text, caption, buttons, image) : MessageBox.Show((Window)this, text, caption, buttons, image);
+            => !this.IsVisible ? MessageBox.Show(text, caption, buttons, image) : MessageBox.Show(this, text, caption, buttons, image);
 
         private ListView GetHistoryList() => this.historyView.historyList;
 
@@ -811,12 +810,12 @@ namespace App.Attachments
         /// </summary>
         private void WireEvents()
         {
-            this.headerImage.Source = IconFactory.Create(IconName.History, (Brush)this.FindResource((object)StringResources.Lookup(2038907693)), true);
+            this.headerImage.Source = IconFactory.Create(IconName.History, (Brush)this.FindResource(StringResources.Lookup(2038907693)), true);
             this.historyButton.Click += new RoutedEventHandler(OnHistoryButtonClick);
             this.headerBorder.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnHeaderMouseUp);
             this.headerBorder.MouseEnter += new MouseEventHandler(this.OnHeaderMouseEnter);
             this.headerBorder.MouseLeave += new MouseEventHandler(this.OnHeaderMouseLeave);
-            this.headerBorder.ToolTip = (object)Localizer.Translate(StringResources.Lookup(2038935087));
+            this.headerBorder.ToolTip = Localizer.Translate(StringResources.Lookup(2038935087));
             this.doneCountButton.Click += new RoutedEventHandler(OnFilterDoneClicked);
             this.inProgressCountButton.Click += new RoutedEventHandler(OnFilterInProgressClicked);
             this.errorCountButton.Click += new RoutedEventHandler(OnFilterErrorClicked);

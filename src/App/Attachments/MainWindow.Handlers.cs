@@ -139,7 +139,7 @@ namespace App.Attachments
             context.owner = this;
             // Finds the row from the event's original source first, then falls back to the element
             // directly under the mouse.
-            System.Windows.Controls.ListViewItem item = FindListViewItem(e.OriginalSource) ?? FindListViewItem((object) e.MouseDevice.DirectlyOver);
+            System.Windows.Controls.ListViewItem item = FindListViewItem(e.OriginalSource) ?? FindListViewItem(e.MouseDevice.DirectlyOver);
             context.row = ((item != null) ? item.Content : null) as WatchRow;
             // Clicks outside a WatchRow are ignored, as are clicks while isWatching is already
             // set, so a second click before the flag clears queues nothing.
@@ -153,7 +153,7 @@ namespace App.Attachments
             this.isWatching = true;
             // Input priority runs the conversion after the current input event has been fully
             // dispatched.
-            this.Dispatcher.BeginInvoke(new Action(context.ConvertSelectedRow), DispatcherPriority.Input, Array.Empty<object>());
+            this.Dispatcher.BeginInvoke(new Action(context.ConvertSelectedRow), DispatcherPriority.Input);
         }
 
         private void OnManualLinkClicked(object sender, RoutedEventArgs e)
@@ -303,7 +303,7 @@ namespace App.Attachments
             context.progress = progress;
             // Queued on the window's dispatcher so the context's Report runs on the UI thread,
             // whichever thread reported the progress.
-            this.Dispatcher.BeginInvoke(new Action(context.Report), Array.Empty<object>());
+            this.Dispatcher.BeginInvoke(new Action(context.Report));
         }
 
         private void OpenSelectedSourceFolder()
@@ -362,22 +362,22 @@ namespace App.Attachments
         {
             // Each outcome button keeps the current countsSessionId and passes a fixed outcome to
             // SelectSession.
-            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Initial));
+            this.SelectSession(this.countsSessionId, ConversionHistory.ConversionOutcome.Initial);
         }
 
         private void OnFilterInProgressClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.InProgress));
+            this.SelectSession(this.countsSessionId, ConversionHistory.ConversionOutcome.InProgress);
         }
 
         private void OnFilterDoneClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Done));
+            this.SelectSession(this.countsSessionId, ConversionHistory.ConversionOutcome.Done);
         }
 
         private void OnFilterErrorClicked(object sender, RoutedEventArgs e)
         {
-            this.SelectSession(this.countsSessionId, new ConversionHistory.ConversionOutcome?(ConversionHistory.ConversionOutcome.Error));
+            this.SelectSession(this.countsSessionId, ConversionHistory.ConversionOutcome.Error);
         }
 
         private bool MatchesHistoryFilter(object item)
@@ -481,7 +481,7 @@ namespace App.Attachments
         private void OnRestoreSkippedClicked(object sender, RoutedEventArgs e)
         {
             UpdateService.zo();
-            this.RefreshVersionInfo((string) null);
+            this.RefreshVersionInfo(null);
         }
 
         private void OnUpdateBannerClicked(object sender, RoutedEventArgs e)
@@ -527,7 +527,7 @@ namespace App.Attachments
         {
             // Both the banner and the version text are refreshed on every update-state change.
             this.RefreshUpdateBanner();
-            this.RefreshVersionInfo((string) null);
+            this.RefreshVersionInfo(null);
         }
 
         private ImageSource GetBrushedIcon(IconName icon, string brushKey) => 
@@ -638,7 +638,7 @@ namespace App.Attachments
         {
             // Queued so the popups check their placement after the display-change event has
             // returned.
-            this.Dispatcher.BeginInvoke(new Action(this.CheckPopupPlacements), Array.Empty<object>());
+            this.Dispatcher.BeginInvoke(new Action(this.CheckPopupPlacements));
         }
 
         private void CheckPopupPlacements()

@@ -63,22 +63,19 @@ namespace App.Attachments
 			string text = version.Major.ToString() + "." + version.Minor.ToString();
 			VersionText.Text = (activated ? "ObroTra " + text : Localizer.FormatText(StringResources.Lookup(2038933431), text));
 			RevisionText.Text = Localizer.FormatText(StringResources.Lookup(2038933470), version.Revision);
-			bool? flag = lastActivated;
-			bool flag2 = activated;
 			// Also true while lastActivated is still null, so the first call always refreshes the
 			// dialogs; later calls with the same value skip the refresh.
-			if (flag.GetValueOrDefault() != flag2 || !flag.HasValue)
+			if (lastActivated.GetValueOrDefault() != activated || !lastActivated.HasValue)
 			{
 				lastActivated = activated;
 				Application current = Application.Current;
 				// Application.Current may be null, in which case only currentDocumentWindow can be
 				// refreshed.
-				List<ConversionDialog> listOfWindows = current != null ? Enumerable.ToList(Enumerable.OfType<ConversionDialog>(current.Windows)) : null;
-				if (listOfWindows == null)
+				List<ConversionDialog> list = current != null ? Enumerable.ToList(Enumerable.OfType<ConversionDialog>(current.Windows)) : null;
+				if (list == null)
 				{
-					listOfWindows = new List<ConversionDialog>();
+					list = new List<ConversionDialog>();
 				}
-				List<ConversionDialog> list = listOfWindows;
 				// currentDocumentWindow is added only if the window list lacks it, so no dialog is
 				// refreshed twice.
 				if (currentDocumentWindow != null && !list.Contains(currentDocumentWindow))
@@ -131,10 +128,8 @@ namespace App.Attachments
 			// Subscribed only after the initial selection, so loading the stored edition does not
 			// fire OnEditionChanged.
 			ModeBox.SelectionChanged += handler.OnModeChanged;
-			IEnumerator enumerator = ConversionSettings.SupportedFormats.GetEnumerator();
-			while (enumerator.MoveNext())
+			foreach (ComboKey key in ConversionSettings.SupportedFormats)
 			{
-				ComboKey key = (ComboKey)enumerator.Current;
 				MainWindow.EngineRowHandlers rowHandlers = new MainWindow.EngineRowHandlers();
 				rowHandlers.handler = handler;
 				// Captured before the row is added, so it is the new row's index: an empty grid
@@ -202,9 +197,7 @@ namespace App.Attachments
 			}
 			// Six items for 0 through 5 whose index equals their Tag, so the stored thread count
 			// can be used directly as SelectedIndex.
-			int num = 0;
-			int num2 = 5;
-			for (int i = num; i <= num2; i++)
+			for (int i = 0; i <= 5; i++)
 			{
 				ThreadCountBox.Items.Add(new ComboBoxItem
 				{
@@ -237,7 +230,6 @@ namespace App.Attachments
 		private void RefreshLibreOfficeState()
 		{
 			LicenseKind edition = ConversionSettings.GetEdition();
-			TextBlock textBlock = ModeDescriptionText;
 			string textToConvert;
 			// Default covers Internal and any other edition value.
 			switch (edition)
@@ -252,7 +244,7 @@ namespace App.Attachments
 					textToConvert = "LibreOffice Free uses your LibreOffice installation by default.";
 					break;
 			}
-			textBlock.Text = Localizer.Translate(textToConvert);
+			ModeDescriptionText.Text = Localizer.Translate(textToConvert);
 			// The engine grid and thread section are hidden for the Internal edition; the two
 			// borders copy the same visibility.
 			EngineSection.Visibility = ((edition == LicenseKind.Internal) ? Visibility.Collapsed : Visibility.Visible);
@@ -262,10 +254,8 @@ namespace App.Attachments
 			// Raised while combo indices are set from code and lowered right after the loop, so
 			// selection changes made here can be told apart from user changes.
 			isFirstRun = true;
-			IEnumerator<KeyValuePair<ComboKey, ComboBox>> enumerator = comboByKey.GetEnumerator();
-			while (enumerator.MoveNext())
+			foreach (KeyValuePair<ComboKey, ComboBox> current in comboByKey)
 			{
-				KeyValuePair<ComboKey, ComboBox> current = enumerator.Current;
 				// Index 0 means Internal; any other resolved engine selects the LibreOffice item
 				// at index 1.
 				current.Value.SelectedIndex = ((ConversionSettings.ResolveEngine(current.Key) == EngineChoice.Internal) ? 0 : 1);
@@ -276,15 +266,15 @@ namespace App.Attachments
 			RebuildPresetList();
 			// Only these four keys count; a Pdf or Outlook row set to Free alone does not show the
 			// LibreOffice section.
-			bool flag = Enumerable.Any(new ComboKey[4] { ComboKey.Word, ComboKey.ExcelStandard, ComboKey.Powerpoint, ComboKey.Text }, (ComboKey key) => ConversionSettings.ResolveEngine(key) == EngineChoice.Free);
-			LibreOfficeSection.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed);
-			if (flag)
+			bool usesLibreOffice = Enumerable.Any(new ComboKey[4] { ComboKey.Word, ComboKey.ExcelStandard, ComboKey.Powerpoint, ComboKey.Text }, (ComboKey key) => ConversionSettings.ResolveEngine(key) == EngineChoice.Free);
+			LibreOfficeSection.Visibility = (usesLibreOffice ? Visibility.Visible : Visibility.Collapsed);
+			if (usesLibreOffice)
 			{
 				string text = LibreOffice.Find();
 				// Tells a private per-user copy apart from another installation; compared ignoring
 				// case because Windows paths are case-insensitive.
-				bool flag2 = text != null && string.Equals(text, LibreOfficeInstaller.InstalledSoffice(), StringComparison.OrdinalIgnoreCase);
-				LibreOfficeStatusText.Text = ((text == null) ? Localizer.Translate("ObroTra LibreOffice was not found on this PC.") : (flag2 ? Localizer.FormatText("Installed in this user account: {0}", text) : Localizer.FormatText("Installed on this PC: {0}", text)));
+				bool isPrivateCopy = text != null && string.Equals(text, LibreOfficeInstaller.InstalledSoffice(), StringComparison.OrdinalIgnoreCase);
+				LibreOfficeStatusText.Text = ((text == null) ? Localizer.Translate("ObroTra LibreOffice was not found on this PC.") : (isPrivateCopy ? Localizer.FormatText("Installed in this user account: {0}", text) : Localizer.FormatText("Installed on this PC: {0}", text)));
 				LibreOfficeIcon.Source = IconFactory.Create((text != null) ? IconName.CheckmarkCircle : IconName.ErrorCircle, (Brush)FindResource((text != null) ? "AccentedIcon" : "ImportantBackground"), true);
 				LibreOfficeStatusBorder.Background = (Brush)FindResource((text != null) ? "AccentBackground" : "DangerBackground");
 				// While an install runs, cancellation is set and the buttons stay as
@@ -299,8 +289,8 @@ namespace App.Attachments
 					// uninstall only for the private per-user copy.
 					InstallSizeText.Visibility = ((text == null) ? Visibility.Visible : Visibility.Collapsed);
 					InstallButton.Visibility = ((text == null) ? Visibility.Visible : Visibility.Collapsed);
-					ReinstallButton.Visibility = (flag2 ? Visibility.Visible : Visibility.Collapsed);
-					UninstallButton.Visibility = (flag2 ? Visibility.Visible : Visibility.Collapsed);
+					ReinstallButton.Visibility = (isPrivateCopy ? Visibility.Visible : Visibility.Collapsed);
+					UninstallButton.Visibility = (isPrivateCopy ? Visibility.Visible : Visibility.Collapsed);
 				}
 			}
 		}
@@ -338,9 +328,9 @@ namespace App.Attachments
 					{
 						InstallProgress.IsIndeterminate = false;
 						// A zero or unknown total leaves the bar at 0 and avoids dividing by zero.
-						bool flag = progress.GetTotalBytes() > 0L;
+						bool hasTotal = progress.GetTotalBytes() > 0L;
 						// Scaled to thousandths, e.g. 50,000,000 of 200,000,000 bytes gives 250.
-						InstallProgress.Value = (flag ? (1000.0 * progress.GetDownloadedBytes() / progress.GetTotalBytes()) : 0.0);
+						InstallProgress.Value = (hasTotal ? (1000.0 * progress.GetDownloadedBytes() / progress.GetTotalBytes()) : 0.0);
 						// Integer megabytes, so 1,999,999 bytes shows as 1.
 						ProgressText.Text = Localizer.FormatText("{0} of {1} MB", progress.GetDownloadedBytes() / 1000000L, progress.GetTotalBytes() / 1000000L);
 						break;

@@ -23,9 +23,9 @@ namespace App.Attachments
 {
     /// <summary>
     /// "Send Mail":
-    /// - anexar colados (Ctrl+V de imagem / arquivos / [Colar da área de transferência])
-    /// - envio MAPI sem sucesso → copia p/ Desktop, abre explorer, mailto
-    /// - arquivos grandes (>20 MB) → copia p/ Desktop, abre explorer, cola corpo mailto
+    /// - attaches pasted content (Ctrl+V of an image / files / [Paste from clipboard])
+    /// - MAPI send fails → copies to the Desktop, opens Explorer, mailto
+    /// - large files (>20 MB) → copies to the Desktop, opens Explorer, pastes the body into mailto
     /// </summary>
     public sealed partial class AttachmentDialog : Window
     {
@@ -72,7 +72,7 @@ namespace App.Attachments
             Loaded += delegate (object _, RoutedEventArgs __) { WindowPlacement.ClampToWorkArea(this); NameBox.Focus(); };
         }
 
-        private void NameBox_TextChanged(object a, TextChangedEventArgs b) { UpdateSendState(); }
+        private void NameBox_TextChanged(object sender, TextChangedEventArgs e) { UpdateSendState(); }
         private void UpdateSendState()
         {
             // Sending is allowed when NameBox has non-whitespace text, or always when a pageTitle
@@ -82,7 +82,7 @@ namespace App.Attachments
             StatusText.Text = can ? string.Empty : Localizer.Translate("At least one recipient is required");
         }
 
-        private void AddFiles_Click(object a, RoutedEventArgs b)
+        private void AddFiles_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Multiselect = true, Title = Localizer.Translate("Attach files") };
             if (dialog.ShowDialog(this) == true) AddFiles(dialog.FileNames);
@@ -99,7 +99,7 @@ namespace App.Attachments
             }
         }
 
-        private void Paste_Click(object a, RoutedEventArgs b) { PasteClipboard(); }
+        private void Paste_Click(object sender, RoutedEventArgs e) { PasteClipboard(); }
         private void PasteClipboard()
         {
             try
@@ -124,7 +124,7 @@ namespace App.Attachments
             catch (Exception ex) { StatusText.Text = Localizer.FormatText("Could not paste: {0}", new object[] { ex.Message }); }
         }
 
-        private void RemoveSelected_Click(object a, RoutedEventArgs b)
+        private void RemoveSelected_Click(object sender, RoutedEventArgs e)
         {
             // Indices are removed highest first so that removing one entry doesn't shift the
             // positions of those still to be removed; files and FileList.Items stay aligned.
@@ -135,7 +135,7 @@ namespace App.Attachments
             }
         }
 
-        private void OpenSample_Click(object a, RoutedEventArgs b)
+        private void OpenSample_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace App.Attachments
             catch (Exception ex) { StatusText.Text = Localizer.FormatText("Could not open the sample: {0}", new object[] { ex.Message }); }
         }
 
-        private void Website_Click(object a, RoutedEventArgs b)
+        private void Website_Click(object sender, RoutedEventArgs e)
         {
             try { System.Diagnostics.Process.Start(new ProcessStartInfo("https://www.ObroTra.com") { UseShellExecute = true }); }
             catch (Exception) { }
@@ -207,7 +207,7 @@ namespace App.Attachments
         /// Sent closes the dialog, Cancelled leaves it open, and any other result falls back to a
         /// desktop copy plus a mailto link.
         /// </summary>
-        private async void Send_Click(object a, RoutedEventArgs b)
+        private async void Send_Click(object sender, RoutedEventArgs e)
         {
             CipherOptions options = BuildOptions();
             string archive = await PrepareFileAsync(options, null);
@@ -257,7 +257,7 @@ namespace App.Attachments
                 : Localizer.FormatText(StringResources.Lookup(2038900342), new object[] { fallback, StringResources.Lookup(2038899093) }));
         }
 
-        private async void SaveAs_Click(object a, RoutedEventArgs b)
+        private async void SaveAs_Click(object sender, RoutedEventArgs e)
         {
             CipherOptions options = BuildOptions();
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
@@ -370,14 +370,14 @@ namespace App.Attachments
             return Localizer.FormatText(StringResources.Lookup(2038899922), new object[] { (bytes / 1048576.0).ToString(StringResources.Lookup(2038899966)) });
         }
 
-        private void Window_PreviewKeyDown(object a, KeyEventArgs b)
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Only handled when the clipboard holds an image and NameBox doesn't have focus, so a
             // normal text paste into NameBox still works; Handled stops the default paste.
-            if (b.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control && !NameBox.IsKeyboardFocusWithin && System.Windows.Clipboard.ContainsImage())
+            if (e.Key == Key.V && Keyboard.Modifiers == ModifierKeys.Control && !NameBox.IsKeyboardFocusWithin && System.Windows.Clipboard.ContainsImage())
             {
                 PasteClipboard();
-                b.Handled = true;
+                e.Handled = true;
             }
         }
     }

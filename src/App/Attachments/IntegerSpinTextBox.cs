@@ -12,8 +12,8 @@ using System.Windows.Controls;
 namespace App.Attachments
 {
     /// <summary>
-    /// TextBox numérica: setas/scroll do mouse com o foco,
-    /// limite Min..Max com re-validação na perda de foco.
+    /// Numeric TextBox: arrow keys and the mouse wheel while focused,
+    /// limited to Min..Max and revalidated when focus is lost.
     /// </summary>
     public sealed class IntegerSpinTextBox : TextBox
     {
@@ -56,11 +56,11 @@ namespace App.Attachments
             return current;
         }
 
-        public void ApplyValue(int a)
+        public void ApplyValue(int value)
         {
             // Clamps to the bounds, e.g. with Minimum 0 and Maximum 100, 120 becomes 100 and -5
             // becomes 0.
-            current = System.Math.Max(Minimum, System.Math.Min(Maximum, a));
+            current = System.Math.Max(Minimum, System.Math.Min(Maximum, value));
             Text = current.ToString(System.Globalization.CultureInfo.CurrentCulture);
         }
 
@@ -100,7 +100,7 @@ namespace App.Attachments
             a.Handled = true;
         }
 
-        private void OnLostKeyboardFocus(object a, System.Windows.Input.KeyboardFocusChangedEventArgs b)
+        private void OnLostKeyboardFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
             Revalidate();
         }

@@ -369,7 +369,7 @@ internal sealed partial class ConversionService
 		reportProgress(inputFile, outputFile, StringResources.Lookup(2038896543));
 		// Progress is reported around ReplaceTarget just as for a real conversion, so listeners
 		// always see a start/done pair.
-		PathUtil2.ReplaceTarget(inputFile, outputFile, convertTypeLower);
+		PathUtil.ReplaceTarget(inputFile, outputFile, convertTypeLower);
 		reportProgress(inputFile, outputFile, StringResources.Lookup(2038898500));
 		return true;
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-public static class PathUtil
+public static partial class PathUtil
 {
     /// <summary>
     /// Lock and temporary files that office programs leave beside open documents.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-public static class PathUtil2
+public static partial class PathUtil
 {
     /// <summary>
     /// Puts a file that is already in the target format at the output path by copying it; the

@@ -35,8 +35,8 @@ internal static class AdapterFactory
 			else
 			{
 				// With neither a value nor a type there is nothing to inspect, so an empty
-				// CharValue2 is returned.
-				return new CharValue2();
+				// ReferenceValue is returned.
+				return new ReferenceValue();
 			}
 		}
 
@@ -44,7 +44,7 @@ internal static class AdapterFactory
 
 		if (type == TypeRegistry.EnumerableType)
 		{
-			result = new CharValue2();
+			result = new ReferenceValue();
 			if (value != null)
 			{
 				if (value.GetType() != TypeRegistry.EnumerableType)
@@ -119,7 +119,7 @@ internal static class AdapterFactory
 		}
 		else if (TypeRegistry.IsGenericOf(type))
 		{
-			var inst = new CharValue2();
+			var inst = new ReferenceValue();
 			inst.SetElementType(type);
 			result = inst;
 		}
@@ -182,7 +182,7 @@ internal static class AdapterFactory
 		}
 		else
 		{
-			result = new CharValue2();
+			result = new ReferenceValue();
 		}
 		// Only non-null values are stored; a null leaves the new wrapper unset.
 		if (value != null)

@@ -30,7 +30,7 @@ internal sealed class ArrayElement : TypedValue {
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	public override void SetValue2(object value) {
+	public override void SetTargetValue(object value) {
 		array.SetValue(value, index);
 	}
 

@@ -123,7 +123,7 @@ internal sealed class ByteValue : ValueBase
             SetByte((byte)((UnsignedLongValue)other).GetValue());
             break;
         case 16:
-            SetByte(Convert.ToByte(((CharValue2)other).GetContent()));
+            SetByte(Convert.ToByte(((ReferenceValue)other).GetContent()));
             break;
         default:
             throw new ArgumentOutOfRangeException();

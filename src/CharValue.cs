@@ -111,7 +111,7 @@ internal sealed class CharValue : ValueBase
 
             case 16:
                 {
-                    SetValue(Convert.ToChar(((CharValue2)other).GetContent()));
+                    SetValue(Convert.ToChar(((ReferenceValue)other).GetContent()));
                     break;
                 }
 

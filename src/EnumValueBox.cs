@@ -98,7 +98,7 @@ internal sealed class EnumValueBox : ValueBase
                 SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((ByteValue)other).GetByte()));
                 break;
             case 16:
-                SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((CharValue2)other).GetContent()));
+                SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((ReferenceValue)other).GetContent()));
                 break;
             // Any unlisted code throws, but SetElementType has already run, so the element type is
             // copied even though the value is not.

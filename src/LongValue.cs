@@ -145,7 +145,7 @@ internal sealed class LongValue : ValueBase
 
             case 16:
                 {
-                    SetValue(Convert.ToInt64(((CharValue2)other).GetContent()));
+                    SetValue(Convert.ToInt64(((ReferenceValue)other).GetContent()));
                     break;
                 }
 

@@ -131,7 +131,7 @@ internal sealed class SByteValue : ValueBase
                 SetValue((sbyte)((UnsignedLongValue)source).GetValue());
                 break;
             case 16:
-                SetValue(Convert.ToSByte(((CharValue2)source).GetContent()));
+                SetValue(Convert.ToSByte(((ReferenceValue)source).GetContent()));
                 break;
             case 19:
                 SetValue((sbyte)(int)((NativeIntValue)source).Value());

@@ -65,7 +65,7 @@ internal sealed class SingleValue : ValueBase {
 			SetValue(((LongValue)other).GetValue());
 			break;
 		case 16:
-			SetValue((float)((CharValue2)other).GetContent());
+			SetValue((float)((ReferenceValue)other).GetContent());
 			break;
 		case 5:
 			SetValue(((UnsignedLongValue)other).GetValue());

@@ -1,4 +1,4 @@
-internal sealed class StreamAdapter : BlockTransform2
+internal sealed class StreamAdapter : BlockTransformBase
 {
 	private readonly IByteTransformer _transformer;
 

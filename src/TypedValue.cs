@@ -8,7 +8,7 @@ internal abstract class TypedValue : UnsupportedValue
 {
     private Type valueType;
     public abstract object GetValue();
-    public abstract void SetValue2(object value);
+    public abstract void SetTargetValue(object value);
     public abstract bool IsSameAs(TypedValue other);
     protected TypedValue()
     {

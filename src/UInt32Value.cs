@@ -84,7 +84,7 @@ internal sealed class UInt32Value : ValueBase {
 			SetValue(Convert.ToUInt32(((EnumValueBox)other).GetEnumValue()));
 			break;
 		case 16:
-			SetValue(Convert.ToUInt32(((CharValue2)other).GetContent()));
+			SetValue(Convert.ToUInt32(((ReferenceValue)other).GetContent()));
 			break;
 		case 17:
 			SetValue((uint)((SByteValue)other).GetValue());

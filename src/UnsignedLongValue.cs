@@ -113,7 +113,7 @@ internal sealed class UnsignedLongValue : ValueBase
                 SetValue(Convert.ToUInt64(((EnumValueBox)source).GetEnumValue()));
                 break;
             case 16:
-                SetValue(Convert.ToUInt64(((CharValue2)source).GetContent()));
+                SetValue(Convert.ToUInt64(((ReferenceValue)source).GetContent()));
                 break;
             case 19:
                 // Kind 19 passes through long before the cast to ulong.

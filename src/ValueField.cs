@@ -16,7 +16,7 @@ internal sealed class ValueField : UnsupportedValue
         return fieldValue;
     }
 
-    public void SetValue4(object value)
+    public void SetFieldValue(object value)
     {
         fieldValue = value;
     }
@@ -46,7 +46,7 @@ internal sealed class ValueField : UnsupportedValue
         var num = other.KindCode;
         if (num == 14)
         {
-            SetValue4(((ValueField) other).GetValue());
+            SetFieldValue(((ValueField) other).GetValue());
             SetField(((ValueField) other).GetField());
         }
         else
@@ -63,7 +63,7 @@ internal sealed class ValueField : UnsupportedValue
     public override ValueBase Clone()
     {
         var valueField = new ValueField();
-        valueField.SetValue4(fieldValue);
+        valueField.SetFieldValue(fieldValue);
         valueField.SetField(fieldInfo);
         valueField.SetElementType(GetElementType());
         return valueField;

@@ -3,7 +3,7 @@
  * the types that no other box takes.
  */
 
-internal sealed class CharValue2 : ValueBase
+internal sealed class ReferenceValue : ValueBase
 {
     private object value;
 
@@ -29,7 +29,7 @@ internal sealed class CharValue2 : ValueBase
 
     public override ValueBase Clone()
     {
-        CharValue2 copy = new CharValue2();
+        ReferenceValue copy = new ReferenceValue();
         copy.value = value;
         copy.SetElementType(GetElementType());
         return copy;

@@ -4,7 +4,7 @@
  */
 using System;
 
-internal abstract class BlockTransform2 : IDisposable
+internal abstract class BlockTransformBase : IDisposable
 {
     public abstract int GetBlockSize();
 
@@ -12,7 +12,7 @@ internal abstract class BlockTransform2 : IDisposable
 
     public abstract byte[] TransformFinalBlock(byte[] input, int inputOffset, int count);
 
-    protected BlockTransform2()
+    protected BlockTransformBase()
     {
     }
 

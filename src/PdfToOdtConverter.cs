@@ -79,7 +79,7 @@ internal static partial class PdfToOdtConverter
     {
         // Words rejected by WordPredicate never reach the blocks, the body size or the paragraphs.
         List<Word> words = page.GetWords(NearestNeighbourWordExtractor.Instance)
-            .Where(DelegateCache.WordPredicate ?? (DelegateCache.WordPredicate = DelegateCache.Instance.ate))
+            .Where(DelegateCache.WordPredicate ?? (DelegateCache.WordPredicate = DelegateCache.Instance.HasVisibleText))
             .ToList();
         List<TextBlock> blocks;
         // Segmentation runs only when there are words, so a page with only images adds just its
@@ -90,7 +90,7 @@ internal static partial class PdfToOdtConverter
             // BlockReadingOrder; OrderBy is stable, so blocks with equal keys keep the detector's
             // order.
             blocks = UnsupervisedReadingOrderDetector.Instance.Get(DocstrumBoundingBoxes.Instance.GetBlocks(words))
-                .OrderBy(DelegateCache.BlockReadingOrder ?? (DelegateCache.BlockReadingOrder = DelegateCache.Instance.ate))
+                .OrderBy(DelegateCache.BlockReadingOrder ?? (DelegateCache.BlockReadingOrder = DelegateCache.Instance.GetReadingOrder))
                 .ToList();
         }
         else
@@ -101,7 +101,7 @@ internal static partial class PdfToOdtConverter
         // PDF y grows upward, so sorting by Top descending puts the highest image first, matching
         // the top-down order of the blocks.
         List<PositionedFragment> fragments = CollectImages(page, images, maxImageWidth)
-            .OrderByDescending(DelegateCache.FragmentTop ?? (DelegateCache.FragmentTop = DelegateCache.Instance.ate))
+            .OrderByDescending(DelegateCache.FragmentTop ?? (DelegateCache.FragmentTop = DelegateCache.Instance.GetTop))
             .ToList();
         int next = 0;
         foreach (TextBlock block in blocks)
@@ -132,10 +132,10 @@ internal static partial class PdfToOdtConverter
     private static double GetBodyFontSize(List<Word> words)
     {
         IGrouping<double, Letter> mostCommon = words
-            .SelectMany(DelegateCache.WordLetters ?? (DelegateCache.WordLetters = DelegateCache.Instance.etv))
-            .Where(DelegateCache.LetterPredicate ?? (DelegateCache.LetterPredicate = DelegateCache.Instance.ate))
-            .GroupBy(DelegateCache.LetterFontSize ?? (DelegateCache.LetterFontSize = DelegateCache.Instance.etw))
-            .OrderByDescending(DelegateCache.GroupCountKey ?? (DelegateCache.GroupCountKey = DelegateCache.Instance.ate))
+            .SelectMany(DelegateCache.WordLetters ?? (DelegateCache.WordLetters = DelegateCache.Instance.GetLetters))
+            .Where(DelegateCache.LetterPredicate ?? (DelegateCache.LetterPredicate = DelegateCache.Instance.IsVisibleLetter))
+            .GroupBy(DelegateCache.LetterFontSize ?? (DelegateCache.LetterFontSize = DelegateCache.Instance.GetFontSize))
+            .OrderByDescending(DelegateCache.GroupCountKey ?? (DelegateCache.GroupCountKey = DelegateCache.Instance.GetGroupCount))
             .FirstOrDefault();
         if (mostCommon != null && !(mostCommon.Key <= 0d))
         {
@@ -177,11 +177,11 @@ internal static partial class PdfToOdtConverter
     private static double GetMedianSize(IEnumerable<Word> words)
     {
         List<double> sizes = words
-            .SelectMany(DelegateCache.WordLetterSource ?? (DelegateCache.WordLetterSource = DelegateCache.Instance.atf))
-            .Where(DelegateCache.LetterFilter ?? (DelegateCache.LetterFilter = DelegateCache.Instance.atf))
-            .Select(DelegateCache.LetterSize ?? (DelegateCache.LetterSize = DelegateCache.Instance.etx))
-            .Where(DelegateCache.IsPositiveSize ?? (DelegateCache.IsPositiveSize = DelegateCache.Instance.ate))
-            .OrderBy(DelegateCache.SizeIdentity ?? (DelegateCache.SizeIdentity = DelegateCache.Instance.ety))
+            .SelectMany(DelegateCache.WordLetterSource ?? (DelegateCache.WordLetterSource = DelegateCache.Instance.GetWordLetters))
+            .Where(DelegateCache.LetterFilter ?? (DelegateCache.LetterFilter = DelegateCache.Instance.IsKeptLetter))
+            .Select(DelegateCache.LetterSize ?? (DelegateCache.LetterSize = DelegateCache.Instance.GetLetterSize))
+            .Where(DelegateCache.IsPositiveSize ?? (DelegateCache.IsPositiveSize = DelegateCache.Instance.IsPositive))
+            .OrderBy(DelegateCache.SizeIdentity ?? (DelegateCache.SizeIdentity = DelegateCache.Instance.GetSize))
             .ToList();
         if (sizes.Count != 0)
         {
@@ -192,7 +192,7 @@ internal static partial class PdfToOdtConverter
 
     private static string BuildParagraph(List<TextLine> lines, double bodySize)
     {
-        double size = GetMedianSize(lines.SelectMany(DelegateCache.LineWords ?? (DelegateCache.LineWords = DelegateCache.Instance.ate)));
+        double size = GetMedianSize(lines.SelectMany(DelegateCache.LineWords ?? (DelegateCache.LineWords = DelegateCache.Instance.GetWords)));
         // An unmeasurable group takes the body size, which is below every threshold and so gets no
         // style.
         if (size <= 0d)
@@ -278,7 +278,7 @@ internal static partial class PdfToOdtConverter
     /// </summary>
     private static string GetRunProperties(Word word)
     {
-        Letter first = word.Letters.FirstOrDefault(DelegateCache.FirstLetterPredicate ?? (DelegateCache.FirstLetterPredicate = DelegateCache.Instance.atg))
+        Letter first = word.Letters.FirstOrDefault(DelegateCache.FirstLetterPredicate ?? (DelegateCache.FirstLetterPredicate = DelegateCache.Instance.IsVisibleFirstLetter))
             ?? word.Letters.FirstOrDefault();
         string fontName = (word.FontName ?? string.Empty).ToLowerInvariant();
         bool bold = (first?.FontDetails?.IsBold ?? false)
@@ -290,7 +290,7 @@ internal static partial class PdfToOdtConverter
             || fontName.Contains(StringResources.Lookup(2038923796));
         int halfPoints = (int)Math.Round((word.Letters.Count == 0
             ? 0d
-            : word.Letters.Average(DelegateCache.LetterScore ?? (DelegateCache.LetterScore = DelegateCache.Instance.etz))) * 2d);
+            : word.Letters.Average(DelegateCache.LetterScore ?? (DelegateCache.LetterScore = DelegateCache.Instance.GetLetterScore))) * 2d);
         var properties = new StringBuilder();
         if (bold)
         {
@@ -557,36 +557,36 @@ internal static partial class PdfToOdtConverter
         public static readonly DelegateCache Instance = new DelegateCache();
 
         /// <summary>Words with visible text.</summary>
-        internal bool ate(Word w) => !string.IsNullOrWhiteSpace(w.Text);
+        internal bool HasVisibleText(Word w) => !string.IsNullOrWhiteSpace(w.Text);
 
-        internal int ate(TextBlock b) => b.ReadingOrder;
+        internal int GetReadingOrder(TextBlock b) => b.ReadingOrder;
 
-        internal double ate(PositionedFragment f) => f.Top;
+        internal double GetTop(PositionedFragment f) => f.Top;
 
-        internal IEnumerable<Letter> etv(Word w) => w.Letters;
+        internal IEnumerable<Letter> GetLetters(Word w) => w.Letters;
 
         /// <summary>Letters with visible text.</summary>
-        internal bool ate(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+        internal bool IsVisibleLetter(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
 
-        internal double etw(Letter l) => l.PointSize;
+        internal double GetFontSize(Letter l) => l.PointSize;
 
-        internal int ate(IGrouping<double, Letter> g) => g.Count();
+        internal int GetGroupCount(IGrouping<double, Letter> g) => g.Count();
 
-        internal IEnumerable<Letter> atf(Word w) => w.Letters;
+        internal IEnumerable<Letter> GetWordLetters(Word w) => w.Letters;
 
-        internal bool atf(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+        internal bool IsKeptLetter(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
 
-        internal double etx(Letter l) => l.PointSize;
+        internal double GetLetterSize(Letter l) => l.PointSize;
 
-        internal bool ate(double size) => size > 0d;
+        internal bool IsPositive(double size) => size > 0d;
 
-        internal double ety(double size) => size;
+        internal double GetSize(double size) => size;
 
-        internal IEnumerable<Word> ate(TextLine line) => line.Words;
+        internal IEnumerable<Word> GetWords(TextLine line) => line.Words;
 
-        internal bool atg(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
+        internal bool IsVisibleFirstLetter(Letter l) => !string.IsNullOrWhiteSpace(l.Value);
 
-        internal double etz(Letter l) => l.PointSize;
+        internal double GetLetterScore(Letter l) => l.PointSize;
     }
 
     /// <summary>

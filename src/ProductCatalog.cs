@@ -1,7 +1,7 @@
 /*
  * Lists the supported products as a fixed table, each entry holding three looked-up strings and a
  * set of ComboKey values, and returns the subset that passes a shared filter delegate. The filter
- * is taken from FilterCache.Instance.art on first use and kept in a static field, so later calls
+ * is taken from FilterCache.Instance.IsInstalled on first use and kept in a static field, so later calls
  * reuse the same delegate.
  */
 using System;
@@ -54,7 +54,7 @@ public static partial class ProductCatalog
         // The ?? assignment caches the filter on the first call; a new list is returned each time,
         // so callers may change it without affecting Products.
         return Products
-            .Where(FilterCache.ProductFilter ?? (FilterCache.ProductFilter = FilterCache.Instance.art))
+            .Where(FilterCache.ProductFilter ?? (FilterCache.ProductFilter = FilterCache.Instance.IsInstalled))
             .ToList();
     }
 
@@ -68,7 +68,7 @@ public static partial class ProductCatalog
         /// <summary>
         /// A product is listed when its location exists on this machine.
         /// </summary>
-        internal bool art(ProductInfo product)
+        internal bool IsInstalled(ProductInfo product)
         {
             return File.Exists(product.GetPath()) || Directory.Exists(product.GetPath());
         }

@@ -32,7 +32,7 @@ internal static partial class Startup
         context.Window.ShowMainWindow();
         // Queued at ApplicationIdle, so it runs only once Run has started the loop and the
         // dispatcher has no other pending work.
-        context.Window.Dispatcher.BeginInvoke(new Action(context.buy), DispatcherPriority.ApplicationIdle);
+        context.Window.Dispatcher.BeginInvoke(new Action(context.OfferCrashReport), DispatcherPriority.ApplicationIdle);
         System.Windows.Application.Current.Run();
     }
 
@@ -43,7 +43,7 @@ internal static partial class Startup
         /// <summary>
         /// Once the main screen is ready, a crash of the last run is offered for a report.
         /// </summary>
-        public void buy()
+        public void OfferCrashReport()
         {
             ObroTra.Diagnostics.BugReports.OfferAfterCrash(Window);
         }

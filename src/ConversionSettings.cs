@@ -51,8 +51,7 @@ public static class ConversionSettings
             text = StringResources.Lookup(2038910475);
             break;
         }
-        string value2 = text;
-        WriteSetting(setting, value2);
+        WriteSetting(setting, text);
     }
 
     public static EngineChoice GetEngineChoice(ComboKey family)

@@ -46,10 +46,10 @@ public sealed partial class MessageDialog : Window
             Margin = new Thickness(0.0, 4.0, 0.0, 6.0)
         };
         stackPanel.Children.Add(controls.InputBox);
-        Button button4;
-        Button button = Button(Localizer.Translate(StringResources.Lookup(2038762776)), isPrimary: false);
-        button.Click += controls.OnOpenLinkClick;
-        stackPanel.Children.Add(button);
+        Button closeButton;
+        Button openLinkButton = Button(Localizer.Translate(StringResources.Lookup(2038762776)), isPrimary: false);
+        openLinkButton.Click += controls.OnOpenLinkClick;
+        stackPanel.Children.Add(openLinkButton);
         stackPanel.Children.Add(Header(Localizer.Translate(StringResources.Lookup(2038762814))));
         stackPanel.Children.Add(new TextBlock
         {
@@ -58,9 +58,9 @@ public sealed partial class MessageDialog : Window
             Margin = new Thickness(0.0, 4.0, 0.0, 6.0),
             TextWrapping = TextWrapping.Wrap
         });
-        Button button2 = Button(Localizer.Translate(StringResources.Lookup(2038762789)), isPrimary: false);
-        button2.Click += controls.Context.OnInfoClick;
-        stackPanel.Children.Add(button2);
+        Button infoButton = Button(Localizer.Translate(StringResources.Lookup(2038762789)), isPrimary: false);
+        infoButton.Click += controls.Context.OnInfoClick;
+        stackPanel.Children.Add(infoButton);
         stackPanel.Children.Add(Header(Localizer.Translate(StringResources.Lookup(2038762823))));
         controls.StatusText = new TextBlock
         {
@@ -68,15 +68,15 @@ public sealed partial class MessageDialog : Window
             Margin = new Thickness(0.0, 10.0, 0.0, 0.0),
             Visibility = Visibility.Collapsed
         };
-        Button button3 = Button(Localizer.Translate(StringResources.Lookup(2038762617)), isPrimary: true);
-        button3.Click += controls.OnRetryClick;
-        stackPanel.Children.Add(button3);
+        Button retryButton = Button(Localizer.Translate(StringResources.Lookup(2038762617)), isPrimary: true);
+        retryButton.Click += controls.OnRetryClick;
+        stackPanel.Children.Add(retryButton);
         stackPanel.Children.Add(controls.StatusText);
-        button4 = Button(Localizer.Translate(StringResources.Lookup(2038763343)), isPrimary: false);
-        button4.HorizontalAlignment = HorizontalAlignment.Right;
-        button4.Margin = new Thickness(0.0, 14.0, 0.0, 0.0);
-        button4.Click += controls.Context.OnCloseClick;
-        stackPanel.Children.Add(button4);
+        closeButton = Button(Localizer.Translate(StringResources.Lookup(2038763343)), isPrimary: false);
+        closeButton.HorizontalAlignment = HorizontalAlignment.Right;
+        closeButton.Margin = new Thickness(0.0, 14.0, 0.0, 0.0);
+        closeButton.Click += controls.Context.OnCloseClick;
+        stackPanel.Children.Add(closeButton);
         base.Content = stackPanel;
     }
 

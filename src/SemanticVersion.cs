@@ -25,26 +25,26 @@ public struct SemanticVersion : IComparable<SemanticVersion>, IEquatable<Semanti
             return false;
         }
         string[] array = value.Trim().Split('.');
-        int result2;
-        int result3;
-        int result4 = buildFallback;
+        int major;
+        int minor;
+        int build = buildFallback;
         if (array.Length < 2 || array.Length > 3)
         {
             return false;
         }
-        if (!int.TryParse(array[0], NumberStyles.None, CultureInfo.InvariantCulture, out result2))
+        if (!int.TryParse(array[0], NumberStyles.None, CultureInfo.InvariantCulture, out major))
         {
             return false;
         }
-        if (!int.TryParse(array[1], NumberStyles.None, CultureInfo.InvariantCulture, out result3))
+        if (!int.TryParse(array[1], NumberStyles.None, CultureInfo.InvariantCulture, out minor))
         {
             return false;
         }
-        if (array.Length == 3 && !int.TryParse(array[2], NumberStyles.None, CultureInfo.InvariantCulture, out result4))
+        if (array.Length == 3 && !int.TryParse(array[2], NumberStyles.None, CultureInfo.InvariantCulture, out build))
         {
             return false;
         }
-        result = new SemanticVersion(result2, result3, result4);
+        result = new SemanticVersion(major, minor, build);
         return true;
     }
 

@@ -22,7 +22,7 @@ public static class UpdateService
         /// <summary>
         /// Removes update downloads left over from earlier runs.
         /// </summary>
-        public void ats()
+        public void DeleteStaleDownloads()
         {
             UpdateDownloader.DeleteStaleDirectories(UpdateDownloader.GetDefaultDownloadPath(), DateTime.Now);
         }
@@ -47,7 +47,7 @@ public static class UpdateService
     {
         OnStateChanged();
         if (UpdateChecker.IsCheckDue(GetSettings(), DateTime.UtcNow))
-            zm((Action<TransferResult>)null);
+            CheckNow(null);
     }
 
     public static ConnectionSettings GetPendingUpdate() => UpdateChecker.GetCachedUpdate(DocumentLabel.CreateDefault(), GetSettings());
@@ -57,7 +57,7 @@ public static class UpdateService
     /// <summary>
     /// Turns the automatic check on or off.
     /// </summary>
-    public static void zm(bool autoCheck)
+    public static void SetAutoCheck(bool autoCheck)
     {
         GetSettings().Enabled = autoCheck;
         GetSettings().Save();
@@ -67,7 +67,7 @@ public static class UpdateService
     /// <summary>
     /// Checks the manifest on a worker thread; onDone runs on the caller's synchronization context.
     /// </summary>
-    public static void zm(Action<TransferResult> onDone)
+    public static void CheckNow(Action<TransferResult> onDone)
     {
         DocumentLabel label = DocumentLabel.CreateDefault();
         TaskScheduler scheduler = SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
@@ -83,7 +83,7 @@ public static class UpdateService
     /// <summary>
     /// Offers the skipped version again.
     /// </summary>
-    public static void zo()
+    public static void ClearSkippedVersion()
     {
         GetSettings().SkippedVersion = null;
         GetSettings().Save();

@@ -333,7 +333,7 @@ namespace App.Attachments
 
         private void DeleteStaleDownloads()
         {
-            this.updateState.ats();
+            this.updateState.DeleteStaleDownloads();
         }
 
         private void OnHistoryButtonClick(object sender, RoutedEventArgs e)
@@ -447,7 +447,7 @@ namespace App.Attachments
         private void OnAutoCheckChanged(object sender, RoutedEventArgs e)
         {
             // An indeterminate checkbox is passed as false.
-            UpdateService.zm(this.autoCheckCheckBox.IsChecked.GetValueOrDefault());
+            UpdateService.SetAutoCheck(this.autoCheckCheckBox.IsChecked.GetValueOrDefault());
         }
 
         private void CheckForUpdates(object sender, RoutedEventArgs e)
@@ -456,7 +456,7 @@ namespace App.Attachments
             // button cannot start a second check while one is pending.
             this.checkNowButton.IsEnabled = false;
             this.updateStatusText.Text = Localizer.Translate(StringResources.Lookup(2038937379));
-            UpdateService.zm(new Action<TransferResult>(this.OnUpdateCheckCompleted));
+            UpdateService.CheckNow(new Action<TransferResult>(this.OnUpdateCheckCompleted));
         }
 
         private void OnUpdateCheckCompleted(TransferResult result)
@@ -480,7 +480,7 @@ namespace App.Attachments
 
         private void OnRestoreSkippedClicked(object sender, RoutedEventArgs e)
         {
-            UpdateService.zo();
+            UpdateService.ClearSkippedVersion();
             this.RefreshVersionInfo(null);
         }
 

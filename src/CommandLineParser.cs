@@ -1,5 +1,5 @@
 /*
- * Turns a command-line argument array into a ConversionOptions2 in two phases. The first phase is
+ * Turns a command-line argument array into a CommandLineOptions in two phases. The first phase is
  * a left-to-right scan that splits the arguments into options and positionals. The second picks
  * the command from the first positional and checks options against each other. Option names match
  * case-insensitively, and values come either inline after '=' or from the next argument. Help and
@@ -30,9 +30,9 @@ public static class CommandLineParser
     /// Returns options whose source is Help, Version, Convert, ListModes or License; any invalid
     /// argument throws instead of returning partly filled options.
     /// </summary>
-    public static ConversionOptions2 ParseArguments(string[] args)
+    public static CommandLineOptions ParseArguments(string[] args)
     {
-        ConversionOptions2 options;
+        CommandLineOptions options;
 
         // An empty array fails here with the same message used later when options but no command
         // are given.
@@ -46,12 +46,12 @@ public static class CommandLineParser
         // "--" are not tested for help.
         if (args.TakeWhile(arg => arg != "--").Any(IsHelpArgument))
         {
-            ConversionOptions2 helpOptions = new ConversionOptions2();
+            CommandLineOptions helpOptions = new CommandLineOptions();
             helpOptions.SetSource(CommandKind.Help);
             return helpOptions;
         }
 
-        options = new ConversionOptions2();
+        options = new CommandLineOptions();
         var positional = new List<string>();
         var endOfOptions = false;
 

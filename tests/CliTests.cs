@@ -34,7 +34,7 @@ namespace ObroTraConverter.Tests
             return NewRunner().Run(args);
         }
 
-        private int RunConvert(ConversionOptions2 options)
+        private int RunConvert(CommandLineOptions options)
         {
             MethodInfo convertFiles = typeof(CliRunner).GetMethod("convertFiles", BindingFlags.Instance | BindingFlags.NonPublic);
             return (int)convertFiles.Invoke(NewRunner(), new object[] { options });
@@ -107,7 +107,7 @@ namespace ObroTraConverter.Tests
         [Fact]
         public void ConvertChecksTheTypeBeforeTheLicence()
         {
-            var options = new ConversionOptions2 { ToType = "nosuchtype" };
+            var options = new CommandLineOptions { ToType = "nosuchtype" };
             options.SetSource(CommandKind.Convert);
             var error = Assert.Throws<TargetInvocationException>(() => RunConvert(options));
             Assert.IsType<CliException>(error.InnerException);

@@ -68,7 +68,7 @@ namespace ObroTra.Cli
             // in exit code 3.
             try
             {
-                ConversionOptions2 command = CommandLineParser.ParseArguments(args);
+                CommandLineOptions command = CommandLineParser.ParseArguments(args);
 
                 switch (command.GetSource())
                 {
@@ -207,7 +207,7 @@ namespace ObroTra.Cli
             }
         }
 
-        int convertFiles(ConversionOptions2 args)
+        int convertFiles(CommandLineOptions args)
         {
             // The target type is checked before the licence, so a mistyped type fails with code 3
             // even without a licence.
@@ -405,7 +405,7 @@ namespace ObroTra.Cli
         /// The paths are expanded to full paths however argument directory is
         /// enumerated with arguments pattern in its own order.
         /// </returns>
-        static List<KeyValuePair<string, bool>> gatherFiles(ConversionOptions2 a, IDictionary<string, string> rootDirs)
+        static List<KeyValuePair<string, bool>> gatherFiles(CommandLineOptions a, IDictionary<string, string> rootDirs)
         {
             var files = new List<KeyValuePair<string, bool>>();
             var seenFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -468,7 +468,7 @@ namespace ObroTra.Cli
             string.Equals(Path.GetFullPath(p1), Path.GetFullPath(p2), StringComparison.OrdinalIgnoreCase);
 
         /// <exception cref="CliException"/>
-        static SecurityInfo prepareSecurity(ConversionOptions2 a, SecurityInfo s)
+        static SecurityInfo prepareSecurity(CommandLineOptions a, SecurityInfo s)
         {
             // An empty EncryptAlgo makes the algorithm step below pick the default when encryption
             // is turned on.
@@ -514,7 +514,7 @@ namespace ObroTra.Cli
         /// Copies only the options actually given onto the detail, so saved settings remain
         /// otherwise. Boolean options can only switch features on, never off.
         /// </summary>
-        static void applySecurity(ConversionDetail detail, ConversionOptions2 a, SecurityInfo security)
+        static void applySecurity(ConversionDetail detail, CommandLineOptions a, SecurityInfo security)
         {
             if (a.GetPriority() != null)
                 detail.ImageQuality = a.GetPriority().Value;
@@ -573,7 +573,7 @@ namespace ObroTra.Cli
             detail.PdfSecurity = security;
         }
 
-        void reportList(ConversionOptions2 a, OptionValue list)
+        void reportList(CommandLineOptions a, OptionValue list)
         {
             // In the GetSigned() mode, each result becomes one JSON object on a single line
             // (Formatting.None), so every line parses by itself.
@@ -651,7 +651,7 @@ namespace ObroTra.Cli
         /// The free engine's failure on one file goes to stderr whatever the output mode, with
         /// the error and whether another engine is tried next.
         /// </summary>
-        void freeEngineFailed(Descriptor d, ConversionOptions2 args)
+        void freeEngineFailed(Descriptor d, CommandLineOptions args)
         {
             stderr.WriteLine(d.GetRuleName() + ": " + d.GetTargetColumn() + (d.IsRequired() ? " (trying the other engine)" : string.Empty));
         }
@@ -679,10 +679,10 @@ namespace ObroTra.Cli
         sealed class ConversionReporter : ConversionEntry.IConversionProgress
         {
             private readonly CliRunner runner;
-            private readonly ConversionOptions2 args;
+            private readonly CommandLineOptions args;
             private readonly CancellationToken cancel;
 
-            public ConversionReporter(CliRunner runner, ConversionOptions2 args, CancellationToken cancel)
+            public ConversionReporter(CliRunner runner, CommandLineOptions args, CancellationToken cancel)
             {
                 this.runner = runner;
                 this.args = args;

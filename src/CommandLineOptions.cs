@@ -7,7 +7,7 @@
 using System;
 using System.Collections.Generic;
 
-public sealed class ConversionOptions2
+public sealed class CommandLineOptions
 {
     /// <summary>
     /// Starts as the default CommandKind value, since the constructor sets nothing.
@@ -62,7 +62,7 @@ public sealed class ConversionOptions2
     /// <summary>
     /// Does nothing; all starting values come from the field initializers.
     /// </summary>
-    public ConversionOptions2() { }
+    public CommandLineOptions() { }
 
     public CommandKind GetSource() => _source;
     public void SetSource(CommandKind value)

@@ -28,7 +28,7 @@ public static class BinarySerializer
 		}
 		finally
 		{
-			((IDisposable)memoryStream)?.Dispose();
+			memoryStream?.Dispose();
 		}
 	}
 
@@ -44,7 +44,7 @@ public static class BinarySerializer
 		}
 		finally
 		{
-			((IDisposable)memoryStream)?.Dispose();
+			memoryStream?.Dispose();
 		}
 	}
 }

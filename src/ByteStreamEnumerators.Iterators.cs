@@ -25,7 +25,7 @@ public static partial class ByteStreamEnumerators
 		while (1024 == bytes.Length);
 	}
 
-	public static IEnumerable<byte> ApplyKeyedTransform(IEnumerable<byte> source,
+	public static IEnumerable<byte> ReplacePattern(IEnumerable<byte> source,
 		IEnumerable<byte> pattern, IEnumerable<byte> replacement)
 	{
 		var patternArr = pattern.ToArray();

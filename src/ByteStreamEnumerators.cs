@@ -32,7 +32,7 @@ public static partial class ByteStreamEnumerators {
 
 	public static IEnumerable<byte> ApplyTransforms(IEnumerable<byte> bytes, IEnumerable<Tuple<byte[], byte[]>> replacements) {
 		foreach (Tuple<byte[], byte[]> item in replacements) {
-			bytes = ApplyKeyedTransform(bytes, item.Item1, item.Item2);
+			bytes = ReplacePattern(bytes, item.Item1, item.Item2);
 		}
 		return bytes;
 	}

@@ -59,7 +59,7 @@ internal static class AdapterFactory
 		}
 		else if (isOfType<String>(type))
 		{
-			result = new StringColumn();
+			result = new StringValue();
 		}
 		else if (isOfType<IntPtr>(type))
 		{
@@ -79,7 +79,7 @@ internal static class AdapterFactory
 		}
 		else if (isOfType<UInt16>(type))
 		{
-			result = new BooleanValue();
+			result = new UInt16Value();
 		}
 		else if (isOfType<Int64>(type))
 		{
@@ -103,7 +103,7 @@ internal static class AdapterFactory
 		}
 		else if (isOfType<Double>(type))
 		{
-			result = new DoubleNode();
+			result = new DoubleValue();
 		}
 		else if (isOfType<Single>(type))
 		{

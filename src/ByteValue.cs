@@ -102,7 +102,7 @@ internal sealed class ByteValue : ValueBase
             SetByte(Convert.ToByte((object)((EnumValueBox)other).GetEnumValue()));
             break;
         case 2:
-            SetByte((byte)((DoubleNode)other).GetNumber());
+            SetByte((byte)((DoubleValue)other).GetNumber());
             break;
         case 8:
             SetByte((byte)((SingleValue)other).GetValue());
@@ -114,7 +114,7 @@ internal sealed class ByteValue : ValueBase
             SetByte((byte)(uint)((UIntPtrValue)other).GetValue());
             break;
         case 18:
-            SetByte((byte)((BooleanValue)other).GetUnsigned());
+            SetByte((byte)((UInt16Value)other).GetUnsigned());
             break;
         case 22:
             SetByte((byte)((UInt32Value)other).GetValue());

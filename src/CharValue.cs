@@ -92,7 +92,7 @@ internal sealed class CharValue : ValueBase
 
             case 18:
                 {
-                    SetValue((char)((BooleanValue)other).GetUnsigned());
+                    SetValue((char)((UInt16Value)other).GetUnsigned());
                     break;
                 }
 

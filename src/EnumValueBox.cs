@@ -83,7 +83,7 @@ internal sealed class EnumValueBox : ValueBase
                 SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((LongValue)other).GetValue()));
                 break;
             case 18:
-                SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((BooleanValue)other).GetUnsigned()));
+                SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((UInt16Value)other).GetUnsigned()));
                 break;
             case 22:
                 SetEnumValue((Enum)Enum.ToObject(value.GetType(), ((UInt32Value)other).GetValue()));

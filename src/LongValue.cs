@@ -113,7 +113,7 @@ internal sealed class LongValue : ValueBase
 
             case 18:
                 {
-                    SetValue((long)((BooleanValue)other).GetUnsigned());
+                    SetValue((long)((UInt16Value)other).GetUnsigned());
                     break;
                 }
 
@@ -172,7 +172,7 @@ internal sealed class LongValue : ValueBase
 
             case 2:
                 {
-                    SetValue((long)((DoubleNode)other).GetNumber());
+                    SetValue((long)((DoubleValue)other).GetNumber());
                     break;
                 }
 

@@ -119,7 +119,7 @@ internal sealed class SByteValue : ValueBase
                 SetValue((sbyte)((IntValue)source).Value());
                 break;
             case 18:
-                SetValue((sbyte)((BooleanValue)source).GetUnsigned());
+                SetValue((sbyte)((UInt16Value)source).GetUnsigned());
                 break;
             case 22:
                 SetValue((sbyte)((UInt32Value)source).GetValue());
@@ -140,7 +140,7 @@ internal sealed class SByteValue : ValueBase
                 SetValue((sbyte)((SingleValue)source).GetValue());
                 break;
             case 2:
-                SetValue((sbyte)((DoubleNode)source).GetNumber());
+                SetValue((sbyte)((DoubleValue)source).GetNumber());
                 break;
             default:
                 // Unlisted codes throw after SetElementType has already copied the source's

@@ -50,7 +50,7 @@ internal sealed class SingleValue : ValueBase {
 			SetValue(((IntValue)other).Value());
 			break;
 		case 2:
-			SetValue((float)((DoubleNode)other).GetNumber());
+			SetValue((float)((DoubleValue)other).GetNumber());
 			break;
 		case 12:
 			SetValue(global::System.Convert.ToSingle(((EnumValueBox)other).GetEnumValue()));
@@ -59,7 +59,7 @@ internal sealed class SingleValue : ValueBase {
 			SetValue(((SByteValue)other).GetValue());
 			break;
 		case 18:
-			SetValue(((BooleanValue)other).GetUnsigned());
+			SetValue(((UInt16Value)other).GetUnsigned());
 			break;
 		case 6:
 			SetValue(((LongValue)other).GetValue());

@@ -60,7 +60,7 @@ internal sealed class UInt32Value : ValueBase {
 			SetValue((uint)(UIntPtr)((UIntPtrValue)other).GetValue());
 			break;
 		case 2:
-			SetValue((uint)((DoubleNode)other).GetNumber());
+			SetValue((uint)((DoubleValue)other).GetNumber());
 			break;
 		case 3:
 			SetValue(Convert.ToByte(((BoolValue)other).Value()));
@@ -90,7 +90,7 @@ internal sealed class UInt32Value : ValueBase {
 			SetValue((uint)((SByteValue)other).GetValue());
 			break;
 		case 18:
-			SetValue((uint)((BooleanValue)other).GetUnsigned());
+			SetValue((uint)((UInt16Value)other).GetUnsigned());
 			break;
 		case 5:
 			SetValue((uint)((UnsignedLongValue)other).GetValue());

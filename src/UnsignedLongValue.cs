@@ -98,7 +98,7 @@ internal sealed class UnsignedLongValue : ValueBase
                 SetValue((ulong)((SByteValue)source).GetValue());
                 break;
             case 18:
-                SetValue((ulong)((BooleanValue)source).GetUnsigned());
+                SetValue((ulong)((UInt16Value)source).GetUnsigned());
                 break;
             case 22:
                 SetValue((ulong)((UInt32Value)source).GetValue());
@@ -126,7 +126,7 @@ internal sealed class UnsignedLongValue : ValueBase
                 SetValue((ulong)((SingleValue)source).GetValue());
                 break;
             case 2:
-                SetValue((ulong)((DoubleNode)source).GetNumber());
+                SetValue((ulong)((DoubleValue)source).GetNumber());
                 break;
             default:
                 // Any kind not listed here is rejected.

@@ -3,7 +3,7 @@
  */
 using System;
 
-internal sealed class BooleanValue : ValueBase
+internal sealed class UInt16Value : ValueBase
 {
     private ushort value;
 
@@ -29,7 +29,7 @@ internal sealed class BooleanValue : ValueBase
 
     public override ValueBase Clone()
     {
-        BooleanValue copy = new BooleanValue();
+        UInt16Value copy = new UInt16Value();
         copy.value = value;
         copy.SetElementType(GetElementType());
         return copy;

@@ -1,16 +1,10 @@
 /*
- * Holds a double under kind number 2.
+ * Holds a string under kind number 10.
  */
-using System;
 
-internal sealed class DoubleNode : ValueBase
+internal sealed class StringValue : ValueBase
 {
-    private double value;
-
-    public double GetNumber()
-    {
-        return value;
-    }
+    private string value;
 
     public override object GetBoxedValue()
     {
@@ -19,17 +13,17 @@ internal sealed class DoubleNode : ValueBase
 
     public override void SetValue(object newValue)
     {
-        value = Convert.ToDouble(newValue);
+        value = (string)newValue;
     }
 
     public override int KindCode
     {
-        get { return 2; }
+        get { return 10; }
     }
 
     public override ValueBase Clone()
     {
-        DoubleNode copy = new DoubleNode();
+        StringValue copy = new StringValue();
         copy.value = value;
         copy.SetElementType(GetElementType());
         return copy;

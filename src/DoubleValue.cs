@@ -1,10 +1,16 @@
 /*
- * Holds a string under kind number 10.
+ * Holds a double under kind number 2.
  */
+using System;
 
-internal sealed class StringColumn : ValueBase
+internal sealed class DoubleValue : ValueBase
 {
-    private string value;
+    private double value;
+
+    public double GetNumber()
+    {
+        return value;
+    }
 
     public override object GetBoxedValue()
     {
@@ -13,17 +19,17 @@ internal sealed class StringColumn : ValueBase
 
     public override void SetValue(object newValue)
     {
-        value = (string)newValue;
+        value = Convert.ToDouble(newValue);
     }
 
     public override int KindCode
     {
-        get { return 10; }
+        get { return 2; }
     }
 
     public override ValueBase Clone()
     {
-        StringColumn copy = new StringColumn();
+        DoubleValue copy = new DoubleValue();
         copy.value = value;
         copy.SetElementType(GetElementType());
         return copy;

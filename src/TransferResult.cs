@@ -1,10 +1,10 @@
 /// <summary>
-/// Carries source and target connection settings plus an error message.
+/// Carries the first and the exact update entry of a check plus an error message.
 /// </summary>
 public sealed class TransferResult
 {
-	public ConnectionSettings Source;
-	public ConnectionSettings Target;
+	public UpdateEntry Source;
+	public UpdateEntry Target;
 	public string ErrorMessage;
 	public TransferResult()
 	{

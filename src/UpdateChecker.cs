@@ -30,7 +30,7 @@ public static class UpdateChecker
         return true;
     }
 
-    public static ConnectionSettings GetCachedUpdate(DocumentLabel label, UpdateSettings settings)
+    public static UpdateEntry GetCachedUpdate(DocumentLabel label, UpdateSettings settings)
     {
         if (settings == null || string.IsNullOrWhiteSpace(settings.LastManifest))
         {
@@ -46,7 +46,7 @@ public static class UpdateChecker
         }
     }
 
-    public static ConnectionSettings GetCachedPatch(DocumentLabel label, UpdateSettings settings)
+    public static UpdateEntry GetCachedPatch(DocumentLabel label, UpdateSettings settings)
     {
         if (settings == null || string.IsNullOrWhiteSpace(settings.LastManifest))
         {

@@ -27,16 +27,16 @@ public static class UpdateDownloader
     /// 下载并校验更新包。返回解压出的主程序路径。
     /// </summary>
     public static string DownloadAndExtract(
-        ConnectionSettings info,
+        UpdateEntry info,
         string root,
         string userAgent,
         Action<long, long> progress,
         Func<bool> cancel)
     {
         // This check runs before any folder is created, so bad input leaves nothing behind.
-        // info.Token serves as the URL, info.Size as the fallback length and info.Label as the
+        // info.Url is the download address, info.Size the fallback length and info.Sha256 the
         // expected hash.
-        if (info == null || string.IsNullOrWhiteSpace(info.Token))
+        if (info == null || string.IsNullOrWhiteSpace(info.Url))
         {
             throw new ProcessingException(ErrorKind.DownloadFailed, StringResources.Lookup(2038765318), null);
         }
@@ -48,13 +48,13 @@ public static class UpdateDownloader
         try
         {
             string packagePath = Path.Combine(directory, "package.zip");
-            Download(info.Token, packagePath, userAgent, info.Size, progress, cancel);
+            Download(info.Url, packagePath, userAgent, info.Size, progress, cancel);
 
             string actual = ComputeSha256(packagePath);
             // ComputeSha256 yields lowercase hex, and this comparison trims the expected value and
-            // ignores case, so an uppercase or space-padded Label still matches. A null Label
+            // ignores case, so an uppercase or space-padded Sha256 still matches. A null Sha256
             // becomes empty and never matches.
-            if (!string.Equals(actual, (info.Label ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(actual, (info.Sha256 ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 throw new ProcessingException(ErrorKind.Sha256Mismatch, StringResources.Lookup(2038765389), null);
             }

@@ -11,7 +11,7 @@ public sealed class UpdateManifest
 {
     public int FormatVersion;
     public int Revision;
-    public List<ConnectionSettings> Entries = new List<ConnectionSettings>();
+    public List<UpdateEntry> Entries = new List<UpdateEntry>();
 
     public static UpdateManifest Parse(string json)
     {
@@ -67,21 +67,21 @@ public sealed class UpdateManifest
                         {
                             continue;
                         }
-                        ConnectionSettings entry = new ConnectionSettings
+                        UpdateEntry entry = new UpdateEntry
                         {
-                            UserName = item.Name.ToLowerInvariant(),
-                            Password = channel.Name.ToLowerInvariant(),
-                            Host = ReadString(data[StringResources.Lookup(2038765112)]),
-                            Port = ReadInt(data[StringResources.Lookup(2038765098)]),
-                            Realm = ReadString(data[StringResources.Lookup(2038765150)]),
-                            Token = ReadString(data[StringResources.Lookup(2038765138)]),
-                            Label = (ReadString(data[StringResources.Lookup(2038765128)]) ?? string.Empty).Trim().ToLowerInvariant(),
+                            Edition = item.Name.ToLowerInvariant(),
+                            Channel = channel.Name.ToLowerInvariant(),
+                            Version = ReadString(data[StringResources.Lookup(2038765112)]),
+                            Build = ReadInt(data[StringResources.Lookup(2038765098)]),
+                            Note = ReadString(data[StringResources.Lookup(2038765150)]),
+                            Url = ReadString(data[StringResources.Lookup(2038765138)]),
+                            Sha256 = (ReadString(data[StringResources.Lookup(2038765128)]) ?? string.Empty).Trim().ToLowerInvariant(),
                             Size = ReadLong(data[StringResources.Lookup(2038765181)]),
                             Path = ReadString(data[StringResources.Lookup(2038765169)]),
                             Description = ReadString(data[StringResources.Lookup(2038765157)])
                         };
                         SemanticVersion version;
-                        if (!SemanticVersion.TryParse(entry.Host, entry.Port, out version))
+                        if (!SemanticVersion.TryParse(entry.Version, entry.Build, out version))
                         {
                             throw new FormatException(StringResources.Lookup(2038765204) + group.Name + StringResources.Lookup(2038918191) + channel.Name + StringResources.Lookup(2038918191) + item.Name);
                         }

@@ -11,11 +11,11 @@ public static class UpdateSelector
     /// The newest entry of the program's channel and edition, newer than the running version or
     /// not: what the update page shows as the latest release.
     /// </summary>
-    public static ConnectionSettings FindFirstUpdate(UpdateManifest manifest, DocumentLabel current, UpdateSettings settings)
+    public static UpdateEntry FindFirstUpdate(UpdateManifest manifest, DocumentLabel current, UpdateSettings settings)
     {
         return manifest.Entries
-            .Where(e => e.Password == current.Suffix.ToLowerInvariant() && e.UserName == current.Prefix.ToLowerInvariant())
-            .OrderByDescending(e => e.ResolveEndpoint())
+            .Where(e => e.Channel == current.Suffix.ToLowerInvariant() && e.Edition == current.Prefix.ToLowerInvariant())
+            .OrderByDescending(e => e.GetVersion())
             .FirstOrDefault();
     }
 
@@ -23,9 +23,9 @@ public static class UpdateSelector
     /// That entry when it is newer than the running version and not the version the user chose
     /// to skip: the update to offer, else null.
     /// </summary>
-    public static ConnectionSettings FindExactUpdate(UpdateManifest manifest, DocumentLabel current, UpdateSettings settings)
+    public static UpdateEntry FindExactUpdate(UpdateManifest manifest, DocumentLabel current, UpdateSettings settings)
     {
-        ConnectionSettings latest = FindFirstUpdate(manifest, current, settings);
-        return latest != null && latest.ResolveEndpoint() > current.Tag && latest.ResolveEndpoint().ToString() != settings?.SkippedVersion ? latest : null;
+        UpdateEntry latest = FindFirstUpdate(manifest, current, settings);
+        return latest != null && latest.GetVersion() > current.Tag && latest.GetVersion().ToString() != settings?.SkippedVersion ? latest : null;
     }
 }

@@ -50,9 +50,9 @@ public static class UpdateService
             CheckNow(null);
     }
 
-    public static ConnectionSettings GetPendingUpdate() => UpdateChecker.GetCachedUpdate(DocumentLabel.CreateDefault(), GetSettings());
+    public static UpdateEntry GetPendingUpdate() => UpdateChecker.GetCachedUpdate(DocumentLabel.CreateDefault(), GetSettings());
 
-    public static ConnectionSettings GetLatestInfo() => UpdateChecker.GetCachedPatch(DocumentLabel.CreateDefault(), GetSettings());
+    public static UpdateEntry GetLatestInfo() => UpdateChecker.GetCachedPatch(DocumentLabel.CreateDefault(), GetSettings());
 
     /// <summary>
     /// Turns the automatic check on or off.

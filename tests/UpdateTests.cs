@@ -75,7 +75,7 @@ namespace ObroTraConverter.Tests
             TransferResult result = UpdateChecker.CheckForUpdates(label, settings, address => manifest, DateTime.UtcNow);
             string program = UpdateDownloader.DownloadAndExtract(result.Target, root, label.BuildLabel(), null, null);
 
-            Assert.Equal(new SemanticVersion(9, 1, 0), result.Target.ResolveEndpoint());
+            Assert.Equal(new SemanticVersion(9, 1, 0), result.Target.GetVersion());
             Assert.Equal(manifest, UpdateSettings.Load(folder).LastManifest);
             Assert.Null(UpdateChecker.GetCachedUpdate(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
             Assert.NotNull(UpdateChecker.GetCachedPatch(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
@@ -89,7 +89,7 @@ namespace ObroTraConverter.Tests
         public void AWrongHashFailsAndLeavesNothingBehind()
         {
             string root = ServicesTests.NewFolder();
-            var entry = new ConnectionSettings { Token = Serve(Package(), 1), Label = new string('0', 64) };
+            var entry = new UpdateEntry { Url = Serve(Package(), 1), Sha256 = new string('0', 64) };
 
             var error = Assert.Throws<ProcessingException>(() => UpdateDownloader.DownloadAndExtract(entry, root, null, null, null));
 

@@ -12,13 +12,13 @@ namespace App.Attachments
 {
     public sealed class InstallPrompt : Window
     {
-        private readonly ConnectionSettings pending;
+        private readonly UpdateEntry pending;
         private readonly ProgressBar progress = new ProgressBar { Height = 8, Margin = new Thickness(0, 8, 0, 8), Visibility = Visibility.Collapsed };
         private readonly Button installButton = new Button { Content = Localizer.Translate("update.install"), IsDefault = true, Margin = new Thickness(0, 0, 6, 0) };
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
         private string installerPath;
 
-        public InstallPrompt(ConnectionSettings pending)
+        public InstallPrompt(UpdateEntry pending)
         {
             this.pending = pending;
             Title = Localizer.Translate("app.title");
@@ -30,7 +30,7 @@ namespace App.Attachments
             installButton.Click += (sender, e) => Install();
             skipButton.Click += (sender, e) =>
             {
-                UpdateService.GetSettings().SkippedVersion = pending.ResolveEndpoint().ToString();
+                UpdateService.GetSettings().SkippedVersion = pending.GetVersion().ToString();
                 UpdateService.GetSettings().Save();
                 DialogResult = false;
             };
@@ -40,7 +40,7 @@ namespace App.Attachments
             buttons.Children.Add(skipButton);
             buttons.Children.Add(cancelButton);
             StackPanel content = new StackPanel { Margin = new Thickness(12) };
-            content.Children.Add(new TextBlock { Text = Localizer.FormatText("update.available_fmt", new object[] { pending.BuildAddress() }), TextWrapping = TextWrapping.Wrap });
+            content.Children.Add(new TextBlock { Text = Localizer.FormatText("update.available_fmt", new object[] { pending.FormatVersion() }), TextWrapping = TextWrapping.Wrap });
             content.Children.Add(progress);
             content.Children.Add(buttons);
             Content = content;

@@ -503,7 +503,7 @@ namespace App.Attachments
             // Prefers GetPendingUpdate and falls back to GetLatestInfo; null settings give a null
             // path, which is still passed to IsWebUrl, and the path is opened only when that check
             // accepts it.
-            ConnectionSettings settings = UpdateService.GetPendingUpdate() ?? UpdateService.GetLatestInfo();
+            UpdateEntry settings = UpdateService.GetPendingUpdate() ?? UpdateService.GetLatestInfo();
             string path = (settings != null) ? settings.Path : null;
             if (IsWebUrl(path))
             {

@@ -599,12 +599,12 @@ namespace App.Attachments
 
         private void RefreshUpdateBanner()
         {
-            ConnectionSettings pending = UpdateService.GetPendingUpdate();
+            UpdateEntry pending = UpdateService.GetPendingUpdate();
             // A pending update takes precedence over the latest-known info for the banner.
-            ConnectionSettings latest = pending ?? UpdateService.GetLatestInfo();
+            UpdateEntry latest = pending ?? UpdateService.GetLatestInfo();
             // Dismissal is remembered per endpoint string, so a different endpoint shows the
             // banner again.
-            bool dismissed = latest != null && UpdateService.GetSettings().BannerDismissedFor == latest.ResolveEndpoint().ToString();
+            bool dismissed = latest != null && UpdateService.GetSettings().BannerDismissedFor == latest.GetVersion().ToString();
             // The banner and the dismiss button never show together; with no info, both are
             // hidden.
             bannerBorder.Visibility = latest != null && !dismissed ? Visibility.Visible : Visibility.Collapsed;
@@ -618,18 +618,18 @@ namespace App.Attachments
             if (pending != null)
             {
                 bannerTitleText.Text = Localizer.Translate("update.banner_new");
-                bannerBodyText.Text = Localizer.FormatText("update.banner_fmt", new object[] { pending.BuildAddress(), currentVersion.FormatVersion() });
+                bannerBodyText.Text = Localizer.FormatText("update.banner_fmt", new object[] { pending.FormatVersion(), currentVersion.FormatVersion() });
                 updateActionButton.Content = Localizer.Translate("update.install");
-                bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { pending.ResolveEndpoint().Major, pending.ResolveEndpoint().Minor });
+                bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { pending.GetVersion().Major, pending.GetVersion().Minor });
             }
             else
             {
                 // Without a pending update, the banner reports the latest major.minor and the
                 // current major version.
-                bannerTitleText.Text = Localizer.FormatText("update.up_to_date", new object[] { latest.ResolveEndpoint().Major.ToString() + "." + latest.ResolveEndpoint().Minor.ToString() });
+                bannerTitleText.Text = Localizer.FormatText("update.up_to_date", new object[] { latest.GetVersion().Major.ToString() + "." + latest.GetVersion().Minor.ToString() });
                 bannerBodyText.Text = Localizer.FormatText("update.up_to_date_fmt", new object[] { currentVersion.Major });
                 updateActionButton.Content = Localizer.Translate("update.check_again");
-                bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { latest.ResolveEndpoint().Major, latest.ResolveEndpoint().Minor });
+                bannerDetailText.Text = Localizer.FormatText("update.changes_fmt", new object[] { latest.GetVersion().Major, latest.GetVersion().Minor });
             }
 
             // Shown only when the latest Path parses as an absolute http or https address.
@@ -647,13 +647,13 @@ namespace App.Attachments
             // LastCheckUtc is converted to local time and shown with a fixed pattern; when there
             // is no value, the 'never' text is shown.
             string lastCheck = lastCheckUtc.HasValue ? Localizer.FormatText("update.last_fmt", new object[] { lastCheckUtc.Value.ToLocalTime().ToString("yyyy-MM-dd HH:mm") }) : Localizer.Translate("update.last_never");
-            ConnectionSettings pending = UpdateService.GetPendingUpdate();
-            ConnectionSettings latest = UpdateService.GetLatestInfo();
+            UpdateEntry pending = UpdateService.GetPendingUpdate();
+            UpdateEntry latest = UpdateService.GetLatestInfo();
             // Joins an optional message, the availability part and the last-check part, with '. '
             // after each of the first two. Example: message 'Check failed', no pending update,
             // known latest info and major version 3 give 'Check failed. ', then the up-to-date
             // text with 3 and '. ', then the last-check text.
-            updateStatusText.Text = (message != null ? message + ". " : string.Empty) + (pending != null ? Localizer.FormatText("update.available_fmt", new object[] { pending.BuildAddress() }) + ". " : latest != null ? Localizer.FormatText("update.up_to_date_fmt", new object[] { UpdateService.GetState().CurrentVersion.Major }) + ". " : string.Empty) + lastCheck;
+            updateStatusText.Text = (message != null ? message + ". " : string.Empty) + (pending != null ? Localizer.FormatText("update.available_fmt", new object[] { pending.FormatVersion() }) + ". " : latest != null ? Localizer.FormatText("update.up_to_date_fmt", new object[] { UpdateService.GetState().CurrentVersion.Major }) + ". " : string.Empty) + lastCheck;
             // When update info exists, exactly one of these two buttons shows: the first for a
             // pending update, the second when there is only latest info.
             installNowButton.Visibility = pending != null ? Visibility.Visible : Visibility.Collapsed;
@@ -672,7 +672,7 @@ namespace App.Attachments
 
         private void InstallUpdate()
         {
-            ConnectionSettings pending = UpdateService.GetPendingUpdate();
+            UpdateEntry pending = UpdateService.GetPendingUpdate();
             if (pending == null)
             {
                 return;

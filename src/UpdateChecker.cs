@@ -62,9 +62,9 @@ public static class UpdateChecker
         }
     }
 
-    public static TransferResult CheckForUpdates(DocumentLabel label, UpdateSettings settings, Func<string, string> download, DateTime now)
+    public static UpdateCheckResult CheckForUpdates(DocumentLabel label, UpdateSettings settings, Func<string, string> download, DateTime now)
     {
-        TransferResult result = new TransferResult();
+        UpdateCheckResult result = new UpdateCheckResult();
         Func<string, string> downloader = download ?? (url => DownloadText(url, label.ToString(), RequestTimeout));
         string[] urls = settings?.ManifestUrlOverride != null ? new string[] { settings.ManifestUrlOverride } : ManifestUrls;
         List<string> errors = new List<string>();
@@ -74,8 +74,8 @@ public static class UpdateChecker
             {
                 string text = downloader(url);
                 UpdateManifest manifest = UpdateManifest.Parse(text);
-                result.Source = UpdateSelector.FindFirstUpdate(manifest, label, settings);
-                result.Target = UpdateSelector.FindExactUpdate(manifest, label, settings);
+                result.Latest = UpdateSelector.FindFirstUpdate(manifest, label, settings);
+                result.Pending = UpdateSelector.FindExactUpdate(manifest, label, settings);
                 if (settings != null)
                 {
                     settings.LastCheckUtc = now;

@@ -67,13 +67,13 @@ public static class UpdateService
     /// <summary>
     /// Checks the manifest on a worker thread; onDone runs on the caller's synchronization context.
     /// </summary>
-    public static void CheckNow(Action<TransferResult> onDone)
+    public static void CheckNow(Action<UpdateCheckResult> onDone)
     {
         DocumentLabel label = DocumentLabel.CreateDefault();
         TaskScheduler scheduler = SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
         Task.Run(() => UpdateChecker.CheckForUpdates(label, GetSettings(), null, DateTime.UtcNow)).ContinueWith(task =>
         {
-            TransferResult result = task.IsFaulted ? new TransferResult { ErrorMessage = task.Exception.InnerException.Message } : task.Result;
+            UpdateCheckResult result = task.IsFaulted ? new UpdateCheckResult { ErrorMessage = task.Exception.InnerException.Message } : task.Result;
             // The state goes first, so the text that onDone writes is what stays.
             OnStateChanged();
             onDone?.Invoke(result);

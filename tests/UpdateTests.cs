@@ -72,10 +72,10 @@ namespace ObroTraConverter.Tests
             var label = new DocumentLabel { Tag = new SemanticVersion(1, 0, 0) };
             UpdateSettings settings = UpdateSettings.Load(folder);
 
-            TransferResult result = UpdateChecker.CheckForUpdates(label, settings, address => manifest, DateTime.UtcNow);
-            string program = UpdateDownloader.DownloadAndExtract(result.Target, root, label.BuildLabel(), null, null);
+            UpdateCheckResult result = UpdateChecker.CheckForUpdates(label, settings, address => manifest, DateTime.UtcNow);
+            string program = UpdateDownloader.DownloadAndExtract(result.Pending, root, label.BuildLabel(), null, null);
 
-            Assert.Equal(new SemanticVersion(9, 1, 0), result.Target.GetVersion());
+            Assert.Equal(new SemanticVersion(9, 1, 0), result.Pending.GetVersion());
             Assert.Equal(manifest, UpdateSettings.Load(folder).LastManifest);
             Assert.Null(UpdateChecker.GetCachedUpdate(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
             Assert.NotNull(UpdateChecker.GetCachedPatch(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
@@ -102,11 +102,11 @@ namespace ObroTraConverter.Tests
         {
             var settings = UpdateSettings.Load(ServicesTests.NewFolder());
 
-            TransferResult result = UpdateChecker.CheckForUpdates(new DocumentLabel(), settings, null, DateTime.UtcNow);
+            UpdateCheckResult result = UpdateChecker.CheckForUpdates(new DocumentLabel(), settings, null, DateTime.UtcNow);
 
             Assert.Contains(UpdateChecker.ManifestUrls[1], result.ErrorMessage);
             Assert.True(result.HasError());
-            Assert.Null(result.Source);
+            Assert.Null(result.Latest);
             Assert.Null(settings.LastCheckUtc);
             Assert.True(UpdateChecker.IsCheckDue(settings, DateTime.UtcNow));
         }

@@ -456,16 +456,16 @@ namespace App.Attachments
             // button cannot start a second check while one is pending.
             this.checkNowButton.IsEnabled = false;
             this.updateStatusText.Text = Localizer.Translate(StringResources.Lookup(2038937379));
-            UpdateService.CheckNow(new Action<TransferResult>(this.OnUpdateCheckCompleted));
+            UpdateService.CheckNow(new Action<UpdateCheckResult>(this.OnUpdateCheckCompleted));
         }
 
-        private void OnUpdateCheckCompleted(TransferResult result)
+        private void OnUpdateCheckCompleted(UpdateCheckResult result)
         {
             this.checkNowButton.IsEnabled = true;
             // Three cases: on error, the text is built from the part of ErrorMessage before the
             // first ';' (for "x;y" that is "x"); without error and with a null Source a fixed
             // translated text is shown; a found update passes null.
-            this.RefreshVersionInfo(result.HasError() ? Localizer.FormatText(StringResources.Lookup(2038937457), new object[] { result.ErrorMessage.Split(new char[] { ';' })[0] }) : ((result.Source == null) ? Localizer.Translate(StringResources.Lookup(2038937421)) : null));
+            this.RefreshVersionInfo(result.HasError() ? Localizer.FormatText(StringResources.Lookup(2038937457), new object[] { result.ErrorMessage.Split(new char[] { ';' })[0] }) : ((result.Latest == null) ? Localizer.Translate(StringResources.Lookup(2038937421)) : null));
         }
 
         private void OnInstallNowClicked(object sender, RoutedEventArgs e)

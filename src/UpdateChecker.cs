@@ -46,7 +46,7 @@ public static class UpdateChecker
         }
     }
 
-    public static UpdateEntry GetCachedPatch(DocumentLabel label, UpdateSettings settings)
+    public static UpdateEntry GetCachedLatest(DocumentLabel label, UpdateSettings settings)
     {
         if (settings == null || string.IsNullOrWhiteSpace(settings.LastManifest))
         {

@@ -52,7 +52,7 @@ public static class UpdateService
 
     public static UpdateEntry GetPendingUpdate() => UpdateChecker.GetCachedUpdate(DocumentLabel.CreateDefault(), GetSettings());
 
-    public static UpdateEntry GetLatestInfo() => UpdateChecker.GetCachedPatch(DocumentLabel.CreateDefault(), GetSettings());
+    public static UpdateEntry GetLatestInfo() => UpdateChecker.GetCachedLatest(DocumentLabel.CreateDefault(), GetSettings());
 
     /// <summary>
     /// Turns the automatic check on or off.

@@ -78,7 +78,7 @@ namespace ObroTraConverter.Tests
             Assert.Equal(new SemanticVersion(9, 1, 0), result.Pending.GetVersion());
             Assert.Equal(manifest, UpdateSettings.Load(folder).LastManifest);
             Assert.Null(UpdateChecker.GetCachedUpdate(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
-            Assert.NotNull(UpdateChecker.GetCachedPatch(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
+            Assert.NotNull(UpdateChecker.GetCachedLatest(new DocumentLabel { Tag = new SemanticVersion(9, 1, 0) }, settings));
             Assert.Equal("new program", File.ReadAllText(program));
             Directory.SetLastWriteTime(Path.GetDirectoryName(program), DateTime.Now.AddDays(-2));
             UpdateDownloader.DeleteStaleDirectories(root, DateTime.Now);

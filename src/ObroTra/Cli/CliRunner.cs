@@ -562,7 +562,7 @@ namespace ObroTra.Cli
             // GetCompact() takes precedence; GetPrefix() is used only when it is not set, and then
             // also supplies AfterConvertingFolder.
             if (a.GetCompact())
-                detail.AfterConverting = StringResources.Lookup(2038906622);
+                detail.AfterConverting = Constants.RecycleAction;
             else if (a.GetPrefix() != null)
             {
                 detail.AfterConverting = StringResources.Lookup(2038906608);

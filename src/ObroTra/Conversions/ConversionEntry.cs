@@ -116,7 +116,7 @@ namespace ObroTra.Conversions
                 ConversionFactory.BuildDetail(ConversionDetail.ConvertFromType, ConversionDetail.ConvertToType, FreeOptions()) ?? ConversionDetail.Clone();
             // Forces the same after-converting value that ConvertOne compares against, and clears
             // its folder.
-            options.AfterConverting = StringResources.Lookup(2038908438);
+            options.AfterConverting = Constants.NoAction;
             options.AfterConvertingFolder = string.Empty;
             return options;
         }
@@ -303,7 +303,7 @@ namespace ObroTra.Conversions
             ConversionDetail detail = OptionsForThisRun();
             // With a step after converting, a source that no longer exists is not converted
             // again.
-            if (NameLookup.FindName(detail.AfterConverting) != StringResources.Lookup(2038908438) &&
+            if (NameLookup.FindName(detail.AfterConverting) != Constants.NoAction &&
                 !File.Exists(file))
                 return OptionValue.CreateFlag(file, false);
 

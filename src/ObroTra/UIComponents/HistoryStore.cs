@@ -125,12 +125,12 @@ namespace ObroTra.UIComponents
 
                 // Session records come out newest first; the row records below come out oldest
                 // first, with ties kept in write order.
-                foreach (var entry in live.Values.Where(r => r.Record.Kind == StringResources.Lookup(2038898382)).OrderByDescending(r => r.Record.At))
+                foreach (var entry in live.Values.Where(r => r.Record.Kind == HistoryRecord.SessionKind).OrderByDescending(r => r.Record.At))
                 {
                     store.GetSessions().Add(new ConversionSession(entry.Record.Id, entry.Record.At, entry.Record.Origin));
                 }
 
-                foreach (var entry in live.Values.Where(r => r.Record.Kind == StringResources.Lookup(2038761724)).OrderBy(r => r.Record.At).ThenBy(r => r.Sequence))
+                foreach (var entry in live.Values.Where(r => r.Record.Kind == HistoryRecord.RowKind).OrderBy(r => r.Record.At).ThenBy(r => r.Sequence))
                 {
                     store.GetHistoryRows().Add(entry.Record.ToRow());
                 }
@@ -141,7 +141,7 @@ namespace ObroTra.UIComponents
 
         public void Save(ConversionSession session)
         {
-            Write(new HistoryRecord { Kind = StringResources.Lookup(2038898382), Id = session.Id, At = session.Started, Origin = session.Origin });
+            Write(new HistoryRecord { Kind = HistoryRecord.SessionKind, Id = session.Id, At = session.Started, Origin = session.Origin });
         }
 
         public void Save(HistoryRow row)
@@ -256,9 +256,9 @@ namespace ObroTra.UIComponents
 
             // The size budget starts with all non-row records and then adds rows from newest to
             // oldest.
-            var kept = live.Values.Where(l => l.Record.Kind != StringResources.Lookup(2038761724)).Sum(l => l.ByteCount);
+            var kept = live.Values.Where(l => l.Record.Kind != HistoryRecord.RowKind).Sum(l => l.ByteCount);
             var seen = 0;
-            foreach (var pair in live.Where(p => p.Value.Record.Kind == StringResources.Lookup(2038761724)).OrderByDescending(p => p.Value.Record.At).ThenByDescending(p => p.Value.Sequence).ToList())
+            foreach (var pair in live.Where(p => p.Value.Record.Kind == HistoryRecord.RowKind).OrderByDescending(p => p.Value.Record.At).ThenByDescending(p => p.Value.Sequence).ToList())
             {
                 kept += pair.Value.ByteCount;
                 seen++;
@@ -284,10 +284,10 @@ namespace ObroTra.UIComponents
         void Rewrite(bool drop, DateTime now)
         {
             var downloads = new HashSet<string>(
-                live.Values.Where(l => l.Record.Kind == StringResources.Lookup(2038761724)).Select(l => l.Record.Download).Where(d => !string.IsNullOrEmpty(d)));
+                live.Values.Where(l => l.Record.Kind == HistoryRecord.RowKind).Select(l => l.Record.Download).Where(d => !string.IsNullOrEmpty(d)));
 
             foreach (var key in live.Where(p => drop
-                && p.Value.Record.Kind == StringResources.Lookup(2038761724)
+                && p.Value.Record.Kind == HistoryRecord.RowKind
                 && now - p.Value.Record.At > TimeSpan.FromDays(1)
                 && (p.Value.Record.Request == null || !downloads.Contains(p.Value.Record.Request))).Select(p => p.Key).ToList())
             {
@@ -337,7 +337,7 @@ namespace ObroTra.UIComponents
             try
             {
                 var record = JsonConvert.DeserializeObject<HistoryRecord>(line);
-                return record == null || record.Id == null || (record.Kind != StringResources.Lookup(2038761724) && record.Kind != StringResources.Lookup(2038898382)) ? null : record;
+                return record == null || record.Id == null || (record.Kind != HistoryRecord.RowKind && record.Kind != HistoryRecord.SessionKind) ? null : record;
             }
             catch (System.Exception)
             {

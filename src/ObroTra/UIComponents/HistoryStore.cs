@@ -115,10 +115,10 @@ namespace ObroTra.UIComponents
                     records = 0;
                 }
 
-                // Compact(true) always runs first. The file is rewritten when it pruned anything
+                // Prune(true) always runs first. The file is rewritten when it pruned anything
                 // or when duplicate or unparsable lines were skipped. Example: 10 lines holding 7
                 // distinct keys give 10 > 7, so the file is rewritten with 7 lines.
-                if (Compact(true) || records > live.Count)
+                if (Prune(true) || records > live.Count)
                 {
                     Compact();
                 }
@@ -201,7 +201,7 @@ namespace ObroTra.UIComponents
                     {
                         // Prunes in memory without the one-day rule, then rewrites the file from
                         // what is left.
-                        Compact(false);
+                        Prune(false);
                         Compact();
                     }
                 }
@@ -238,10 +238,10 @@ namespace ObroTra.UIComponents
         }
 
         /// <summary>
-        /// Prunes live in memory only and reports whether any entry was removed; the parameterless
-        /// overload writes the file. Records of any kind older than 90 days are removed first.
+        /// Prunes live in memory only and reports whether any entry was removed; Compact writes the
+        /// file. Records of any kind older than 90 days are removed first.
         /// </summary>
-        bool Compact(bool drop)
+        bool Prune(bool drop)
         {
             // Rows and sessions are stamped in local time, so the clock is compared in local time too.
             var now = UtcNowSource().ToLocalTime();
@@ -252,7 +252,7 @@ namespace ObroTra.UIComponents
                 live.Remove(key);
             }
 
-            Rewrite(drop, now);
+            DropOldRows(drop, now);
 
             // The size budget starts with all non-row records and then adds rows from newest to
             // oldest.
@@ -273,7 +273,7 @@ namespace ObroTra.UIComponents
 
             // Runs again because rows trimmed above may have held the Download value that kept an
             // older row alive.
-            Rewrite(drop, now);
+            DropOldRows(drop, now);
             return live.Count != count;
         }
 
@@ -281,7 +281,7 @@ namespace ObroTra.UIComponents
         /// Only removes entries. When drop is true, row records older than one day are removed
         /// unless their Request equals a non-empty Download of some live row record.
         /// </summary>
-        void Rewrite(bool drop, DateTime now)
+        void DropOldRows(bool drop, DateTime now)
         {
             var downloads = new HashSet<string>(
                 live.Values.Where(l => l.Record.Kind == HistoryRecord.RowKind).Select(l => l.Record.Download).Where(d => !string.IsNullOrEmpty(d)));

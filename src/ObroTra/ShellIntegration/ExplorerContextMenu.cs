@@ -218,11 +218,11 @@ namespace ObroTra.ShellIntegration
                     {
                         for (int i = 0; i < fileMenu.HereTypes.Length; i++)
                         {
-                            string from = fileMenu.HereTypes[i];
+                            string toType = fileMenu.HereTypes[i];
                             // Entry keys are named with a two-digit position and the format, such
                             // as 01-pdf and 02-png, so their name order follows the list order.
                             // The label shows the format in upper case.
-                            WriteItem(shell, (i + 1).ToString("00") + "-" + from, Localizer.FormatText("explorerConvertToX", new object[] { from.ToUpperInvariant() }), BuildCommand(exePath, from, true), false);
+                            WriteItem(shell, (i + 1).ToString("00") + "-" + toType, Localizer.FormatText("explorerConvertToX", new object[] { toType.ToUpperInvariant() }), BuildCommand(exePath, toType, true), false);
                         }
                         if (presetItem)
                         {
@@ -296,10 +296,10 @@ namespace ObroTra.ShellIntegration
             {
                 written?.DeleteValue(StampValue, false);
             }
-            using (Microsoft.Win32.RegistryKey base57 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\SystemFileAssociations", writable: true))
+            using (Microsoft.Win32.RegistryKey associations = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\SystemFileAssociations", writable: true))
             {
                 // A user without this key has no entries to remove.
-                if (base57 == null)
+                if (associations == null)
                 {
                     return;
                 }
@@ -307,19 +307,19 @@ namespace ObroTra.ShellIntegration
                 {
                     // DeleteSubKeyTree with false passes quietly over a missing key, so keys that
                     // were never written cause no error.
-                    base57.DeleteSubKeyTree(StringResources.Lookup(2038939322) + extension + StringResources.Lookup(2038939356), false);
+                    associations.DeleteSubKeyTree(StringResources.Lookup(2038939322) + extension + StringResources.Lookup(2038939356), false);
                 }
                 // Every type DocConversionAction knows is cleared under all three prefixes, not
                 // only those BuildMenus returns now. Menus of types turned off or dropped from the
                 // tables therefore also disappear.
                 foreach (string type in DocConversionAction.GetAllTypes())
                 {
-                    foreach (string separator in new[]{"Convert to ", "Convert here ", "Convert and "})
+                    foreach (string prefix in new[]{"Convert to ", "Convert here ", "Convert and "})
                     {
-                        base57.DeleteSubKeyTree(separator + Slug(type), false);
+                        associations.DeleteSubKeyTree(prefix + Slug(type), false);
                     }
                 }
-                base57.DeleteSubKeyTree(StringResources.Lookup(2038939459), false);
+                associations.DeleteSubKeyTree(StringResources.Lookup(2038939459), false);
             }
         }
 

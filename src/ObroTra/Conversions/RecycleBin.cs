@@ -106,16 +106,16 @@ namespace ObroTra.Conversions
         {
             return RunSta(() =>
             {
-                // Trailing backslashes are trimmed on both sides of the comparison at 106, so a
+                // Trailing backslashes are trimmed on both sides of the comparison below, so a
                 // drive root "C:\" is compared as "C:".
                 string folder = Path.GetDirectoryName(Path.GetFullPath(file)).TrimEnd('\\');
                 string name = Path.GetFileName(file);
                 string stem = Path.GetFileNameWithoutExtension(file);
                 string ext = Path.GetExtension(file);
 
-                object shellType = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
-                object root = shellType.GetType().InvokeMember("NameSpace",
-                    System.Reflection.BindingFlags.InvokeMethod, null, shellType, new object[] { 10 });
+                object shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+                object root = shell.GetType().InvokeMember("NameSpace",
+                    System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { 10 });
 
                 string best = null;
                 DateTime bestDeleted = DateTime.MinValue;
@@ -180,9 +180,9 @@ namespace ObroTra.Conversions
             {
                 return RunSta(() =>
                 {
-                    object shellType = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
-                    object bin = shellType.GetType().InvokeMember("NameSpace",
-                        System.Reflection.BindingFlags.InvokeMethod, null, shellType, new object[] { 10 });
+                    object shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+                    object bin = shell.GetType().InvokeMember("NameSpace",
+                        System.Reflection.BindingFlags.InvokeMethod, null, shell, new object[] { 10 });
 
                     object item = null;
                     foreach (object candidate in (System.Collections.IEnumerable)bin.GetType().InvokeMember("Items",
@@ -233,7 +233,7 @@ namespace ObroTra.Conversions
                     }
                     // Recreates the target folder in case it was removed after the delete.
                     // File.Move throws if originalPath exists by now, and that exception comes
-                    // back as the message from the catch at 202.
+                    // back as the message from the catch below.
                     Directory.CreateDirectory(Path.GetDirectoryName(originalPath));
                     File.Move(binPath, originalPath);
                     return null;

@@ -4,7 +4,7 @@
  * conversion first validates the target type and licence. It then loads named saved settings,
  * builds one SecurityInfo and expands path arguments into files. Those files are grouped into jobs
  * that share settings, output folder and keep flag. Each job runs through ConversionEntry.RunOnce.
- * ConversionReporter prints each result through reportList as text or one-line JSON. The tallied
+ * ConversionReporter prints each result through reportResult as text or one-line JSON. The tallied
  * results give the exit code: 0 all converted, 1 partial, 2 none or an unexpected error, 3 a
  * CliException, 4 a licence problem.
  */
@@ -225,13 +225,13 @@ namespace ObroTra.Cli
             }
 
             // These settings will be applied to every file.
-            ConversionDetail appliedConservationSettings = null;
+            ConversionDetail appliedSettings = null;
             // A settings name that the store doesn't know stops the run with a CliException. The
             // message quotes and lists one extra lookup entry followed by all stored names.
             if (args.GetComment() != null)
             {
-                appliedConservationSettings = settings.Get(args.GetComment());
-                if (appliedConservationSettings is null)
+                appliedSettings = settings.Get(args.GetComment());
+                if (appliedSettings is null)
                 {
                     IEnumerable<string> names = new[] { StringResources.Lookup(2038905167) }.Concat(settings.GetNames());
                     throw new CliException(StringResources.Lookup(2038905153) + args.GetComment() + StringResources.Lookup(2038905246)
@@ -241,7 +241,7 @@ namespace ObroTra.Cli
 
             // When saved settings carry PdfSecurity, prepareSecurity changes and returns that
             // object itself rather than building a new one.
-            SecurityInfo security = prepareSecurity(args, appliedConservationSettings?.PdfSecurity);
+            SecurityInfo security = prepareSecurity(args, appliedSettings?.PdfSecurity);
 
             // Prepare the output directory if requested by user. It must not be an existing file.
             string outDir = null;
@@ -255,9 +255,9 @@ namespace ObroTra.Cli
 
 
             // Now gather a list of files to convert and subdivide it by existing settings.
-            var convertEntries = new List<OptionValue>();
+            var results = new List<OptionValue>();
             // Each ConversionJob groups files that can share one RunOnce call.
-            var orSettings = new List<ConversionJob>();
+            var jobs = new List<ConversionJob>();
             // Counts only files named directly whose target type is unsupported; it feeds
             // totalAttempted.
             int skipped = 0;
@@ -265,12 +265,12 @@ namespace ObroTra.Cli
             // keys ignore case like file paths.
             var rootDirs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-            foreach (var pAndR in gatherFiles(args, rootDirs))
+            foreach (var gathered in gatherFiles(args, rootDirs))
             {
-                string path = pAndR.Key;
-                bool knowsType = pAndR.Value;
+                string path = gathered.Key;
+                bool namedDirectly = gathered.Value;
                 // A null result means the file cannot be converted to the requested type.
-                ConversionDetail cd = ConversionFactory.BuildFromFilename(path, args.ToType, appliedConservationSettings);
+                ConversionDetail cd = ConversionFactory.BuildFromFilename(path, args.ToType, appliedSettings);
 
                 // target format is not suported for this path
                 if (cd is null)
@@ -278,14 +278,14 @@ namespace ObroTra.Cli
                     // Only files named directly are reported and counted as skipped. Unsupported
                     // files found by enumerating a folder are dropped silently and don't count
                     // toward totalAttempted.
-                    if (knowsType)
+                    if (namedDirectly)
                     {
-                        // The skip goes into convertEntries as well, so it is counted in
+                        // The skip goes into results as well, so it is counted in
                         // skippedResults later.
                         var skip = OptionValue.CreateText(path, StringResources.Lookup(2038905249) + args.ToType);
-                        convertEntries.Add(skip);
+                        results.Add(skip);
                         skipped++;
-                        reportList(args, skip);
+                        reportResult(args, skip);
                     }
                     continue;
                 }
@@ -304,24 +304,24 @@ namespace ObroTra.Cli
 
                 // Reuse ConversionJob object for multiple conversions
                 // by scanning a small list.
-                var ed = orSettings.FirstOrDefault(c => c.Detail.isDeeplyEqualTo(cd) && c.OutputDir == wantedRelDir && c.KeepExisting == wantedKeep);
-                if (ed is null)
+                var job = jobs.FirstOrDefault(c => c.Detail.isDeeplyEqualTo(cd) && c.OutputDir == wantedRelDir && c.KeepExisting == wantedKeep);
+                if (job is null)
                 {
                     // Command-line overrides and security are applied once per new job; the paths
                     // of later matching files join this job.
-                    applySecurity(cd, args, security);
+                    applyOptions(cd, args, security);
 
-                    ed = new ConversionJob
+                    job = new ConversionJob
                     {
                         Detail = cd,
                         OutputDir = wantedRelDir,
                         KeepExisting = wantedKeep
                     };
-                    orSettings.Add(ed);
+                    jobs.Add(job);
                 }
                 // Order of SourcePaths follows gathering order, which is the sorted enumeration
                 // order of each folder.
-                ed.SourcePaths.Add(path); // update existing item
+                job.SourcePaths.Add(path); // update existing item
             }
 
 
@@ -334,7 +334,7 @@ namespace ObroTra.Cli
             DocConversionAction.FreeEngineFailed += handler;
             try
             {
-                foreach (ConversionJob detail in orSettings)
+                foreach (ConversionJob job in jobs)
                 {
                     // Cancellation is checked between jobs; a running job sees the token through
                     // the reporter's Cancel property.
@@ -345,15 +345,15 @@ namespace ObroTra.Cli
                     // folder structure chosen above.
                     var entry = new ConversionEntry(delegate { }, delegate { })
                     {
-                        ConversionSource = new ConversionSource { SourceType = ConversionSourceType.ONE_TIME_RUN, SourcePaths = detail.SourcePaths },
-                        ConvertToDir = detail.OutputDir,
-                        ConversionDetail = detail.Detail,
-                        KeepExistingFiles = detail.KeepExisting,
+                        ConversionSource = new ConversionSource { SourceType = ConversionSourceType.ONE_TIME_RUN, SourcePaths = job.SourcePaths },
+                        ConvertToDir = job.OutputDir,
+                        ConversionDetail = job.Detail,
+                        KeepExistingFiles = job.KeepExisting,
                         PreserveFolders = false
                     };
                     // RunOnce returns one result per handled file, and these results are what the
                     // totals below count.
-                    convertEntries.AddRange(entry.RunOnce(callback));
+                    results.AddRange(entry.RunOnce(callback));
                 }
             }
             finally
@@ -363,16 +363,16 @@ namespace ObroTra.Cli
 
 
             // Sum up the results
-            int converted = convertEntries.Count(e => e.GetKind() == ArgumentKind.OK);
-            int skippedResults = convertEntries.Count(e => e.GetKind() == ArgumentKind.Skipped);
-            int failed = convertEntries.Count(e => e.GetKind() == ArgumentKind.Failed);
+            int converted = results.Count(e => e.GetKind() == ArgumentKind.OK);
+            int skippedResults = results.Count(e => e.GetKind() == ArgumentKind.Skipped);
+            int failed = results.Count(e => e.GetKind() == ArgumentKind.Failed);
 
             // For example, 10 queued paths plus 2 directly named skips give 12.
-            int totalAttempted = orSettings.Sum(c => c.SourcePaths.Count) + skipped;
+            int totalAttempted = jobs.Sum(c => c.SourcePaths.Count) + skipped;
 
             // Files with no result, such as those left after cancelling: with 12 attempted, 2
             // skips and 6 results, retry is 12 − 8 = 4.
-            int retry = totalAttempted - convertEntries.Count;
+            int retry = totalAttempted - results.Count;
 
             if (cancel.IsCancellationRequested)
                 stderr.WriteLine(StringResources.Lookup(2038905335) + retry.ToString() + StringResources.Lookup(2038906398));
@@ -410,12 +410,12 @@ namespace ObroTra.Cli
             var files = new List<KeyValuePair<string, bool>>();
             var seenFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            void addUniqOrdered(string path, bool convAround)
+            void addUniqOrdered(string path, bool namedDirectly)
             {
                 if (seenFiles.Contains(path))
                     return;
                 seenFiles.Add(path);
-                files.Add(new KeyValuePair<string, bool>(path, convAround));
+                files.Add(new KeyValuePair<string, bool>(path, namedDirectly));
             }
 
             foreach (string parg in a.GetExclusions())
@@ -514,7 +514,7 @@ namespace ObroTra.Cli
         /// Copies only the options actually given onto the detail, so saved settings remain
         /// otherwise. Boolean options can only switch features on, never off.
         /// </summary>
-        static void applySecurity(ConversionDetail detail, CommandLineOptions a, SecurityInfo security)
+        static void applyOptions(ConversionDetail detail, CommandLineOptions a, SecurityInfo security)
         {
             if (a.GetPriority() != null)
                 detail.ImageQuality = a.GetPriority().Value;
@@ -573,7 +573,7 @@ namespace ObroTra.Cli
             detail.PdfSecurity = security;
         }
 
-        void reportList(CommandLineOptions a, OptionValue list)
+        void reportResult(CommandLineOptions a, OptionValue result)
         {
             // In the GetSigned() mode, each result becomes one JSON object on a single line
             // (Formatting.None), so every line parses by itself.
@@ -581,20 +581,20 @@ namespace ObroTra.Cli
             {
                 var root = new JObject
                 {
-                        [StringResources.Lookup(2038906599)] = list.GetName(),
-                        [StringResources.Lookup(2038906648)] = outputOrFilters(list.GetKind()),
-                        [StringResources.Lookup(2038906634)] = list.GetFirstValue()
+                        [StringResources.Lookup(2038906599)] = result.GetName(),
+                        [StringResources.Lookup(2038906648)] = statusName(result.GetKind()),
+                        [StringResources.Lookup(2038906634)] = result.GetFirstValue()
                 };
-                root[StringResources.Lookup(2038906687)] = new JArray(list.GetValues().ToArray());
-                root[StringResources.Lookup(2038906673)] = list.GetText();
+                root[StringResources.Lookup(2038906687)] = new JArray(result.GetValues().ToArray());
+                root[StringResources.Lookup(2038906673)] = result.GetText();
                 // Null source gives JSON null, a default source a fixed lookup string, any other
                 // the source path.
-                root[StringResources.Lookup(2038906661)] = list.GetSource() == null ? null
-                    : list.GetSource().IsDefault() ? StringResources.Lookup(2038906708) : list.GetSource().GetPath();
-                root[StringResources.Lookup(2038906695)] = list.GetDescription();
+                root[StringResources.Lookup(2038906661)] = result.GetSource() == null ? null
+                    : result.GetSource().IsDefault() ? StringResources.Lookup(2038906708) : result.GetSource().GetPath();
+                root[StringResources.Lookup(2038906695)] = result.GetDescription();
                 stdout.WriteLine(root.ToString(Newtonsoft.Json.Formatting.None));
             }
-            else if (list.GetKind() == ArgumentKind.OK)
+            else if (result.GetKind() == ArgumentKind.OK)
             {
                 // Successful results are silenced by GetEncrypted(), but failures and skips below
                 // are always printed.
@@ -602,18 +602,18 @@ namespace ObroTra.Cli
                 {
                     // With 3 output values, the first is shown and the suffix carries 2, the count
                     // of the others.
-                    string more = list.GetValues().Count > 1 ? StringResources.Lookup(2038906738) + (list.GetValues().Count - 1) + StringResources.Lookup(2038906727) : string.Empty;
-                    stdout.WriteLine(StringResources.Lookup(2038906770) + list.GetName() + StringResources.Lookup(2038906752) + list.GetFirstValue()
-                        + more + outputOrDir(list));
+                    string more = result.GetValues().Count > 1 ? StringResources.Lookup(2038906738) + (result.GetValues().Count - 1) + StringResources.Lookup(2038906727) : string.Empty;
+                    stdout.WriteLine(StringResources.Lookup(2038906770) + result.GetName() + StringResources.Lookup(2038906752) + result.GetFirstValue()
+                        + more + outputOrDir(result));
                 }
             }
-            else if (list.GetKind() == ArgumentKind.Failed)
+            else if (result.GetKind() == ArgumentKind.Failed)
             {
-                stdout.WriteLine(StringResources.Lookup(2038906807) + list.GetName() + StringResources.Lookup(2038906789));
+                stdout.WriteLine(StringResources.Lookup(2038906807) + result.GetName() + StringResources.Lookup(2038906789));
             }
             else
             {
-                stdout.WriteLine(StringResources.Lookup(2038906860) + list.GetName() + StringResources.Lookup(2038899523) + list.GetText());
+                stdout.WriteLine(StringResources.Lookup(2038906860) + result.GetName() + StringResources.Lookup(2038899523) + result.GetText());
             }
         }
 
@@ -632,11 +632,11 @@ namespace ObroTra.Cli
             return StringResources.Lookup(2038905943) + list.GetDescription();
         }
 
-        static string outputOrFilters(ArgumentKind rc)
+        static string statusName(ArgumentKind kind)
         {
             // Gives the JSON status: OK and Failed have their own strings, and every other kind,
             // such as Skipped, shares the third.
-            switch (rc)
+            switch (kind)
             {
                 case ArgumentKind.OK:
                     return StringResources.Lookup(2038905983);
@@ -674,7 +674,7 @@ namespace ObroTra.Cli
 
         /// <summary>
         /// Bridges conversion progress to the runner: only the per-result callback prints, through
-        /// reportList, and the batch-level callbacks do nothing.
+        /// reportResult, and the batch-level callbacks do nothing.
         /// </summary>
         sealed class ConversionReporter : ConversionEntry.IConversionProgress
         {
@@ -695,7 +695,7 @@ namespace ObroTra.Cli
 
             public void ReportProgress(OptionValue e)
             {
-                runner.reportList(args, e);
+                runner.reportResult(args, e);
             }
 
             public void ReportCompleted()

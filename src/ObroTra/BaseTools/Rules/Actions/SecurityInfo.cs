@@ -5,7 +5,7 @@
  * with Crypto.DefaultText. Private setter-only properties accept plain passwords under the plain
  * JSON names and pass them through those public setters. They also raise the flag that
  * HasPasswordSet reports. CliRunner.prepareSecurity fills or overrides an instance from
- * command-line options, and applySecurity attaches that same instance to every conversion detail.
+ * command-line options, and applyOptions attaches that same instance to every conversion detail.
  */
 using Aspose.Pdf;
 using Newtonsoft.Json;

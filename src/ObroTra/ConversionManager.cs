@@ -216,6 +216,6 @@ namespace ObroTra
         /// </summary>
         public delegate void ConversionCountHandler(int count);
 
-        public delegate void ConversionUpdateHandler(string first, string second, string third);
+        public delegate void ConversionUpdateHandler(string inputFile, string outputFile, string status);
     }
 }

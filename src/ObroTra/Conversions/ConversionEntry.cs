@@ -337,8 +337,8 @@ namespace ObroTra.Conversions
                 var result = OptionValue.CreateList(file, action.ConvertedFiles);
                 // SourceFiles.Handle gets the run's options and the written files, and its out
                 // text becomes the result's description.
-                result.SetSource(SourceFiles.Handle(file, detail, action.ConvertedFiles, out string remembered));
-                result.SetDescription(remembered);
+                result.SetSource(SourceFiles.Handle(file, detail, action.ConvertedFiles, out string note));
+                result.SetDescription(note);
                 return result;
             }
             catch (OperationCanceledException) when (cancellation.IsCancellationRequested)

@@ -49,10 +49,10 @@ namespace ObroTra.Conversions
                 if (record != null) Notifier.Raise(record);
                 return record;
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                log.Warn("Could not deal with the source file " + source + ".", q);
-                note = q.Message;
+                log.Warn("Could not deal with the source file " + source + ".", ex);
+                note = ex.Message;
                 return null;
             }
         }

@@ -110,10 +110,10 @@ namespace ObroTra.Diagnostics
 
                 if (answer == MessageBoxResult.Yes) Show(owner, "ui", exception.ToString(), screenshot);
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
                 // The error screen itself must never be the thing that crashes.
-                log.Error("The problem report itself failed", q);
+                log.Error("The problem report itself failed", ex);
             }
             finally
             {
@@ -192,15 +192,15 @@ namespace ObroTra.Diagnostics
                 // ShowDialog blocks until the report window is closed.
                 window.ShowDialog();
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
                 // If even this fails, say so rather than failing silently.
-                log.Error("The problem report window could not be shown", q);
+                log.Error("The problem report window could not be shown", ex);
                 // This fallback box has no owner, so it needs nothing from the window that just
                 // failed.
                 MessageBox.Show(Localizer.FormatText(
                         "The problem report window could not be shown. The report was not sent.\r\n{0}\r\n{1}",
-                        new object[] { q.Message, "You can also report it through the mail program." }),
+                        new object[] { ex.Message, "You can also report it through the mail program." }),
                     Localizer.Translate("A PROBLEM OCCURRED"), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -249,11 +249,11 @@ namespace ObroTra.Diagnostics
                     return stream.ToArray();
                 }
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
                 // This is logged only as information; the missing picture comes back as null and
                 // the report goes on without it.
-                log.Info("The screenshot for the problem report could not be taken: " + q.Message);
+                log.Info("The screenshot for the problem report could not be taken: " + ex.Message);
                 return null;
             }
         }

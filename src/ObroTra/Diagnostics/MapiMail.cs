@@ -82,13 +82,13 @@ namespace ObroTra.Diagnostics
                 if (attachmentPaths != null && attachmentPaths.Count > 0)
                 {
                     AttachmentDescriptor[] attachments = new AttachmentDescriptor[attachmentPaths.Count];
-                    for (int q = 0; q < attachments.Length; q++)
+                    for (int i = 0; i < attachments.Length; i++)
                     {
-                        attachments[q] = new AttachmentDescriptor
+                        attachments[i] = new AttachmentDescriptor
                         {
                             Position = -1,  // the user decides where it sits in the text.
-                            PathName = attachmentPaths[q],
-                            FileName = Path.GetFileName(attachmentPaths[q])
+                            PathName = attachmentPaths[i],
+                            FileName = Path.GetFileName(attachmentPaths[i])
                         };
                     }
                     message.Files = Pack(attachments, freed);
@@ -106,9 +106,9 @@ namespace ObroTra.Diagnostics
                 // Any other return code, like any exception below, counts as Unavailable.
                 return MailResult.Unavailable;
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                log.Info("The mail program could not be reached: " + q.GetType().Name + ": " + q.Message);
+                log.Info("The mail program could not be reached: " + ex.GetType().Name + ": " + ex.Message);
                 return MailResult.Unavailable;
             }
             finally
@@ -121,13 +121,13 @@ namespace ObroTra.Diagnostics
         {
             int size = Marshal.SizeOf(typeof(T));
             // One contiguous block holds all the items, because the API reads them as an array;
-            // item q sits at the pointer plus q times the struct size.
+            // item i sits at the pointer plus i times the struct size.
             IntPtr pointer = Marshal.AllocHGlobal(size * items.Length);
-            for (int q = 0; q < items.Length; q++)
+            for (int i = 0; i < items.Length; i++)
             {
                 // fDeleteOld is false because the fresh memory holds no earlier strings to
                 // release.
-                Marshal.StructureToPtr(items[q], new IntPtr(pointer.ToInt64() + q * size), false);
+                Marshal.StructureToPtr(items[i], new IntPtr(pointer.ToInt64() + i * size), false);
             }
 
             // The block is recorded straight after it is filled, so the caller's finally frees it
@@ -139,10 +139,10 @@ namespace ObroTra.Diagnostics
         private static void Free(Tuple<IntPtr, Type, int> block)
         {
             int size = Marshal.SizeOf(block.Item2);
-            for (int q = 0; q < block.Item3; q++)
+            for (int i = 0; i < block.Item3; i++)
             {
                 // Frees the strings inside, which the caller's own allocations do not take account of.
-                Marshal.DestroyStructure(new IntPtr(block.Item1.ToInt64() + q * size), block.Item2);
+                Marshal.DestroyStructure(new IntPtr(block.Item1.ToInt64() + i * size), block.Item2);
             }
             // The strings are freed first and the block last; freeing the block first would leave
             // nothing to find the strings by.

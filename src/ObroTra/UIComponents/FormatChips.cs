@@ -400,9 +400,9 @@ public class FormatChips : System.Windows.Controls.StackPanel
   {
     e.Handled = true;
     ClearMarks();
-    if (e.Data.GetData(dragId) is string file)
+    if (e.Data.GetData(dragId) is string dragged)
     {
-      MoveTo(file, target, after);
+      MoveTo(dragged, target, after);
     }
   }
 

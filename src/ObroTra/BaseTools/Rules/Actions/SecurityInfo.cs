@@ -121,27 +121,27 @@ namespace ObroTra.BaseTools.Rules.Actions
 
         // the plain user password to be parsed from JSON
         [JsonProperty("EncryptUserPassword")]
-        private string encryptUserPasswordEncrypted
+        private string plainEncryptUserPassword
         {
             // Having no getter, these three properties are only read from JSON, never written. A
             // plain value and its encrypted counterpart both end in the same field, so whichever
             // Newtonsoft reads later wins.
-            set { setEncryptedStringPropertyFromJson(value, setEncryptUserPasswordEncrypted); }
+            set { setEncryptedStringPropertyFromJson(value, setEncryptUserPassword); }
         }
 
         // the plain owner password to be parsed from JSON
         [JsonProperty("EncryptOwnerPassword")]
-        private string encryptOwnerPasswordEncrypted
+        private string plainEncryptOwnerPassword
         {
-            set { setEncryptedStringPropertyFromJson(value, setEncryptOwnerPasswordEncrypted); }
+            set { setEncryptedStringPropertyFromJson(value, setEncryptOwnerPassword); }
 
         }
 
         // the plain decryption password to be parsed from JSON
         [JsonProperty("DecryptPassword")]
-        private string decryptPasswordEncrypted
+        private string plainDecryptPassword
         {
-            set { setEncryptedStringPropertyFromJson(value, setDecryptPasswordEncrypted); }
+            set { setEncryptedStringPropertyFromJson(value, setDecryptPassword); }
         }
 
         /// <summary>
@@ -149,12 +149,12 @@ namespace ObroTra.BaseTools.Rules.Actions
         /// out of binary serialization.
         /// </summary>
         [NonSerialized]
-        bool m_securityNull = false;
+        bool m_plainPasswordRead = false;
 
         /// <summary>
         /// Returns true if any password was set from a plain value when deserialized from JSON.
         /// </summary>
-        internal bool HasPasswordSet() => m_securityNull;
+        internal bool HasPasswordSet() => m_plainPasswordRead;
 
         void setEncryptedStringPropertyFromJson(string jsonValue, Action<string> setFromPlaintext)
         {
@@ -165,16 +165,16 @@ namespace ObroTra.BaseTools.Rules.Actions
             // The callback goes through a public setter that encrypts, so plaintext read from JSON
             // is never kept in a field.
             setFromPlaintext(jsonValue);
-            this.m_securityNull = true;
+            this.m_plainPasswordRead = true;
         }
 
         public bool RemoveRestrictions { get; set; }
 
-        void setEncryptUserPasswordEncrypted(string s) => EncryptUserPassword = s;
+        void setEncryptUserPassword(string s) => EncryptUserPassword = s;
 
-        void setEncryptOwnerPasswordEncrypted(string s) => EncryptOwnerPassword = s;
+        void setEncryptOwnerPassword(string s) => EncryptOwnerPassword = s;
 
-        void setDecryptPasswordEncrypted(string s) => DecryptPassword = s;
+        void setDecryptPassword(string s) => DecryptPassword = s;
     }
 
 }

@@ -342,7 +342,7 @@ namespace ObroTra.BaseTools.Rules.Actions
             // Try the conversion with the free engine, falling back to aspose in case of errors
 
             Exception lastError = null;
-            var retriesQuery = ConversionSettings.GetMaxThreads();
+            var maxRetries = ConversionSettings.GetMaxThreads();
             int attempts = 0;
             bool outerBreak = false;
 
@@ -353,11 +353,11 @@ namespace ObroTra.BaseTools.Rules.Actions
                 outerBreak = true;
             }
 
-            for (int i = 0; i <= retriesQuery && !outerBreak; i++)
+            for (int i = 0; i <= maxRetries && !outerBreak; i++)
             {
                 if (i > 0)
                 {
-                    convUpdate(filename, saveFilename, string.Format(CultureInfo.InvariantCulture, StringResources.Lookup(2038897554), i, retriesQuery));
+                    convUpdate(filename, saveFilename, string.Format(CultureInfo.InvariantCulture, StringResources.Lookup(2038897554), i, maxRetries));
                     Thread.Sleep(retryDelay);
                 }
 
@@ -410,7 +410,7 @@ namespace ObroTra.BaseTools.Rules.Actions
                 {
                     // Any exception: retry if chosen (since it seems to be random)
                     logger.Warn(StringResources.Lookup(2038896803) + filename + StringResources.Lookup(2038896867) + saveFilename +
-                        StringResources.Lookup(2038896918) + (i + 1).ToString() + StringResources.Lookup(2038896907) + (retriesQuery + 1).ToString() + StringResources.Lookup(2038896958), e);
+                        StringResources.Lookup(2038896918) + (i + 1).ToString() + StringResources.Lookup(2038896907) + (maxRetries + 1).ToString() + StringResources.Lookup(2038896958), e);
                     lastError = e;
                 }
             }
@@ -579,8 +579,8 @@ namespace ObroTra.BaseTools.Rules.Actions
 
         private void ApplyPdfMetadataToImages(string filename, ConversionDetail conversionDetail, bool final)
         {
-            var imageInfo = final ? PageRange.ParseDetail(conversionDetail) : null;
-            if (imageInfo == null && !DetailInspector.HasMetadata(conversionDetail))
+            var pageRange = final ? PageRange.ParseDetail(conversionDetail) : null;
+            if (pageRange == null && !DetailInspector.HasMetadata(conversionDetail))
             {
                 return;
             }
@@ -588,9 +588,9 @@ namespace ObroTra.BaseTools.Rules.Actions
             var pdf = new Aspose.Pdf.Document(filename);
             try
             {
-                if (imageInfo != null)
+                if (pageRange != null)
                 {
-                    SetImageExifInfo(pdf, imageInfo);
+                    SetImageExifInfo(pdf, pageRange);
                 }
                 SetPdfInfo(pdf, conversionDetail);
 
@@ -602,13 +602,13 @@ namespace ObroTra.BaseTools.Rules.Actions
             }
         }
 
-        private static List<int> CheckEmpty(PageRange exif, int pageCount)
+        private static List<int> CheckEmpty(PageRange range, int pageCount)
         {
-            var indices = exif.GetPages(pageCount);
+            var indices = range.GetPages(pageCount);
             if (indices.Count == 0)
             {
                 throw new InvalidDataException(StringResources.Lookup(2038898277) +
-                                               (exif == null ? string.Empty : exif.ToString()) + StringResources.Lookup(2038898310) +
+                                               (range == null ? string.Empty : range.ToString()) + StringResources.Lookup(2038898310) +
                                                pageCount + StringResources.Lookup(2038898394) +
                                                (pageCount == 1 ? string.Empty : StringResources.Lookup(2038898382)));
             }
@@ -617,12 +617,12 @@ namespace ObroTra.BaseTools.Rules.Actions
         }
 
         // Removes the pages that are not in the given range
-        private static void SetImageExifInfo(Aspose.Pdf.Document pdf, PageRange exif)
+        private static void SetImageExifInfo(Aspose.Pdf.Document pdf, PageRange range)
         {
-            CheckEmpty(exif, pdf.Pages.Count);
+            CheckEmpty(range, pdf.Pages.Count);
             for (int i = pdf.Pages.Count; i >= 1; i--)
             {
-                if (!exif.Contains(i))
+                if (!range.Contains(i))
                 {
                     pdf.Pages.Delete(i);
                 }

@@ -108,10 +108,10 @@ namespace ObroTra.ShellIntegration
                 // Filtering keeps the list's order. Example: a usual list of 13 formats of which
                 // 10 are possible gives 10 entries, and an own list with 20 possible formats is
                 // cut to its first 14.
-                string[] extra = formats.Where(possible.Contains).Take(MaxConvertHereTypes).ToArray();
+                string[] hereTypes = formats.Where(possible.Contains).Take(MaxConvertHereTypes).ToArray();
                 // With no usable format the menu is dropped, unless the user chose an own list. In
                 // that case the menu still appears with only the settings and options entries.
-                if (extra.Length == 0 && own == null)
+                if (hereTypes.Length == 0 && own == null)
                 {
                     continue;
                 }
@@ -124,7 +124,7 @@ namespace ObroTra.ShellIntegration
                     FromCommandPrefix = "Convert to " + Slug(group.Key),
                     ConvertHereCommand = "Convert here " + Slug(group.Key),
                     Types = group.ToList(),
-                    HereTypes = extra
+                    HereTypes = hereTypes
                 });
             }
             return items;

@@ -70,7 +70,6 @@ namespace ObroTra.Conversions
                 return finalResult;
             }
 
-            result = new List<string>();
             if (SourceType == ConversionSourceType.DIRECTORY_WATCH)
             {
                 foreach (string fileName in SourcePaths)
